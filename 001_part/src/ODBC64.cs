@@ -1,0 +1,13 @@
+/*
+ * Process entry point that hands the unchanged arguments, with 64, to ODBCEXE.ExeByParam.
+ */
+using ODBC_RUN;
+
+public static class ODBC64 {
+
+   public static void Main(string[] args) {
+        ODBCEXE.ExeByParam(64,args);
+        return;
+    }
+
+}
