@@ -10,7 +10,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Objects;
+using static Objects;
 
 public class ConfigSettings
 {

@@ -59,6 +59,12 @@ public class RegistryTweakValue {
 	}
 }
 
+/// <summary>Which hive a tweak writes: the user's (HKCU/HKU) or the machine's (HKLM).</summary>
+public enum RegistryTweakScope { User, Machine }
+
+/// <summary>How safe a tweak is to enable.</summary>
+public enum RegistryTweakRisk { Safe, Caution }
+
 /// <summary>
 /// A single registry tweak: one or more values grouped under one checkbox.
 /// </summary>

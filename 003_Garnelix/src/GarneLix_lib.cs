@@ -32,7 +32,6 @@ using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Management;
 using System.Windows.Forms;
-using System.Management.Automation;
 
 
 /// <summary>
@@ -270,6 +269,11 @@ public static class LocalAdministrators
         public uint Attributes;
     }
 }
+
+/// <summary>
+/// What an update check found.
+/// </summary>
+public enum UpdateCheckStatus { UpToDate, UpdateAvailable, Failed }
 
 /// <summary>
 /// One reading of the published version against the one that is running.

@@ -20,12 +20,6 @@ public class Objects
         private string _Group;
         private string _Path;
 
-        public MyPrinters(bool not, string group, string path)
-        {
-            _Group = group;
-            _Path = path;
-            _Not = not;
-        }
         /// <summary>
         /// Group is left null and Not false here. The print() concatenation writes a null group as
         /// an empty string, so printEmptyGroup() is the clearer text for entries built this way.
@@ -80,15 +74,6 @@ public class Objects
         private string _Letter;
         private string _Name;
         private string _Path;
-
-        public MyMapping(bool not, string group, string letter, string name, string path)
-        {
-            _Not = not;
-            _Group = group;
-            _Letter = letter;
-            _Name = name;
-            _Path = path;
-        }
 
         /// <summary>
         /// Leaves Group null and Not false. Callers that log these entries should use
@@ -148,15 +133,6 @@ public class Objects
         private bool _Visible;
         private bool _Access;
 
-        public MyDrive(bool not, string Group, string letter, bool visible, bool access)
-        {
-            _Not = not;
-            _Group = Group;
-            _letter = letter;
-            _Visible = visible;
-            _Access = access;
-        }
-
         /// <summary>
         /// Group-less form: Group stays null and Not stays false.
         /// </summary>
@@ -215,14 +191,6 @@ public class Objects
         private string _Group;
         private string _Letter;
         private string _Path;
-
-        public MySubst(bool not, string group, string letter, string path)
-        {
-            _Not = not;
-            _Group = group;
-            _Letter = letter;
-            _Path = path;
-        }
 
         /// <summary>
         /// Group-less form: Group stays null and Not stays false.
@@ -422,17 +390,6 @@ public class Objects
         /// </summary>
         public bool _Not = false;
         public string _Group = "";
-        public MyFiletype(bool not, string group, string extension, string app, string executable, string command, bool runOnce)
-        {
-            _Not = not;
-            _Group = group;
-            _Extension = extension;
-            _App = app;
-            _Executable = executable;
-            _Command = command;
-            _RunOnce = runOnce;
-        }
-
         /// <summary>
         /// Group stays "" from the field initialiser. Both print() and printEmptyGroup() therefore
         /// print an empty group here, never a null one.
@@ -501,13 +458,6 @@ public class Objects
         private string _Application;
         private bool _Once;
 
-        public MyDefBrowser(bool not, string group, string application, bool once)
-        {
-            _Not = not;
-            _Group = group;
-            _Application = application;
-            _Once = once;
-        }
         /// <summary>
         /// Group-less form: Group stays null and Not stays false.
         /// </summary>
@@ -752,16 +702,6 @@ public class Objects
         private string _driver;
         private string _platform;
         private string _cnnString;
-
-        public MyODBC(bool not, string group, string dsn, string driver, string platform, string cnnString)
-        {
-            _not = not;
-            _group = group;
-            _dsn = dsn;
-            _driver = driver;
-            _platform = platform;
-            _cnnString = cnnString;
-        }
 
         /// <summary>
         /// Group-less form: _group stays null and _not stays false.

@@ -9,12 +9,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using MonitorClientStatus;
 using System.Collections.Concurrent;
 using Microsoft.Win32;
 using System.IO;
-using System.Management.Automation.Runspaces;
-using System.Management.Automation;
 using System.Management;
 using System.ServiceProcess;
 using System.Threading;

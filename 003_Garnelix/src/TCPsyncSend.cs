@@ -19,7 +19,6 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Management;
 using System.Collections;
-using System.Management.Automation;
 using System.DirectoryServices;
 using System.Security.Principal;
 using System.Windows.Forms;
@@ -30,7 +29,6 @@ using System.IO.Compression;
 using System.Linq.Expressions;
 using System.IO.Ports;
 using System.ServiceProcess;
-using System.Management.Automation.Runspaces;
 
 public class TcpSyncSend
     {

@@ -10,7 +10,6 @@
  * so two simultaneous writers cannot both win.
  */
 using Microsoft.Win32;
-using ScriptBox;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -28,13 +28,11 @@ using System.Security.Principal;
 using System.Security.AccessControl;
 using System.ComponentModel;
 
-using System.Printing;
 using System.Collections;
 using System.Drawing.Design;
 
 using System.Security.Cryptography;
 using System.Management;
-using System.Management.Automation;
 
 /// <summary>
 /// Instance members hold only the two group lists; configuration values and the log writer live in

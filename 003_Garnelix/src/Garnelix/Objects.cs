@@ -9,8 +9,6 @@
  */
 using System;
 
-namespace Garnelix
-{
     /// <summary>
     /// Objects
     /// </summary>
@@ -47,6 +45,12 @@ namespace Garnelix
             /// </summary>
             private bool _Enable;
 
+            public MyPrinters(bool not, string group, string path)
+            {
+                _Group = group;
+                _Path = path;
+                _Not = not;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MyPrinters"/> class. with group
             /// </summary>
@@ -192,6 +196,13 @@ namespace Garnelix
             private string _Path;
             private bool _Enable;
 
+            public MySubst(bool not, string group, string letter, string path)
+            {
+                _Not = not;
+                _Group = group;
+                _Letter = letter;
+                _Path = path;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MySubst"/> class. with group
             /// </summary>
@@ -773,6 +784,16 @@ namespace Garnelix
             /// </summary>
             public bool _Enable = true;
             #endregion
+            public MyFiletype(bool not, string group, string extension, string app, string executable, string command, bool runOnce)
+            {
+                _Not = not;
+                _Group = group;
+                _Extension = extension;
+                _App = app;
+                _Executable = executable;
+                _Command = command;
+                _RunOnce = runOnce;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MyFiletype"/> class.
             /// </summary>
@@ -1023,6 +1044,13 @@ namespace Garnelix
             private bool _Once;
             private bool _Enable;
             #endregion
+            public MyDefBrowser(bool not, string group, string application, bool once)
+            {
+                _Not = not;
+                _Group = group;
+                _Application = application;
+                _Once = once;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MyDefBrowser" /> class.
             /// </summary>
@@ -1706,6 +1734,15 @@ namespace Garnelix
             private string _cnnString;
             private bool _enable;
             #endregion
+            public MyODBC(bool not, string group, string dsn, string driver, string platform, string cnnString)
+            {
+                _not = not;
+                _group = group;
+                _dsn = dsn;
+                _driver = driver;
+                _platform = platform;
+                _cnnString = cnnString;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MyODBC" /> class.
             /// </summary>
@@ -1889,6 +1926,14 @@ namespace Garnelix
             private string _Path;
             private bool _Enable;
             #endregion	
+            public MyMapping(bool not, string group, string letter, string name, string path)
+            {
+                _Not = not;
+                _Group = group;
+                _Letter = letter;
+                _Name = name;
+                _Path = path;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MyMapping" /> class.
             /// </summary>
@@ -2079,6 +2124,14 @@ namespace Garnelix
             private bool _Access;
             private bool _Enable;
             #endregion
+            public MyDrive(bool not, string Group, string letter, bool visible, bool access)
+            {
+                _Not = not;
+                _Group = Group;
+                _letter = letter;
+                _Visible = visible;
+                _Access = access;
+            }
             /// <summary>
             /// Initializes a new instance of the <see cref="Objects.MyDrive" /> class.
             /// </summary>
@@ -2255,4 +2308,3 @@ namespace Garnelix
             }
         }
         }
-    }
