@@ -1,31 +1,22 @@
 using System;
 using System.Collections;
 
-using System.Printing;
 using System.Linq;
 using System.Net.Mail;
 
-using Classi.Functions;
 
-using U = SettingsComputerC.Utilities;
-using Classi.Shortcuts;
-using Objects;
+using static Objects;
 using Microsoft.Win32;
-using System.Management.Automation.Runspaces;
 
-using Classi;
 
 using System.Windows;
 using System.Windows.Forms;
 
-using Classi.Modifiers;
 
 
 
 
 using WinForms = System.Windows.Forms;
-using CollectionInfoXML;
-using InstallingApplicationWinforms.Classes;
 using System.ServiceProcess;
 using System.Security.Policy;
 

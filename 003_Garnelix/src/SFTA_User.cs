@@ -8,7 +8,7 @@
  * SFTA.ps1 script, notifies the shell and writes the extension's marker. The marker files are the
  * only state shared between logons.
  */
-using Objects;
+using static Objects;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;

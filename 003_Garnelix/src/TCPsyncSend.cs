@@ -29,6 +29,7 @@ using System.IO.Compression;
 using System.Linq.Expressions;
 using System.IO.Ports;
 using System.ServiceProcess;
+using GARNELIX.TcpSyncFile;
 
 public class TcpSyncSend
     {
