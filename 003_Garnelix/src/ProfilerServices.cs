@@ -105,21 +105,25 @@ public class ProfilerServices
         try
         {
             string cmdGo;
-            // With no install directory the command runs in whatever directory cmd.exe starts in;
-            // otherwise the command text begins with a cd to that directory.
+            // With no install directory the command runs in whatever directory cmd.exe starts in and
+            // the service program is taken from this program's folder; otherwise the command text
+            // begins with a cd to that directory and the service program is taken from there.
             if (this.installDirProperty.Trim() == "")
             {
-                cmdGo = "/c \"SC CREATE \\\"\" + newServiceName + \"\\\" start=auto binpath=%~dp0\" + exeName  && SC START \\\"\" + newServiceName + \"\\\"";
+                cmdGo = "/c SC CREATE \"" + newServiceName + "\" start= auto binpath= \"" + AppDomain.CurrentDomain.BaseDirectory + exeName + "\" && SC START \"" + newServiceName + "\"";
             }
             else
             {
-                cmdGo = "/c cd " + this.installDirProperty + "\"SC CREATE \\\"\" + newServiceName + \"\\\" start=auto binpath=%~dp0\" + exeName  && SC START \\\"\" + newServiceName + \"\\\"";
+                cmdGo = "/c cd /d \"" + this.installDirProperty + "\" && SC CREATE \"" + newServiceName + "\" start= auto binpath= \"" + Path.Combine(this.installDirProperty, exeName) + "\" && SC START \"" + newServiceName + "\"";
             }
             Process proc = new Process();
             ProcessStartInfo proc_start = new ProcessStartInfo();
             proc_start.WindowStyle = ProcessWindowStyle.Hidden;
             proc_start.FileName = "cmd.exe";                                       // exe
             proc_start.Arguments = cmdGo;
+            proc_start.UseShellExecute = false;
+            proc_start.CreateNoWindow = true;
+            proc_start.RedirectStandardOutput = true;
             proc.StartInfo = proc_start;
             proc.Start();
             string result = proc.StandardOutput.ReadToEnd();
@@ -138,12 +142,15 @@ public class ProfilerServices
     {
         try
         {
-            string cmdGo = "/c SC STOP \\\"\" + serviceName + \"\\\" && SC DELETE \\\"\" + serviceName + \"\\\"";
+            string cmdGo = "/c SC STOP \"" + serviceName + "\" && SC DELETE \"" + serviceName + "\"";
             Process proc = new Process();
             ProcessStartInfo proc_start = new ProcessStartInfo();
             proc_start.WindowStyle = ProcessWindowStyle.Hidden;
             proc_start.FileName = "cmd.exe";                                       // exe
             proc_start.Arguments = cmdGo;
+            proc_start.UseShellExecute = false;
+            proc_start.CreateNoWindow = true;
+            proc_start.RedirectStandardOutput = true;
             proc.StartInfo = proc_start;
             proc.Start();
             string result = proc.StandardOutput.ReadToEnd();
@@ -386,7 +393,7 @@ public class ProfilerServices
         else
         {
             LogWriteSetIcon.LogWrite(LogType.Warning, "Icon not found: " + iconStr);
-            ProfilerServices.SetConsoleIcon((Icon)new ImageConverter().ConvertFrom(Garnelix.Properties.Resources.ico_default_48));
+            ProfilerServices.SetConsoleIcon(new Icon(new MemoryStream(Garnelix.Properties.Resources.ico_default_48)));
         }
     }
 
