@@ -292,8 +292,9 @@ public static class ODBCEXE
     {
 
         // The console window is found by its title so the driver setup dialog has a parent window;
-        // if no window has that title, the handle is zero.
-        IntPtr hwnd = FindWindowByCaption(IntPtr.Zero, Console.Title);
+        // if no window has that title, the handle is zero. Elsewhere than on Windows there is no
+        // user32 to ask (and no setup dialog), so the handle stays zero.
+        IntPtr hwnd = Environment.OSVersion.Platform == PlatformID.Win32NT ? FindWindowByCaption(IntPtr.Zero, Console.Title) : IntPtr.Zero;
 
         try
         {
