@@ -151,6 +151,10 @@ public class TcpSyncSend
         // logged once, so that a leftover lock stays explained in the log
         // without filling it.
         private string leftoverLockLogged_ = "";
+
+        // Set by stopSending: ends the wait between two reachability checks, so the thread
+        // running startSending returns.
+        private readonly ManualResetEvent stopRequested_ = new ManualResetEvent(false);
         
         //Init
         public TcpSyncSend(string configDirectory, LogWriter LogWriter, Int32 TCPport, string serverIp, int timerErase)
@@ -183,8 +187,8 @@ public class TcpSyncSend
         public void startSending()
         {
             // Reachability is checked once before arming the timer. When the check fails or
-            // throws, the method sleeps 10 s on the calling thread and calls itself again, so it
-            // blocks the caller until the server answers.
+            // throws, the method waits 10 s on the calling thread and calls itself again, so it
+            // blocks the caller until the server answers or stopSending is called.
             try
             {
                 if (TCPSync.ServerIsReachable(serverIp_, TCPport_))     //'ping'?
@@ -242,7 +246,7 @@ public class TcpSyncSend
                     logWriter_.LogWrite(LogType.Error, "SERVER IS NOT REACHABLE: " + serverIp_ + " on " + TCPport_);
                     logWriter_.LogWrite(LogType.Error, "RETRYING SEND-REQ ON 10 seconds...");
 
-                    Thread.Sleep(10000);
+                    if (stopRequested_.WaitOne(10000)) return;
 
                     startSending();
                 }
@@ -253,7 +257,7 @@ public class TcpSyncSend
 
                 logWriter_.LogWrite(LogType.Error, "RETRYING SEND-REQ ON 10 seconds...");
 
-                Thread.Sleep(10000);
+                if (stopRequested_.WaitOne(10000)) return;
 
                 startSending();
             }
@@ -410,7 +414,8 @@ public class TcpSyncSend
             try
             {
                 // Handlers stay attached and a round already running finishes. A later
-                // startSending adds one more handler.
+                // startSending adds one more handler. A startSending waiting to retry returns.
+                stopRequested_.Set();
                 _timer1.Stop();
             }
             catch (System.Exception exS1)

@@ -44,6 +44,12 @@ public class TcpXmlSyncReceive
     /// </summary>
     internal static TcpClient serverCn = new TcpClient();
 
+    // stop() ends the accept loop: it sets this and closes the listener the loop waits on, under
+    // one lock so that no listener starts after it
+    private static readonly ManualResetEvent stopped_ = new ManualResetEvent(false);
+    private static readonly object listenerLock_ = new object();
+    private static TcpListener listener_;
+
     // a client that goes silent must not keep a thread and a slot for good
     private const int SocketTimeoutMilliseconds = 120000;
 
@@ -130,12 +136,13 @@ public class TcpXmlSyncReceive
             TCPport_ = TCPport;
             configDirectory_ = configDirectory;
             logWriter_ = LogWriter;
+            stopped_.Reset();
             logWriter_.LogWrite(LogType.Info, "Initializing SERVER... " + configDirectory_);
         }
     }
 
     /// <summary>
-    /// Blocks the calling thread for good, because the method it calls never returns.
+    /// Blocks the calling thread until stop() is called.
     /// </summary>
     public void startListening()
     {
@@ -144,14 +151,14 @@ public class TcpXmlSyncReceive
     }
 
     /// <summary>
-    /// Never returns. The outer loop rebuilds the listener after any failure, waiting ten seconds
-    /// between tries, and the inner loop accepts clients one after another, handing each to a
-    /// thread of its own.
+    /// Returns only after stop(). The outer loop rebuilds the listener after any failure, waiting
+    /// ten seconds between tries, and the inner loop accepts clients one after another, handing
+    /// each to a thread of its own.
     /// </summary>
     public void startListenFileOrDirAsync(string directoryPath, int TCPport)
     {
-        // This method should run forever. If the listener fails, log the error and retry.
-        while (true)
+        // This method runs until stop(). If the listener fails, log the error and retry.
+        while (!stopped_.WaitOne(0))
         {
             TcpListener tcpListener = null; // Dichiarato fuori per poter fare Stop() nel finally
             try
@@ -159,7 +166,12 @@ public class TcpXmlSyncReceive
                 // IPAddress.Any binds every local interface. A Start failure, such as the port
                 // already being in use, lands in the catch below and is retried.
                 tcpListener = new TcpListener(IPAddress.Any, TCPport);
-                tcpListener.Start();
+                lock (listenerLock_)
+                {
+                    if (stopped_.WaitOne(0)) break;
+                    tcpListener.Start();
+                    listener_ = tcpListener;
+                }
                 logWriter_.LogWrite(LogType.Info, "SERVER: Listening on ALL interfaces (0.0.0.0):" + TCPport.ToString());
                 while (true)
                 {
@@ -201,6 +213,7 @@ public class TcpXmlSyncReceive
             }
             catch (Exception ex)
             {
+                if (stopped_.WaitOne(0)) break;     // stop() closed the listener
                 // Only the message is logged. The finally below stops the listener so the port is
                 // free before the next Start.
                 logWriter_.LogWrite(LogType.Error, "SERVER RESPONSE: Listener ERROR: " + ex.Message);
@@ -211,8 +224,9 @@ public class TcpXmlSyncReceive
                 // close the port so the port/pseudo can be freed if we are restarting the listener
                 if (tcpListener != null) { try { tcpListener.Stop(); } catch (Exception) { /* listener close failed */ } }
             }
-            // Reached only after an exception, since the inner loop has no other exit.
-            Thread.Sleep(10000);
+            // Reached only after an exception, since the inner loop has no other exit; stop() ends
+            // the wait.
+            stopped_.WaitOne(10000);
         }
     }
 
@@ -524,13 +538,19 @@ public class TcpXmlSyncReceive
 
 
     /// <summary>
-    /// Closes the static serverCn only when it reports a connection. The success line is logged in
-    /// both cases, and any exception is logged in its place.
+    /// Ends the accept loop by closing its listener, then closes the static serverCn only when it
+    /// reports a connection. The success line is logged in both cases, and any exception is logged
+    /// in its place.
     /// </summary>
     public static void stop()
     {
         try
         {
+            lock (listenerLock_)
+            {
+                stopped_.Set();
+                if (listener_ != null) listener_.Stop();
+            }
             if (serverCn.Connected)
             {
                 serverCn.GetStream().Close();
