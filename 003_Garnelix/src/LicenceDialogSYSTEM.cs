@@ -70,7 +70,7 @@ public class LicenceDialogSYSTEM : Form
 
     /// <summary>
     /// Writes this machine's licence state into the label: "Licensed to X until d MMMM yyyy" in
-    /// green while the licence is valid, otherwise the reason in red (missing, expired on a date,
+    /// green while the licence is valid, otherwise the reason in red (no valid licence, expired on a date,
     /// or the read error).
     /// </summary>
     public void checkLicenseSystemStatus(Label labelLicense)
@@ -81,7 +81,7 @@ public class LicenceDialogSYSTEM : Form
             if (customer == null)
             {
                 labelLicense.ForeColor = Color.Red;
-                labelLicense.Text = "License missing";
+                labelLicense.Text = "No valid license";
                 return;
             }
 

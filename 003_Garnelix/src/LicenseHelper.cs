@@ -1,8 +1,8 @@
 /*
  * Reads the customer name and the due date out of a license.lic file for the console, the logon
  * agent and the licence manager. Every read goes through LicenseSigning.Verify, so only a licence
- * signed by one of the keys this build accepts gives a name or a date; anything else is refused
- * with Verify's reason as the exception message, which the callers show or log. Writing composes
+ * signed by one of the keys this build accepts gives a name or a date; anything else is no licence
+ * to the name reader, and an exception with Verify's reason to the date reader. Writing composes
  * the licence text, but this build holds only the public keys, so it cannot sign and refuses
  * without touching the file.
  */
@@ -17,20 +17,20 @@ public static class LicenseHelper
     /// <summary>
     /// The customer the licence at <paramref name="path"/> was issued to.
     /// </summary>
-    /// <returns>The customer name, or null when there is no licence file at the path.</returns>
-    /// <exception cref="InvalidDataException">
-    /// The file is there but is not a licence signed by an accepted key (unsigned, altered,
-    /// foreign key, out of its key's policy); the message says why.
-    /// </exception>
+    /// <returns>
+    /// The customer name, or null when there is no valid licence at the path: no file, or a file
+    /// that is not a licence signed by an accepted key (unsigned, altered, foreign key, out of its
+    /// key's policy).
+    /// </returns>
     public static string readCustomerNameLicense(string path)
     {
-        // No file is "license missing" to every caller; a file that is there but refused is an
-        // error they report with the reason.
         if (!File.Exists(path))
         {
             return null;
         }
-        return readSigned(path).CustomerName;
+        string reason;
+        LicenseSigning.SignedLicense licence = LicenseSigning.Verify(File.ReadAllText(path), out reason);
+        return licence == null ? null : licence.CustomerName;
     }
 
     /// <summary>

@@ -34,13 +34,13 @@ public class LicenceManagerTests
         string payload = LicenseSigning.ComposePayload("Acme", DateTime.Today.AddYears(1), "BrineRio");
 
         File.WriteAllText(path, payload);
-        Assert.Contains("not in the signed format", Assert.Throws<InvalidDataException>(() => LicenseHelper.readCustomerNameLicense(path)).Message);
-        Assert.Throws<InvalidDataException>(() => LicenseHelper.readDueDateLicense(path));
+        Assert.Null(LicenseHelper.readCustomerNameLicense(path));
+        Assert.Contains("not in the signed format", Assert.Throws<InvalidDataException>(() => LicenseHelper.readDueDateLicense(path)).Message);
 
         // Signed layout, but the signature is no accepted key's.
         File.WriteAllText(path, LicenseSigning.ComposeFile(payload, new byte[256]));
-        Assert.Contains("does not match", Assert.Throws<InvalidDataException>(() => LicenseHelper.readCustomerNameLicense(path)).Message);
-        Assert.Throws<InvalidDataException>(() => LicenseHelper.readDueDateLicense(path));
+        Assert.Null(LicenseHelper.readCustomerNameLicense(path));
+        Assert.Contains("does not match", Assert.Throws<InvalidDataException>(() => LicenseHelper.readDueDateLicense(path)).Message);
     }
 
     [Fact]
