@@ -1,7 +1,6 @@
 /*
  * Process entry point that hands the unchanged arguments, with 64, to ODBCEXE.ExeByParam.
  */
-using ODBC_RUN;
 
 public static class ODBC64 {
 

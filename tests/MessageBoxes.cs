@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+// Runs code that may show message boxes (which block under Xvfb) and answers each one with its
+// default button, returning their texts. Mono's message box keeps its text in a private field.
+static class MessageBoxes
+{
+    public static List<string> Run(Action job)
+    {
+        var shown = new List<string>();
+        Exception failure = null;
+        var worker = new Thread(() => { try { job(); } catch (Exception e) { failure = e; } });
+        worker.SetApartmentState(ApartmentState.STA);
+        worker.Start();
+        while (!worker.Join(100))
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+            {
+                box.Invoke((Action)(() =>
+                {
+                    shown.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                    box.Close();
+                }));
+            }
+        }
+        if (failure != null) throw new TargetInvocationException(failure);
+        return shown;
+    }
+}

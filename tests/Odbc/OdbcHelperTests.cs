@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The ODBC helper process's job (ODBC_RUN_64/32 → ODBCEXE.ExeByParam), as the console starts it.
+public class OdbcHelperTests
+{
+    [Fact]
+    public void ExeByParam_RefusesARequestWithoutDriverAndWritesNothing()
+    {
+        string temp = Path.Combine(TestFolders.New(), "result.txt");
+        File.Create(temp).Close();
+
+        var shown = MessageBoxes.Run(() => ODBCEXE.ExeByParam(64, new[] { "Request=1", "Attributes=DSN=x", "TempFile=" + temp }));
+
+        Assert.Equal(new[] { "Empty request" }, shown);
+        Assert.Equal("", File.ReadAllText(temp));
+    }
+
+    [Fact]
+    public void ExeByParam_HandsTheRequestToTheOdbcInstallerAndWritesItsAnswer()
+    {
+        string temp = Path.Combine(TestFolders.New(), "result.txt");
+        File.Create(temp).Close();
+
+        // unixODBC's installer (the dllmap in Garnelix.dll.config) asks the SQLite3 driver's setup,
+        // which refuses to add a DSN without a dialog: the answer that comes back is False.
+        var shown = MessageBoxes.Run(() => ODBCEXE.ExeByParam(64, new[] { "Request=" + (int)RequestFlags.ODBC_ADD_DSN, "Driver=SQLite3", "Attributes=DSN=brinerio-test", "TempFile=" + temp }));
+
+        Assert.Empty(shown);
+        Assert.Equal("False", File.ReadAllText(temp));
+    }
+}
