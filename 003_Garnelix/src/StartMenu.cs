@@ -52,12 +52,12 @@ public class StartMenu
                 else
                 {
                     LogWriter.LogWrite("StartMenu. processing '" + app.Name + "' path: '" + app.menuPath + "'");
-                    // The folder path is built by plain concatenation. A menuPath such as
-                    // Office\Tools creates both levels in one CreateDirectory call, and the
-                    // shortcut's Path.Combine later resolves to the same folder.
-                    if (menuFolderExist(LogWriter, pathStartMenu + "\\" + app.menuPath) == false)
+                    // The folder path is built with Path.Combine, as the shortcut's path is in
+                    // createStartMenuShortcut, so both name the same folder. On Windows a menuPath
+                    // such as Office\Tools creates both levels in one CreateDirectory call.
+                    if (menuFolderExist(LogWriter, Path.Combine(pathStartMenu, app.menuPath)) == false)
                     {
-                        createStartMenuFolder(LogWriter, pathStartMenu + "\\" + app.menuPath);
+                        createStartMenuFolder(LogWriter, Path.Combine(pathStartMenu, app.menuPath));
                         LogWriter.LogWrite("StartMenu.    created folder '" + app.menuPath + "'");
                     }
 

@@ -201,7 +201,7 @@ public class LogonProfiler
             LogWriter.setDebug(false);
             LogWriter.LogWrite("Config file params reading...");
 
-            bool configLoaded = XMLConfigReader.ReadXmlComplete(productName, productVersion, logDirectory, logFileName, LogWriter, configDirectory, settingsFileName, exeDebugName, agentsFileName, containerFileName, ref currentCfg, ref debugEnabled);
+            bool configLoaded = XMLConfigReader.ReadXmlComplete(productName, productVersion, logDirectory, logFileName, LogWriter, configDirectory, settingsFileName, exeDebugName, agentsFileName, containerFileName, out currentCfg, out debugEnabled);
 
             if (!configLoaded)
             {
@@ -327,8 +327,8 @@ public class LogonProfiler
 	public static void createUserFILES()
     {
         string containerName = XMLConfigReader.GetContainerNameForCurrentMachine(
-            configDirectory + "\\" + agentsFileName, 
-            configDirectory + "\\" + containerFileName, 
+            Path.Combine(configDirectory, agentsFileName), 
+            Path.Combine(configDirectory, containerFileName), 
             LogWriter);
 
 		// CREATE USER MENU FILE
@@ -523,13 +523,13 @@ public class LogonProfiler
 				LogWriter.LogWrite("Start registry...");
 				if (!(configDirectory == null))
 				{
-					string registryFolder = (configDirectory + @"\Registry");
+					string registryFolder = Path.Combine(configDirectory, "Registry");
 					Stopwatch evTimer = new Stopwatch();
 					foreach (Objects.MyRegistry reg in currentCfg.registry)
 					{
 						if (reg.Enable && util.IsInGroupByGroupList(reg.group, reg.Not, currentSession.UserName))
 						{
-							System.IO.FileInfo fileInfoReg = new System.IO.FileInfo(registryFolder + @"\" + reg.File);
+							System.IO.FileInfo fileInfoReg = new System.IO.FileInfo(Path.Combine(registryFolder, reg.File));
 							evTimer.Start();
 							if (reg.Once)
 							{
@@ -1234,7 +1234,7 @@ public class LogonProfiler
 		try
 		{
 			// Read and elaborate CFG file
-			string fileName = configDirectory + "\\" + settingsFileName;
+			string fileName = Path.Combine(configDirectory, settingsFileName);
 			LogWriter.LogWrite("UserCfg - file name: " + fileName + " for Container ID: " + targetContainerId);
 			string configTxt = System.IO.File.ReadAllText(fileName);
 			XmlDocument doc = new XmlDocument();
@@ -2057,7 +2057,7 @@ public class LogonProfiler
 		{
 			// 1. Calculate target ContainerID
 			int targetContainerId = 0;
-			string agentFile = configDirectory + "\\" + agentsFileName;
+			string agentFile = Path.Combine(configDirectory, agentsFileName);
 
 			if (File.Exists(agentFile)) 
 			{
@@ -2096,7 +2096,7 @@ public class LogonProfiler
 							else if (localAgent != null && localAgent.Element("ContainerName") != null)
 							{
 								string cName = localAgent.Element("ContainerName").Value;
-								string containerFile = configDirectory + "\\" + containerFileName;
+								string containerFile = Path.Combine(configDirectory, containerFileName);
 								if (File.Exists(containerFile))
 								{
 									XElement cRoot = XDocument.Load(containerFile).Root;
@@ -2117,7 +2117,7 @@ public class LogonProfiler
 				}
 
 				// 2. Elaborate XML document
-			XDocument doc = XDocument.Load(configDirectory + "\\" + menuFileName);
+			XDocument doc = XDocument.Load(Path.Combine(configDirectory, menuFileName));
 
 				// 3. Find target container by ID in Menu
 				XElement container = doc.Root.Elements().FirstOrDefault(e => 
@@ -2363,7 +2363,7 @@ public class LogonProfiler
 
 				try
 				{
-					string sourceAgentsPath = configDirectory + @"\" + agentsFileName;
+					string sourceAgentsPath = Path.Combine(configDirectory, agentsFileName);
 					string destinationAgentsPath = userConfigDirectory + @"\useragents.xml";
 
 					if (File.Exists(sourceAgentsPath))
@@ -2435,7 +2435,7 @@ public class LogonProfiler
 
                 try
                 {
-                    string sourceContainerPath = configDirectory + @"\" + containerFileName;
+                    string sourceContainerPath = Path.Combine(configDirectory, containerFileName);
                     string destinationContainerPath = userConfigDirectory + @"\usercontainer.xml";
 
                     if (File.Exists(sourceContainerPath))
