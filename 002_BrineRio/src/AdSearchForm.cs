@@ -18,7 +18,6 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
-using garnelix;
 
 public class AdSearchForm : Form
 {

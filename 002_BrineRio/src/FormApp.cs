@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Pelbevan;
 using System.Diagnostics;
 using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices.ActiveDirectory;
@@ -653,7 +652,7 @@ public class FormApp : Form
     /// machine rather than the account's own domain. Any failure, including a malformed SID or no
     /// domain, returns the input unchanged, so the box may show a raw SID.
     /// </summary>
-    private string GetDomainAndSamNameFromSid(string sidString)
+    public string GetDomainAndSamNameFromSid(string sidString)
     {
         if (string.IsNullOrWhiteSpace(sidString)) return sidString;
 

@@ -69,6 +69,11 @@ public partial class FormConsole : Form
             ShorcutWorkingDirectory = link.WorkingDirectory;
             ShorcutArguments = link.Arguments;
 
+            appModel.Name = ShorcutName;
+            appModel.Description = ShorcutDescription;
+            appModel.CommandLine = ShorcutPath;
+            appModel.WorkingDir = ShorcutWorkingDirectory;
+            appModel.Parameters = ShorcutArguments;
             return appModel;
         }
         catch (Exception ex)

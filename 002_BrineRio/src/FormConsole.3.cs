@@ -28,7 +28,6 @@ using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices;
 using System.Collections;
 using System.ComponentModel;
-using IconExtractor;
 using Microsoft.VisualBasic.FileIO;
 using SearchOption = System.IO.SearchOption;
 

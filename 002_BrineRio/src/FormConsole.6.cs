@@ -18,8 +18,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using WindowsItemsList;
-using static Garnelix.Settings;
 
 public partial class FormConsole : Form
 {

@@ -922,13 +922,4 @@ public partial class FormConsole : System.Windows.Forms.Form
     }
     #endregion
 
-
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing && (components != null))
-        {
-            components.Dispose();
-        }
-        base.Dispose(disposing);
-    }
 }

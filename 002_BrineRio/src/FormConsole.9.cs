@@ -95,7 +95,7 @@ public partial class FormConsole : Form
         // columnEnable cell is then set to true by name, so a new rule starts enabled whatever the
         // array put there.
         int rowIndex = dataGridViewPrinters.Rows.Add(new object[]
-            { false, "\\\\computer\\shared printer name", "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "\\\\computer\\shared printer name", "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewPrinters.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -113,7 +113,7 @@ public partial class FormConsole : Form
         // A drive mapping starts on letter A with empty paths and the domain's Domain Users group,
         // then is enabled through columnEnable like the other grids.
         int rowIndex = dataGridViewMapping.Rows.Add(new object[]
-             { false, "A", "", "", "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+             { false, "A", "", "", "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewMapping.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -130,7 +130,7 @@ public partial class FormConsole : Form
         // A drive set row starts on letter A with its two boolean cells already true, plus the
         // domain's Domain Users group.
         int rowIndex = dataGridViewDrvSet.Rows.Add(new object[]
-            { false, "A", true, true, "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "A", true, true, "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewDrvSet.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -147,7 +147,7 @@ public partial class FormConsole : Form
         // The subst grid has seven columns, one fewer than mapping, so its array is shorter; the
         // order must match the grid's columns.
         int rowIndex = dataGridViewDrvSubst.Rows.Add(new object[]
-            { false, "A", "", "" , this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "A", "", "" , GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewDrvSubst.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -164,7 +164,7 @@ public partial class FormConsole : Form
         // The file-type grid takes ten values; the group cell is the eighth, again the console
         // domain plus \Domain Users.
         int rowIndex = dataGridViewFiletype.Rows.Add(new object[]
-            { false, "", "", false, "", "", "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "", "", false, "", "", "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewFiletype.Rows[rowIndex].Cells["columnEnable"].Value = true;

@@ -309,7 +309,6 @@ public partial class FormConsole : Form
        );
 
         TreeNode tn = info.Node;
-        List<MenuElement> lMenu = new List<MenuElement>();
 
 
         LogWriter.LogWrite("DeleteFolder: name: " + treeViewMenu.SelectedNode.Text + " tag: " + treeViewMenu.SelectedNode.Tag + " level: " + treeViewMenu.SelectedNode.Level);

@@ -17,10 +17,6 @@ using System.Drawing;
 using System.IO;
 using System.DirectoryServices.AccountManagement;
 using Microsoft.Win32;
-using LogSystem;
-using GpoLib;
-using VDILib;
-using IconExtractor;
 
 public partial class FormConsole : Form {
 

@@ -99,7 +99,7 @@ public static class XMLConfigReader
                 {
                     // Compares the raw element text with the resolved name, ignoring case. If
                     // several entries share the name, the first one wins.
-                    XDocument containerDoc = XDocument.Load(containerCfgPath);
+                    XDocument containerDoc = XDocument.Parse(File.ReadAllText(containerCfgPath));
                     var containerNode = containerDoc.Root?.Elements("Configuration")
                         .FirstOrDefault(x => string.Equals((string)x.Element("ConfigurationName"), containerNodeName, StringComparison.OrdinalIgnoreCase));
 
@@ -1091,8 +1091,8 @@ public static class XMLConfigReader
             LogWriter.LogWrite(string.Format("Current machine details - Host: {0}, FQDN: {1}, Detected IPs: {2}", currentHostName, currentFqdn, hostAddresses.Length));
 
             XmlDocument doc = new XmlDocument();
-            // Load parses straight from the path, whereas the config file is read as text first.
-            doc.Load(agentsXmlPath);
+            // Read as text first, like the config file: the path is a file name, not a URI.
+            doc.LoadXml(File.ReadAllText(agentsXmlPath));
 
             // The same sanitizing pass as for the config file, applied before any agent value is
             // compared.
@@ -1229,7 +1229,7 @@ public static class XMLConfigReader
                     LogWriter.LogWrite(string.Format("Searching ContainerId '{0}' in file {1}", targetId, containerXmlPath));
                     if (File.Exists(containerXmlPath))
                     {
-                        XDocument containerDoc = XDocument.Load(containerXmlPath);
+                        XDocument containerDoc = XDocument.Parse(File.ReadAllText(containerXmlPath));
                         // Takes the first Configuration whose ID equals targetId. Each
                         // ConfigurationId met before it is parsed with int.Parse on the way.
                         var configNode = containerDoc.Root?.Elements("Configuration")
@@ -1306,7 +1306,7 @@ public static class XMLConfigReader
         try
         {
             if (!File.Exists(containerXmlPath)) return false;
-            XDocument containerDoc = XDocument.Load(containerXmlPath);
+            XDocument containerDoc = XDocument.Parse(File.ReadAllText(containerXmlPath));
             // Both names are trimmed and compared ignoring case, after sanitizing the list side,
             // so " sales " matches Sales.
             return containerDoc.Root != null &&
@@ -1362,7 +1362,7 @@ public static class XMLConfigReader
         try
         {
             if (!File.Exists(containerXmlPath)) return null;
-            XDocument containerDoc = XDocument.Load(containerXmlPath);
+            XDocument containerDoc = XDocument.Parse(File.ReadAllText(containerXmlPath));
             if (containerDoc.Root == null) return null;
             foreach (XElement configNode in containerDoc.Root.Elements("Configuration"))
             {
@@ -1414,7 +1414,7 @@ public static class XMLConfigReader
             // The empty-path test comes before File.Exists, so an empty path returns null
             // directly.
             if (string.IsNullOrEmpty(containerXmlPath) || !File.Exists(containerXmlPath)) return null;
-            XDocument containerDoc = XDocument.Load(containerXmlPath);
+            XDocument containerDoc = XDocument.Parse(File.ReadAllText(containerXmlPath));
             if (containerDoc.Root == null) return null;
             foreach (XElement configNode in containerDoc.Root.Elements("Configuration"))
             {

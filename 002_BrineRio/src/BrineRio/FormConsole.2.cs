@@ -18,15 +18,12 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
-using IconExtractor;
 using Garnelix;
 using System.Xml.Linq;
 using System.Data.SqlClient;
 using System.Drawing.Drawing2D;
 using System.Data.Odbc;
 using System.DirectoryServices;
-namespace BrineRio
-{
     public partial class FormConsole : Form 
     {
         /// <summary>
@@ -842,5 +839,13 @@ namespace BrineRio
                 }
             }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
-}

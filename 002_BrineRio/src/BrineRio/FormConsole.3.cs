@@ -18,16 +18,12 @@ using System.ComponentModel;
 using Microsoft.VisualBasic.FileIO;
 using System.Drawing;
 using System.Collections;
-using IWshRuntimeLibrary;
 using Drawing = System.Drawing;
-using Icons;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Security.Cryptography;
 
 
-namespace BrineRio
-{
     public partial class FormConsole : Form
     {
 
@@ -44,7 +40,6 @@ namespace BrineRio
 	    public static Image defaultIcon=null;
 
 
-	    public static ConfigUtility config = new ConfigUtility();
         public static String productName = "";
         public static String productVersion = "";
         public static string configDir = "";
@@ -60,7 +55,7 @@ namespace BrineRio
         static string exeDebugName = "CSL";
 
 
-        static InstallationUtility util = null;
+        static Utility util = null;
 	    public static string serverIp = "";
 	    public static int serverPortInt=3003;
 
@@ -115,39 +110,39 @@ namespace BrineRio
 	    // Column kinds for the config editor grids, by column name.
 	    static Dictionary<string, ConfigText.FieldKind> ConfigColumnKinds =
 	        new Dictionary<string, ConfigText.FieldKind>(StringComparer.OrdinalIgnoreCase) {
-	            { "ColumnPrtPrinter", ConfigText.FieldKind.PrinterPath },
+	            { "ColumnPrtPrinter", ConfigText.FieldKind.UncPath },
 	            { "ColumnMapLetter", ConfigText.FieldKind.DriveLetter },
 	            { "ColumnMapPath", ConfigText.FieldKind.Path },
 	            { "ColumnDrvSetLetter", ConfigText.FieldKind.DriveLetter },
 	            { "ColumnDrvSubstLetter", ConfigText.FieldKind.DriveLetter },
 	            { "ColumnDrvSubstPath", ConfigText.FieldKind.Path },
-	            { "columnRegFile", ConfigText.FieldKind.FilePath },
-	            { "columnScriptFile", ConfigText.FieldKind.FilePath },
-	            { "columnRegFilesFilename", ConfigText.FieldKind.FilePath },
-	            { "ColumnFiletypeExtension", ConfigText.FieldKind.Identifier },
+	            { "columnRegFile", ConfigText.FieldKind.BareFileName },
+	            { "columnScriptFile", ConfigText.FieldKind.BareFileName },
+	            { "columnRegFilesFilename", ConfigText.FieldKind.BareFileName },
+	            { "ColumnFiletypeExtension", ConfigText.FieldKind.Extension },
 	            { "ColumnFiletypeApplication", ConfigText.FieldKind.CommandLine },
-	            { "ColumnFiletypeExecutable", ConfigText.FieldKind.FileOrUri },
-	            { "ColumnFiletypeCommand", ConfigText.FieldKind.ShellCommand },
-	            { "dataGridViewColDSN", ConfigText.FieldKind.DsnName },
+	            { "ColumnFiletypeExecutable", ConfigText.FieldKind.ProgIdOrExePath },
+	            { "ColumnFiletypeCommand", ConfigText.FieldKind.Parameters },
+	            { "dataGridViewColDSN", ConfigText.FieldKind.OdbcDsn },
 	            { "dataGridViewColDriver", ConfigText.FieldKind.OdbcDriver },
-	            { "dataGridViewColPiattaforma", ConfigText.FieldKind.Platform },
+	            { "dataGridViewColPiattaforma", ConfigText.FieldKind.OdbcPlatform },
 	            // dataGridViewColGroupUserODBC is a user-or-group target: it lives
 	            // in ConfigColumnKindsWarnOnly below.
-	            { "dataGridViewColCnnString", ConfigText.FieldKind.ConnectionString }
+	            { "dataGridViewColCnnString", ConfigText.FieldKind.OdbcConnectionString }
 	        };
 
 	    // Like ConfigColumnKinds, but for the user/group columns, where a
 	    // failure is only a warning.
 	    static Dictionary<string, ConfigText.FieldKind> ConfigColumnKindsWarnOnly =
 	        new Dictionary<string, ConfigText.FieldKind>(StringComparer.OrdinalIgnoreCase) {
-	            { "ColumnPrtGroup", ConfigText.FieldKind.UserGroup },
-	            { "ColumnMapGroup", ConfigText.FieldKind.UserGroup },
-	            { "ColumnDrvSetGroup", ConfigText.FieldKind.UserGroup },
-	            { "ColumnDrvSubstGroup", ConfigText.FieldKind.UserGroup },
-	            { "columnRegGroup", ConfigText.FieldKind.UserGroup },
-	            { "columnScriptGroup", ConfigText.FieldKind.UserGroup },
-	            { "ColumnFiletypeGroup", ConfigText.FieldKind.UserGroup },
-	            { "dataGridViewColGroupUserODBC", ConfigText.FieldKind.UserGroup }
+	            { "ColumnPrtGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "ColumnMapGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "ColumnDrvSetGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "ColumnDrvSubstGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "columnRegGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "columnScriptGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "ColumnFiletypeGroup", ConfigText.FieldKind.UserOrGroup },
+	            { "dataGridViewColGroupUserODBC", ConfigText.FieldKind.UserOrGroup }
 	        };
  
 	    /// <summary>
@@ -165,7 +160,7 @@ namespace BrineRio
 	    };
 
 
-        static Dictionary<String, String> nameToSidLookup = new Dictionary<String, String>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<String, String> nameToSidLookup = new Dictionary<String, String>(StringComparer.OrdinalIgnoreCase);
 
 
 
@@ -179,6 +174,47 @@ namespace BrineRio
             "ColumnPrtGroup", "ColumnMapGroup", "ColumnDrvSetGroup", "ColumnDrvSubstGroup",
             "columnRegGroup", "columnScriptGroup", "ColumnFiletypeGroup", "dataGridViewColGroupUserODBC"
         };
+
+        private string NodeMap;
+        /// <summary>
+        /// Limits the size of a fixed-length buffer or map. Any buffer sized by this constant must
+        /// be at least this large.
+        /// </summary>
+        const int MAPSIZE = 256;
+        private static string strCustomer;
+        private ContextMenuStrip docMenuFolder;
+        private ContextMenuStrip docMenuApplication;
+        List<Label> statusLabels;
+        #region "button help"
+        /// <summary>
+        /// Values must match the Win32 definitions shown in the hex comments. SendMessage passes
+        /// them as WM_SYSCOMMAND with SC_CONTEXTHELP to put the window into help mode.
+        /// </summary>
+        const int WM_SYSCOMMAND = 274; // 0x112;
+        /// <summary>
+        /// SC_CONTEXTHELP is a system command code sent in the wparam of WM_SYSCOMMAND. It is not a
+        /// separate message, so it only works together with WM_SYSCOMMAND.
+        /// </summary>
+        const int SC_CONTEXTHELP = 61824; // 0xF180;
+        #endregion "button help"
+        #region "estrai icona applicazione"
+        /// <summary>
+        /// ExactSpelling together with the explicit "W" entry point binds the Unicode export
+        /// directly. The returned icon handles are unmanaged and must be released with DestroyIcon,
+        /// or they leak for the life of the process.
+        /// </summary>
+        [DllImport("Shell32.dll", EntryPoint = "ExtractIconExW", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        private static extern int ExtractIconEx(string sFile, int iIndex, out IntPtr piLargeVersion, out IntPtr piSmallVersion, int amountIcons);
+        #endregion "estrai icona applicazione"
+        #region "button help"
+        /// <summary>
+        /// Used with WM_SYSCOMMAND and SC_CONTEXTHELP. Window messages are processed on the thread
+        /// that owns the window, so hWnd must belong to a window created on this UI thread.
+        /// </summary>
+        [DllImport("user32.dll")]
+        static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wp, IntPtr lp);
+        #endregion "button help"
+        DataGridView _grigliaSelezionata;
 
 	/// <summary>
 	/// cg sets isResizing and ch clears it; if cg is wired to an event without ch on the matching
@@ -344,4 +380,3 @@ namespace BrineRio
       return string.Compare(ax.Text, ay.Text, StringComparison.OrdinalIgnoreCase);
     }
   }
-}

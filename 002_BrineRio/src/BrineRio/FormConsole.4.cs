@@ -27,13 +27,7 @@ namespace BrineRio
         /// is cleared.
         /// </summary>
         static List<AppModel> importFolderAppList = new List<AppModel> { };
-        private string NodeMap;
 
-        /// <summary>
-        /// Limits the size of a fixed-length buffer or map. Any buffer sized by this constant must
-        /// be at least this large.
-        /// </summary>
-        const int MAPSIZE = 256;
 
         #region "costanti per i percorsi temporanei e di log di installazione e gestione"
         private static string iconDefault = "Icons\\VDI_ON_Icon32.ico";
@@ -61,10 +55,7 @@ namespace BrineRio
         public static string logFileName;
         //logwriter object
         public static LogWriter LogWriter;
-        private static string strCustomer;
         public static Whitelabel wl;
-        private ContextMenuStrip docMenuFolder;
-        private ContextMenuStrip docMenuApplication;
         private ContextMenuStrip docMenuRoot;
         /// <summary>
         /// Static and internal, so every form in the assembly sees the same configuration. Changing
@@ -109,7 +100,6 @@ namespace BrineRio
         /// </summary>
         internal static IEnumerable[] listSYNCFileCFG;
         internal static IEnumerable[] listSYNCDirs;
-        List<Label> statusLabels = new List<Label>();
         #endregion "conf_sync"
 
 
@@ -122,18 +112,6 @@ namespace BrineRio
         public static IEnumerable[] listSYNCDirsOnSPLASH;
         #endregion "splash sync"
 
-        #region "button help"
-        /// <summary>
-        /// Values must match the Win32 definitions shown in the hex comments. SendMessage passes
-        /// them as WM_SYSCOMMAND with SC_CONTEXTHELP to put the window into help mode.
-        /// </summary>
-        const int WM_SYSCOMMAND = 274; // 0x112;
-        /// <summary>
-        /// SC_CONTEXTHELP is a system command code sent in the wparam of WM_SYSCOMMAND. It is not a
-        /// separate message, so it only works together with WM_SYSCOMMAND.
-        /// </summary>
-        const int SC_CONTEXTHELP = 61824; // 0xF180;
-        #endregion "button help"
 
 
         #region "sidLookup"
@@ -158,27 +136,9 @@ namespace BrineRio
         #endregion "interop"
 
 
-        #region "estrai icona applicazione"
-        /// <summary>
-        /// ExactSpelling together with the explicit "W" entry point binds the Unicode export
-        /// directly. The returned icon handles are unmanaged and must be released with DestroyIcon,
-        /// or they leak for the life of the process.
-        /// </summary>
-        [DllImport("Shell32.dll", EntryPoint = "ExtractIconExW", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
-        private static extern int ExtractIconEx(string sFile, int iIndex, out IntPtr piLargeVersion, out IntPtr piSmallVersion, int amountIcons);
-        #endregion "estrai icona applicazione"
-
-        #region "button help"
-        /// <summary>
-        /// Used with WM_SYSCOMMAND and SC_CONTEXTHELP. Window messages are processed on the thread
-        /// that owns the window, so hWnd must belong to a window created on this UI thread.
-        /// </summary>
-        [DllImport("user32.dll")]
-        static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wp, IntPtr lp);
-        #endregion "button help"
 
 
-        DataGridView _grigliaSelezionata;
+
         public Label labelStatus;
         private DataGridViewTextBoxColumn ColumnODBCSettings;
         private DataGridViewTextBoxColumn ColumnODBCConnectionPreview;

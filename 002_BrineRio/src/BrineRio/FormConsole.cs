@@ -20,14 +20,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using BrineRio.Manager.Forms;
-using BrineRio.Manager.Functions.UIHelper;
-using BrineRio.Manager.Functions.Vista.VDIHelper;
-using static BrineRio.Manager.Forms.FormConsole;
 
 
-namespace BrineRio
-{
     public partial class FormConsole : Form
     {
         bool firtLogonDetection = true;
@@ -138,10 +132,10 @@ namespace BrineRio
 
         bool allCheckedState = false;
 
-        Form formDecodificatoreTemporaneo = null;
+        FormApp formDecodificatoreTemporaneo = null;
         TextBox txtEditFlottante = null;
 
-        rigaConfig itemInModifica = null;
+        ListViewItem itemInModifica = null;
 
         /// <summary>
         /// DateTime.MinValue comes before any real timestamp, so it serves as "no lock time
@@ -166,7 +160,7 @@ namespace BrineRio
 
         string lockFailureMessage_ = "";
 
-        private bool startupAlreadyDecided_ = false;
+        private volatile bool startupAlreadyDecided_ = false;
 
         /// <summary>
         /// Case-insensitive like sidLookup, so lookups by SID ignore letter case.
@@ -202,10 +196,10 @@ namespace BrineRio
             LogWriter = new LogWriter("", logDirectory, logFileName, exeDebugName);
             LogWriter.setDebug(false);
 
-            // On success, currentCfg and debugEnabled are filled through ref; a false return
+            // On success, currentCfg and debugEnabled are filled through out; a false return
             // selects the failure branch below.
             if (!XMLConfigReader.ReadXmlComplete(productName, productVersion, logDirectory, logFileName, LogWriter, configDir,
-                settingsFileName, exeDebugName, agentsFileName, containerFileName, ref currentCfg, ref debugEnabled))
+                settingsFileName, exeDebugName, agentsFileName, containerFileName, out currentCfg, out debugEnabled))
             {
                 // This branch logs a warning, then disposes and closes the form; the whole else
                 // branch is skipped.
@@ -613,4 +607,3 @@ namespace BrineRio
             }
         }
     }
-}

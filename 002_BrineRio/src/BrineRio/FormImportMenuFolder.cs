@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace BrineRio
-{
     /// <summary>
     /// Lets the user pick apps from a grid bound to the list given to the constructor; the checked
     /// apps come back through ReturnName, with DialogResult set to OK.
@@ -52,7 +50,7 @@ namespace BrineRio
             InitializeComponent();
 
             ProfilerServices.setProgramIcon(LogWriter, wl);
-            ProfilerServices.setConsoleAllImages(wl, LogWriter, this);
+            ProfilerServices.setConsoleAllImages(wl, LogWriter, this, null);
             
             ThemeModeWinForms.LoadThemeToWinForm(LogWriter, configTheme, null, this); ;
         }
@@ -69,7 +67,7 @@ namespace BrineRio
             InitializeComponent();
 
             ProfilerServices.setProgramIcon(LogWriter, wl);
-            ProfilerServices.setConsoleAllImages(wl, LogWriter, this);
+            ProfilerServices.setConsoleAllImages(wl, LogWriter, this, null);
 
             ThemeModeWinForms.LoadThemeToWinForm(LogWriter, configTheme, null, this); ;
 
@@ -398,4 +396,3 @@ namespace BrineRio
 
         }
     }
-}

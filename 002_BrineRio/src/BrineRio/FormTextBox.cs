@@ -11,8 +11,6 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-namespace BrineRio
-{
     public partial class FormTextBox : Form
     {
         private Button buttonOk;
@@ -27,12 +25,12 @@ namespace BrineRio
         /// Static fields are shared by every instance, and each constructor overwrites them, so all
         /// open dialogs use the logger and program name passed to the most recent one.
         /// </summary>
-        public static BrineRio.LogWriter LogWriter = new BrineRio.LogWriter();
+        public static LogWriter LogWriter = new LogWriter();
         private static string productName = "";
 
 
 
-        public FormTextBox(BrineRio.LogWriter _LogWriter, BrineRio.Whitelabel wl, string configTheme)
+        public FormTextBox(LogWriter _LogWriter, Whitelabel wl, string configTheme)
         {
 
             productName = wl.GetProgramName;
@@ -52,7 +50,7 @@ namespace BrineRio
         }
 
         // -------------------------------------------- NEW MODEL DIALOG--
-        public FormTextBox(string currentText, string title, BrineRio.LogWriter _LogWriter, Whitelabel wl, string configTheme)
+        public FormTextBox(string currentText, string title, LogWriter _LogWriter, Whitelabel wl, string configTheme)
         {
 
             productName = wl.GetProgramName;
@@ -258,4 +256,3 @@ namespace BrineRio
 
         #endregion
     }
-}

@@ -5,8 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-namespace BrineRio
-{
     /// <summary>
     /// Displays a dialog to select an icon.
     /// </summary>
@@ -98,4 +96,3 @@ namespace BrineRio
             public static extern bool SHPickIconDialog(IntPtr hWnd, StringBuilder pszFilename, int cchFilenameMax, out int pnIconIndex);
         }
     }
-}

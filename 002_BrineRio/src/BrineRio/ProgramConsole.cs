@@ -17,7 +17,9 @@ namespace BrineRio
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new FormConsole());
+            FormConsole console = new FormConsole();
+            // When the configuration cannot be read the constructor closes the form itself.
+            if (!console.IsDisposed) Application.Run(console);
         }
     }
 }

@@ -24,8 +24,6 @@ using System.Text.RegularExpressions;
 
 #region NAMESPACE ConfigurationTool
 
-namespace ConfigurationTool
-{
     public partial class FormConsole : Form
     {
         /// <summary>
@@ -882,6 +880,5 @@ namespace ConfigurationTool
             }
         }
     }
-}
 
 #endregion

@@ -16,8 +16,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace VDIProfilerAgent
-{
     public partial class FormConsole
     {
         /// <summary>
@@ -1007,4 +1005,3 @@ namespace VDIProfilerAgent
         }
 
     }
-}

@@ -12,7 +12,6 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using IconExtractorSpace;
 using System.IO;
 using System.Diagnostics;
 using Microsoft.Win32;
@@ -23,97 +22,12 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Security.Principal;
+using GARNELIX.TcpSyncFile;
 
 
 
-namespace appFormConsole
-{
     public partial class FormConsole : Form
     {
-        private bool firtLogonDetection;
-        private bool runForAdministrators;
-        private System.Text.StringBuilder NewNodeMap;
-        private string configPathDirectory;
-        /// <summary>
-        /// getADentries appends to this list without clearing it and returns this same instance, in
-        /// both the success path and the failure path.
-        /// </summary>
-        private ArrayList adArrayList;
-        private ArrayList comboboxUserGroup;
-        private int PrtTotalCheckBoxes;
-        private int ODBCTotalCheckBoxes;
-        private int MapTotalCheckBoxes;
-        private int DrvSetTotalCheckBoxes;
-        private int DrvSubstTotalCheckBoxes;
-        private int RegTotalCheckBoxes;
-        private int ScriptTotalCheckBoxes;
-        private int PrtTotalCheckedCheckBoxes;
-        private int ODBCTotalCheckedCheckBoxes;
-        private int MapTotalCheckedCheckBoxes;
-        private int DrvSetTotalCheckedCheckBoxes;
-        private int DrvSubstTotalCheckedCheckBoxes;
-        private int RegTotalCheckedCheckBoxes;
-        private int ScriptTotalCheckedCheckBoxes;
-        private int FiletypeTotalCheckBoxes;
-        private int FiletypeTotalCheckedCheckBoxes;
-        private int DefBrowserTotalCheckBoxes;
-        private int DefBrowserTotalCheckedCheckBoxes;
-        private CheckBox PrtHeaderCheckBox;
-        private CheckBox ODBCHeaderCheckBox;
-        private CheckBox MapHeaderCheckBox;
-        private CheckBox DrvSetHeaderCheckBox;
-        private CheckBox DrvSubstHeaderCheckBox;
-        private CheckBox RegHeaderCheckBox;
-        private CheckBox ScriptHeaderCheckBox;
-        private CheckBox FiletypeHeaderCheckBox;
-        private CheckBox DefBrowserHeaderCheckBox;
-        private bool PrtIsHeaderCheckBoxClicked;
-        private bool ODBCIsHeaderCheckBoxClicked;
-        private bool MapIsHeaderCheckBoxClicked;
-        private bool DrvSetIsHeaderCheckBoxClicked;
-        private bool DrvSubstIsHeaderCheckBoxClicked;
-        private bool RegIsHeaderCheckBoxClicked;
-        private bool ScriptIsHeaderCheckBoxClicked;
-        private bool FiletypeIsHeaderCheckBoxClicked;
-        private bool DefBrowserIsHeaderCheckBoxClicked;
-        private int _currentTargetIdOfCurrentAgent;
-        private bool isResizing;
-        private Dictionary<string, string> sidLookup;
-        public bool ISCONTAINER;
-        private bool findLogHistory;
-        private bool findPrintDelay;
-        private object vecchioIdValido;
-        private int rowIndexFromMouseDown;
-        private int _previewDropRowIndex;
-        private Button btnSwitch;
-        private ListView lv;
-        private TreeView targetTV;
-        private bool isPopulating;
-        private bool allCheckedState;
-        private FormApp formDecodificatoreTemporaneo;
-        private TextBox txtEditFlottante;
-        private ListViewItem itemInModifica;
-        /// <summary>
-        /// unlockFileAndServer treats DateTime.MinValue here as "the lock was never acquired". In
-        /// that case it returns early and leaves the lock file untouched.
-        /// </summary>
-        private DateTime lockTakenUtc_;
-        private string lockOwnerAddress_;
-        private System.Windows.Forms.Timer lockTimer_;
-        /// <summary>
-        /// Set from the result of RenewSync or WaitForSync in lockFileAndServer.
-        /// unlockFileAndServer clears it before it releases the marker.
-        /// </summary>
-        private bool syncMarkerHeld_;
-        /// <summary>
-        /// A new owner token from SyncMarker.NewOwner is stored here before each attempt to take or
-        /// renew the sync marker.
-        /// </summary>
-        private string syncMarkerOwner_;
-        private bool syncMarkerRenewedOk_;
-        private string lockFailureMessage_;
-        private volatile bool startupAlreadyDecided_;
-        private readonly Dictionary<string, string> nomiPerSid_;
         private System.ComponentModel.IContainer components;
 
         /// <summary>
@@ -476,8 +390,8 @@ namespace appFormConsole
                 // A non-null cleanReason means the sanitizer changed the text. Only the returned
                 // value changes here; the grid cell keeps what was typed.
                 returnValue = IsMultilineConfigColumn(c.OwningColumn)
-                    ? ConfigText.SanitizeMultiline(returnValue, ref cleanReason)
-                    : ConfigText.Sanitize(returnValue, ref cleanReason);
+                    ? ConfigText.SanitizeMultiline(returnValue, out cleanReason)
+                    : ConfigText.Sanitize(returnValue, out cleanReason);
                 if (cleanReason != null)
                 {
                     LogWriter.LogWrite(LogType.Warning, string.Format(
@@ -600,8 +514,8 @@ namespace appFormConsole
                             // Sanitize the stored value before it is validated.
                             string cleanReason = null;
                             string clean = IsMultilineConfigColumn(cell.OwningColumn)
-                                ? ConfigText.SanitizeMultiline(value, ref cleanReason)
-                                : ConfigText.Sanitize(value, ref cleanReason);
+                                ? ConfigText.SanitizeMultiline(value, out cleanReason)
+                                : ConfigText.Sanitize(value, out cleanReason);
                             if (cleanReason != null)
                             {
                                 // The sanitized text is written back into the grid so that the
@@ -721,13 +635,13 @@ namespace appFormConsole
                 if (node.Parent == null || appModel == null || !appModel.isApp) continue;
 
                 string itemLabel = string.IsNullOrEmpty(appModel.Name) ? "(unnamed)" : appModel.Name;
-                AddMenuProblem(problems, itemLabel, "name", appModel.Name, ConfigText.FieldKind.DisplayName, true);
-                AddMenuProblem(problems, itemLabel, "command line", appModel.CommandLine, ConfigText.FieldKind.Command, true);
+                AddMenuProblem(problems, itemLabel, "name", appModel.Name, ConfigText.FieldKind.MenuItemName, true);
+                AddMenuProblem(problems, itemLabel, "command line", appModel.CommandLine, ConfigText.FieldKind.CommandLine, true);
                 AddMenuProblem(problems, itemLabel, "working folder", appModel.WorkingDir, ConfigText.FieldKind.Path, true);
-                AddMenuProblem(problems, itemLabel, "parameters", appModel.Parameters, ConfigText.FieldKind.ExtraArgs, true);
-                AddMenuProblem(problems, itemLabel, "description", appModel.Description, ConfigText.FieldKind.SingleLineText, true);
+                AddMenuProblem(problems, itemLabel, "parameters", appModel.Parameters, ConfigText.FieldKind.Parameters, true);
+                AddMenuProblem(problems, itemLabel, "description", appModel.Description, ConfigText.FieldKind.FreeText, true);
                 // An invalid user/group value only gives a warning and never blocks the save.
-                AddMenuProblem(problems, itemLabel, "user/group", appModel.Permission, ConfigText.FieldKind.Permission, false);
+                AddMenuProblem(problems, itemLabel, "user/group", appModel.Permission, ConfigText.FieldKind.UserOrGroup, false);
 
                 if (!string.IsNullOrWhiteSpace(appModel.menuPath))
                 {
@@ -736,7 +650,7 @@ namespace appFormConsole
                     foreach (string segment in segments)
                     {
                         if (segment.Length == 0) continue;
-                        AddMenuProblem(problems, itemLabel, "menu folder", segment, ConfigText.FieldKind.DisplayName, true);
+                        AddMenuProblem(problems, itemLabel, "menu folder", segment, ConfigText.FieldKind.MenuItemName, true);
                     }
                 }
             }
@@ -1149,4 +1063,3 @@ namespace appFormConsole
             catch (Exception) { return false; }
         }
     }
-}

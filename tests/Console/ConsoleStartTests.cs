@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using Xunit;
+
+// The pieces the console's start and its joined FormConsole rest on. The form is built from its
+// Designer part alone (InitializeComponent), never through the constructor, so no test reaches
+// the licence check or the lock and sync steps.
+public class ConsoleStartTests
+{
+    const BindingFlags Member = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    // A FormConsole with every Designer control created, as the constructor has it right after
+    // InitializeComponent, and the SID lookup the constructor's field initialiser makes.
+    static FormConsole ConsoleWithControls()
+    {
+        FormConsole form = (FormConsole)FormatterServices.GetUninitializedObject(typeof(FormConsole));
+        typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(form, null);
+        typeof(FormConsole).GetMethod("InitializeComponent", Member).Invoke(form, null);
+        typeof(FormConsole).GetField("sidLookup", Member).SetValue(form, new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase));
+        return form;
+    }
+
+    static object Call(FormConsole form, string method, params object[] args)
+    {
+        return typeof(FormConsole).GetMethod(method, Member).Invoke(form, args);
+    }
+
+    static T Field<T>(FormConsole form, string name)
+    {
+        return (T)typeof(FormConsole).GetField(name, Member).GetValue(form);
+    }
+
+    [Fact]
+    public void TargetContainerId_GivesTheContainerOfThisMachineAndDefaultOtherwise()
+    {
+        string container = "<root><Configuration><ConfigurationId>7</ConfigurationId><ConfigurationName>Sales</ConfigurationName></Configuration></root>";
+        Func<string, int> resolve = agentName =>
+        {
+            string root = TestFolders.New();
+            string configDir = Path.Combine(root, "Config");
+            Directory.CreateDirectory(configDir);
+            // Written the way the readers build the paths: configDir + "\" + file name.
+            File.WriteAllText(configDir + "\\agents.cfg",
+                "<root><Agent><AgentName>a</AgentName><AgentFqdn>" + agentName + "</AgentFqdn><ContainerId>7</ContainerId></Agent></root>");
+            File.WriteAllText(configDir + "\\container.cfg", container);
+            // The writer puts its file beside the folder it is given, so it gets one inside root.
+            LogWriter log = new LogWriter("", Path.Combine(root, "Logs"), "test.log", "TST");
+            return TargetContainerId.GetTargetContainerId(configDir, "agents.cfg", "container.cfg", "P", "1", log);
+        };
+
+        Assert.Equal(7, resolve(Dns.GetHostName()));
+        Assert.Equal(0, resolve("no-such-host-" + Guid.NewGuid().ToString("N")));
+    }
+
+    [Fact]
+    public void MenuNodeAdd_TagsTheNodeItCreates()
+    {
+        TreeView tree = new TreeView();
+        AppModel app = new AppModel("Office");
+        TreeNode node = tree.Nodes.Add("Word", "Word", app, 3, 4);
+
+        Assert.Same(node, tree.Nodes["Word"]);
+        Assert.Same(app, node.Tag);
+        Assert.Equal(3, node.ImageIndex);
+        Assert.Equal(4, node.SelectedImageIndex);
+    }
+
+    [Fact]
+    public void RegistryDefaults_SavedFlagsWinAndMissingOnesTakeTheCatalogueDefault()
+    {
+        FormConsole form = ConsoleWithControls();
+        RegistryTweak onByDefault = null, offByDefault = null;
+        foreach (RegistryTweak t in RegistryTweakCatalog.All)
+        {
+            if (t.DefaultEnabled && onByDefault == null) onByDefault = t;
+            if (!t.DefaultEnabled && offByDefault == null) offByDefault = t;
+        }
+
+        Dictionary<string, bool> saved = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase) {
+            { onByDefault.Id, false }, { "not-in-catalogue", true }
+        };
+        Call(form, "PopulateRegistryDefaultsGrid", saved);
+
+        DataGridView grid = Field<DataGridView>(form, "dataGridViewRegDefaults");
+        Assert.Equal(RegistryTweakCatalog.All.Count, grid.Rows.Count);
+        Dictionary<string, bool> shown = new Dictionary<string, bool>();
+        foreach (DataGridViewRow row in grid.Rows)
+            shown[(string)row.Tag] = (bool)Call(form, "IsRegDefaultRowEnabled", row);
+        Assert.False(shown[onByDefault.Id]);
+        Assert.False(shown[offByDefault.Id]);
+        Assert.Equal(RegistryTweakCatalog.DefaultEnabledIds().Count - 1, CountTrue(shown));
+
+        // No settings node for the configuration: the catalogue defaults.
+        Call(form, "PopulateRegistryDefaultsGrid", new object[] { null });
+        foreach (DataGridViewRow row in grid.Rows)
+            Assert.Equal(RegistryTweakCatalog.ById((string)row.Tag).DefaultEnabled, (bool)Call(form, "IsRegDefaultRowEnabled", row));
+
+        // An empty cell is not enabled.
+        grid.Rows[0].Cells["columnRegDefEnabled"].Value = null;
+        Assert.False((bool)Call(form, "IsRegDefaultRowEnabled", grid.Rows[0]));
+    }
+
+    [Fact]
+    public void GruppoScelto_ReturnsThePickedSidAndLetsTheGridShowItsName()
+    {
+        FormConsole form = ConsoleWithControls();
+        AdSearchForm picker = (AdSearchForm)FormatterServices.GetUninitializedObject(typeof(AdSearchForm));
+        picker.ReturnName = "S-1-5-21-1-2-3-1001";
+        picker.ReturnDisplayName = "Sales";
+
+        Assert.Equal("S-1-5-21-1-2-3-1001", Call(form, "GruppoScelto", picker));
+        Assert.Equal("Sales", Field<Dictionary<string, string>>(form, "sidLookup")["S-1-5-21-1-2-3-1001"]);
+
+        picker.ReturnName = null;
+        Assert.Null(Call(form, "GruppoScelto", picker));
+    }
+
+    static int CountTrue(Dictionary<string, bool> values)
+    {
+        int n = 0;
+        foreach (bool v in values.Values) if (v) n++;
+        return n;
+    }
+}
