@@ -28,7 +28,6 @@ using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices;
 using System.Collections;
 using System.ComponentModel;
-using Microsoft.VisualBasic.FileIO;
 using SearchOption = System.IO.SearchOption;
 
 public partial class FormConsole : Form {

@@ -15,7 +15,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Resources;
 using System.ComponentModel;  
-using Microsoft.VisualBasic.FileIO;
 using System.Drawing;
 using System.Collections;
 using Drawing = System.Drawing;

@@ -8,7 +8,6 @@
  * exist only after InitializeComponent, and header checkboxes must be created before their events
  * are hooked.
  */
-using Microsoft.VisualBasic;
 using Microsoft.Win32;
 using System;
 using System.Collections;
