@@ -69,6 +69,11 @@ public partial class FormConsole : Form
             ShorcutWorkingDirectory = link.WorkingDirectory;
             ShorcutArguments = link.Arguments;
 
+            appModel.Name = ShorcutName;
+            appModel.Description = ShorcutDescription;
+            appModel.CommandLine = ShorcutPath;
+            appModel.WorkingDir = ShorcutWorkingDirectory;
+            appModel.Parameters = ShorcutArguments;
             return appModel;
         }
         catch (Exception ex)
@@ -881,7 +886,7 @@ public partial class FormConsole : Form
 
                             if (referenceCount <= 1) // file non utilizzato o esiste solo 1 riferimento con quel nome script
                             {
-                                FileInfo fI = new FileInfo(System.IO.Path.Combine(configDir + "\\Script\\", fileNameToDelete));
+                                FileInfo fI = new FileInfo(System.IO.Path.Combine(configDir, "Script", fileNameToDelete));
                                 if (fI.Exists)
                                 {
                                     LogWriter.LogWrite("ScriptDelete: PHYSICAL FILE SCHEDULED FOR DELETION because it is not used by other configurations: " + fI.Name);
@@ -965,7 +970,7 @@ public partial class FormConsole : Form
 
                             if (referenceCount <= 1) // file non utilizzato o esiste solo 1 riferimento con quel nome
                             {
-                                FileInfo fI = new FileInfo(System.IO.Path.Combine(configDir + "\\Registry\\", fileNameToDelete));
+                                FileInfo fI = new FileInfo(System.IO.Path.Combine(configDir, "Registry", fileNameToDelete));
                                 if (fI.Exists)
                                 {
                                     LogWriter.LogWrite("RegistryDelete: PHYSICAL FILE SCHEDULED FOR DELETION because it is not used by other configurations: " + fI.Name);

@@ -28,8 +28,6 @@ using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices;
 using System.Collections;
 using System.ComponentModel;
-using IconExtractor;
-using Microsoft.VisualBasic.FileIO;
 using SearchOption = System.IO.SearchOption;
 
 public partial class FormConsole : Form {
@@ -244,7 +242,7 @@ public partial class FormConsole : Form {
                             // 2. FTO (File Under Use) Prevention: schedule the physical file for deletion ONLY if no other config is using it
                             if (referenceCount <= 1) {
                                 // The file is looked up in the Files folder under configDir.
-                                FileInfo file = new FileInfo(Path.Combine(configDir + "\\Files\\", fileName));
+                                FileInfo file = new FileInfo(Path.Combine(configDir, "Files", fileName));
                                 if (file.Exists) {
                                     // In this branch the file is only logged. The grid row removal
                                     // is the only change this method makes for it.
@@ -391,12 +389,12 @@ public partial class FormConsole : Form {
                 try {
                     // The server address file is read from configDir and trimmed. It must be read
                     // before the sync, which connects to it.
-                    string serverFileFullPath = configDir + "\\" + serverFileName;
+                    string serverFileFullPath = Path.Combine(configDir, serverFileName);
                     // serverIp is shared with startloopSend and the lock step below, so it has to
                     // be set before either runs.
                     serverIp = File.ReadAllText(serverFileFullPath).Trim();
 
-                    string portFileFullPath = configDir + "\\" + portFileName;
+                    string portFileFullPath = Path.Combine(configDir, portFileName);
                     // Int32.Parse accepts surrounding whitespace but throws on any other
                     // non-numeric content or a missing file. Either way the catch below closes the
                     // console.
@@ -520,7 +518,7 @@ public partial class FormConsole : Form {
     private void checkConsoleIsAlreadyOpened(string machineMyIp) {
         try {
             // The lock file lives directly in configDir.
-            string lockFileFullPath = configDir + "\\" + lockFileName;
+            string lockFileFullPath = Path.Combine(configDir, lockFileName);
             if (System.IO.File.Exists(lockFileFullPath)) {
 
                 // The lock text is parsed into a holder, which answers the free, owner and expiry
@@ -594,7 +592,7 @@ public partial class FormConsole : Form {
     /// the remaining folders from being created.
     /// </summary>
     private void checkConfigVars() {
-        string scriptDirFullPath = configDir + "\\Script";
+        string scriptDirFullPath = Path.Combine(configDir, "Script");
         // Existence is checked again after creating, so a creation that did not take effect shows
         // the permission message.
         bool isDir = System.IO.Directory.Exists(scriptDirFullPath);
@@ -605,7 +603,7 @@ public partial class FormConsole : Form {
         if (!isDir) {
             MessageBox.Show("Check config permission to create 'Script' directory.");
         } else {
-            string registryDirFullPath = configDir + "\\Registry";
+            string registryDirFullPath = Path.Combine(configDir, "Registry");
             isDir = System.IO.Directory.Exists(registryDirFullPath);
             if (!isDir) {
                 System.IO.Directory.CreateDirectory(registryDirFullPath);
@@ -614,7 +612,7 @@ public partial class FormConsole : Form {
             if (!isDir) {
                 MessageBox.Show("Check config permission to create 'Registry' directory.");
             } else {
-                string iconsDirFullPath = configDir + "\\Icons";
+                string iconsDirFullPath = Path.Combine(configDir, "Icons");
                 isDir = System.IO.Directory.Exists(iconsDirFullPath);
                 if (!isDir) {
                     System.IO.Directory.CreateDirectory(iconsDirFullPath);

@@ -504,7 +504,7 @@ public partial class FormConsole : Form
         {
             // The licence file is always configDir followed by "\license.lic", the same path used
             // for the due-date reads below.
-            dtFirstActivation = LicenseHelper.readCustomerNameLicense(configDir + "\\license.lic");
+            dtFirstActivation = LicenseHelper.readCustomerNameLicense(Path.Combine(configDir, "license.lic"));
             if (dtFirstActivation != null) { LogWriter.LogWrite("Licensed to " + dtFirstActivation); }
             else
             {
@@ -519,11 +519,11 @@ public partial class FormConsole : Form
         }
         // Verifico data scadenza 
 
-        if (DateTime.Now <= LicenseHelper.readDueDateLicense(configDir + "\\license.lic"))
+        if (DateTime.Now <= LicenseHelper.readDueDateLicense(Path.Combine(configDir, "license.lic")))
         {
             // The due date is read from the file again here, only to format it for the label shown
             // while the licence is still valid.
-            labelDueDate.Text = "License expiration: " + LicenseHelper.readDueDateLicense(configDir + "\\license.lic").ToString("dd MMMM yyyy");
+            labelDueDate.Text = "License expiration: " + LicenseHelper.readDueDateLicense(Path.Combine(configDir, "license.lic")).ToString("dd MMMM yyyy");
         }
         else ProfilerServices.Exit("License expired, you can not make changes. Renewing the license", LogWriter, this);
 
@@ -626,7 +626,7 @@ public partial class FormConsole : Form
 
                 // OpenConfigurations may create or rewrite this file while it reads it. See that
                 // method.
-                string filePathConfigurations = configDir + "\\" + containerFileName;
+                string filePathConfigurations = Path.Combine(configDir, containerFileName);
                 OpenConfigurations(filePathConfigurations, out DataTable dtContainers);
 
                 // Inject Default if file is missing/new

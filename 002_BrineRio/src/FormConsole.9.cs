@@ -95,7 +95,7 @@ public partial class FormConsole : Form
         // columnEnable cell is then set to true by name, so a new rule starts enabled whatever the
         // array put there.
         int rowIndex = dataGridViewPrinters.Rows.Add(new object[]
-            { false, "\\\\computer\\shared printer name", "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "\\\\computer\\shared printer name", "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewPrinters.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -113,7 +113,7 @@ public partial class FormConsole : Form
         // A drive mapping starts on letter A with empty paths and the domain's Domain Users group,
         // then is enabled through columnEnable like the other grids.
         int rowIndex = dataGridViewMapping.Rows.Add(new object[]
-             { false, "A", "", "", "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+             { false, "A", "", "", "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewMapping.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -130,7 +130,7 @@ public partial class FormConsole : Form
         // A drive set row starts on letter A with its two boolean cells already true, plus the
         // domain's Domain Users group.
         int rowIndex = dataGridViewDrvSet.Rows.Add(new object[]
-            { false, "A", true, true, "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "A", true, true, "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewDrvSet.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -147,7 +147,7 @@ public partial class FormConsole : Form
         // The subst grid has seven columns, one fewer than mapping, so its array is shorter; the
         // order must match the grid's columns.
         int rowIndex = dataGridViewDrvSubst.Rows.Add(new object[]
-            { false, "A", "", "" , this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "A", "", "" , GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewDrvSubst.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -164,7 +164,7 @@ public partial class FormConsole : Form
         // The file-type grid takes ten values; the group cell is the eighth, again the console
         // domain plus \Domain Users.
         int rowIndex = dataGridViewFiletype.Rows.Add(new object[]
-            { false, "", "", false, "", "", "", this.GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
+            { false, "", "", false, "", "", "", GetCurrentDomainCONSOLE() + "\\Domain Users", false, false });
 
         // Forza la cella della checkbox a 'true' (selezionata) per i nuovi inserimenti
         dataGridViewFiletype.Rows[rowIndex].Cells["columnEnable"].Value = true;
@@ -674,7 +674,7 @@ public partial class FormConsole : Form
         lockFailureMessage_ = "";
         lockOwnerAddress_ = machineMyIp;
 
-        string lockPath = configDir + @"\" + lockFileName;
+        string lockPath = Path.Combine(configDir, lockFileName);
         // The time is taken before writing, and on success it becomes the start of the 15-minute
         // life the timer measures.
         DateTime quandoPreno = DateTime.UtcNow;
@@ -754,7 +754,7 @@ public partial class FormConsole : Form
         {
             // A missing file is read as empty text, and a read failure yields a new default
             // Holder, so callers always get a value to test.
-            string lockPath = configDir + @"\" + lockFileName;
+            string lockPath = Path.Combine(configDir, lockFileName);
             return SyncLock.Read(File.Exists(lockPath) ? File.ReadAllText(lockPath) : "");
         }
         catch (Exception ex)
@@ -799,7 +799,7 @@ public partial class FormConsole : Form
     {
         if (!syncMarkerHeld_) return;
 
-        string path = configDir + @"\" + syncFileName;
+        string path = Path.Combine(configDir, syncFileName);
         SyncMarker.Holder attuale = GARNELIX.TcpSyncFile.WaitFile.ReadSync(path);
 
         // If another owner now holds the marker, this console stops renewing and closes.
@@ -919,7 +919,7 @@ public partial class FormConsole : Form
         DateTime quando = DateTime.UtcNow;
         try
         {
-            File.WriteAllText(configDir + @"\" + lockFileName, SyncLock.Compose(lockOwnerAddress_, quando));
+            File.WriteAllText(Path.Combine(configDir, lockFileName), SyncLock.Compose(lockOwnerAddress_, quando));
         }
         catch (Exception ex)
         {

@@ -65,7 +65,7 @@ public class LicenceDialogSYSTEM : Form
     /// </summary>
     private string licenseFilePath
     {
-        get { return configDir + "\\license.lic"; }
+        get { return Path.Combine(configDir, "license.lic"); }
     }
 
     /// <summary>
@@ -145,7 +145,7 @@ public class LicenceDialogSYSTEM : Form
     {
         try
         {
-            string path = configDir + @"\" + fileName;
+            string path = Path.Combine(configDir, fileName);
             if (File.Exists(path))
             {
                 return File.ReadAllText(path).Trim();

@@ -179,9 +179,9 @@ public class ProfilerServices
         {
             if (server)
             {
-                if (System.IO.File.Exists(configDir + @"\" + clientByServerFileName))
+                if (System.IO.File.Exists(Path.Combine(configDir, clientByServerFileName)))
                 {
-                    String clientByServerValue = System.IO.File.ReadAllText(configDir + @"\" + clientByServerFileName);
+                    String clientByServerValue = System.IO.File.ReadAllText(Path.Combine(configDir, clientByServerFileName));
                     if (clientByServerValue.Trim() == "CLIENT")
                     {
                         clientByServer = false;                        //this is not a server-client
@@ -241,9 +241,9 @@ public class ProfilerServices
         portValue = 3003;
         try
         {
-            if (System.IO.File.Exists(configDir + @"\" + serverFileName))
+            if (System.IO.File.Exists(Path.Combine(configDir, serverFileName)))
             {
-                serverIpValue = System.IO.File.ReadAllText(configDir + @"\" + serverFileName);
+                serverIpValue = System.IO.File.ReadAllText(Path.Combine(configDir, serverFileName));
                 string ipV4 = TCPSync.GetLocalIPAddress();
                 IPAddress thisAddress = IPAddress.Parse(ipV4);
                 if (serverIpValue.Trim() == "")
@@ -282,9 +282,9 @@ public class ProfilerServices
         // being read, and the reverse.
         try
         {
-            if (System.IO.File.Exists(configDir + @"\" + portFileName))
+            if (System.IO.File.Exists(Path.Combine(configDir, portFileName)))
             {
-                String portValueStr = System.IO.File.ReadAllText(configDir + @"\" + portFileName);
+                String portValueStr = System.IO.File.ReadAllText(Path.Combine(configDir, portFileName));
                 if (portValueStr.Trim() == "")
                 {
                     LogWriterSERVICE.LogWrite(LogType.Error, "Not found server port value");

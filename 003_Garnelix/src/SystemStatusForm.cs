@@ -161,8 +161,8 @@ public class SystemStatusForm : System.Windows.Forms.Form
         //mostra il numero di versione corrente nella label 'labelVersion'
         MostraVersione();
         //get values from file
-        string serverFile = configDir + @"\" + serverFileName;
-        string portFile = configDir + @"\" + portFileName;
+        string serverFile = Path.Combine(configDir, serverFileName);
+        string portFile = Path.Combine(configDir, portFileName);
         string installDirFile = configDir + @"\profiler.path";
         string serverValue = "";
         string serverPortValue = "";

@@ -306,7 +306,7 @@ public class TcpSyncSend
         {
             // A false result ends the round with nothing fetched, and no unlock is attempted,
             // since the sync file was not taken.
-            bool syncFileFree = WaitFile.WaitForSync(configDirectory_ + "\\" + syncFileName, false, logWriter_);
+            bool syncFileFree = WaitFile.WaitForSync(Path.Combine(configDirectory_, syncFileName), false, logWriter_);
             if (!syncFileFree)
             {
                 logWriter_.LogWrite(LogType.Info, "CANNOT SYNC, FILE SYNC IS LOCKED...");
@@ -318,9 +318,9 @@ public class TcpSyncSend
             string lockContent = "";
             try
             {
-                if (File.Exists(configDirectory_ + "\\" + lockFileName))
+                if (File.Exists(Path.Combine(configDirectory_, lockFileName)))
                 {
-                    lockContent = File.ReadAllText(configDirectory_ + "\\" + lockFileName);
+                    lockContent = File.ReadAllText(Path.Combine(configDirectory_, lockFileName));
                 }
                 else
                 {
@@ -356,7 +356,7 @@ public class TcpSyncSend
 
             logWriter_.LogWrite("UNLOCKING SYNC FILE");
             // The unlock result is only logged; the round ends either way.
-            bool unlocked = WaitFile.UnlockForSync(configDirectory_ + "\\" + syncFileName);
+            bool unlocked = WaitFile.UnlockForSync(Path.Combine(configDirectory_, syncFileName));
             logWriter_.LogWrite("UNLOCKING SYNC FILE RESP: " + unlocked);
         }
 
@@ -559,7 +559,7 @@ public class TcpSyncSend
         {
             // For example, configDirectory C:\Cfg and menu.cfg give C:\Cfg\menu.cfg, while only
             // menu.cfg goes into the command.
-            string singleFileDirPath = configDirectory + "\\" + singleFileOrDir;
+            string singleFileDirPath = Path.Combine(configDirectory, singleFileOrDir);
             TCPSync.sendString(BuildCommand(singleFileOrDir, singleFileDirPath, isDirectory, sendToServer), netStream, logWriter_);
             // Flushes the command onto the stream before the transfer starts.
             netStream.Flush();

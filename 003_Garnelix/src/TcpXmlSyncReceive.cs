@@ -290,7 +290,7 @@ public class TcpXmlSyncReceive
                 IPEndPoint remoteEndPoint = (IPEndPoint)serverCn.Client.RemoteEndPoint;
                 string ipAddress = remoteEndPoint.Address.ToString();
                 //check if a new agents has connected, and so we have to Add to agents list
-                try { CheckAgentOnAgentsListAsync(ipAddress, directoryPath + "\\" + agentsStaticFileName, directoryPath + "\\" + agentsDynamicFileName); }
+                try { CheckAgentOnAgentsListAsync(ipAddress, Path.Combine(directoryPath, agentsStaticFileName), Path.Combine(directoryPath, agentsDynamicFileName)); }
                 catch (Exception ex) { logWriter_.LogWrite(LogType.Error, "Exception on checking agent on agents list: " + ex.Message); }
 
                 SyncChannel.PeerInfo peer;

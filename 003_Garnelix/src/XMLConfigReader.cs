@@ -84,15 +84,15 @@ public static class XMLConfigReader
             // the name. On the paths shown it always yields a name, with Default as the last
             // fallback.
             string containerNodeName = GetContainerNameForCurrentMachine(
-                configDirectory + @"\" + agentsFileName,
-                configDirectory + @"\" + containerFileName, LogWriter);
+                Path.Combine(configDirectory, agentsFileName),
+                Path.Combine(configDirectory, containerFileName), LogWriter);
 
             // Stays 0 unless the container list holds an entry whose ConfigurationName equals the
             // resolved name. A name missing from the list therefore ends up with the same ID as an
             // explicit containerId 0.
             int containerId = 0;
 
-            string containerCfgPath = configDirectory + @"\" + containerFileName;
+            string containerCfgPath = Path.Combine(configDirectory, containerFileName);
             if (File.Exists(containerCfgPath))
             {
                 try
@@ -118,7 +118,7 @@ public static class XMLConfigReader
 
             // The file is read as text and then parsed with LoadXml. A missing file or malformed
             // XML throws out to the outer catch, and the method returns false.
-            string MyXML = configDirectory + @"\" + configFileName;
+            string MyXML = Path.Combine(configDirectory, configFileName);
             LogWriter.LogWrite("Read .config from file name: " + MyXML + " for Container ID: " + containerId);
 
             string rawXmlContent = File.ReadAllText(MyXML);
@@ -811,7 +811,7 @@ public static class XMLConfigReader
 
         try
         {
-            string MyXML = configDirectory + @"\" + configFileName;
+            string MyXML = Path.Combine(configDirectory, configFileName);
             LogWriter.LogWrite("Reading CFG debug param from file name: " + MyXML);
 
             string text = File.ReadAllText(MyXML);

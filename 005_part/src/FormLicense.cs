@@ -148,7 +148,7 @@ public partial class FormLicense : Form
             {
                 // The file name is fixed, so saving into the same folder overwrites any earlier
                 // licence there.
-                string licenseFullPath = textBoxLicPath.Text + "\\license.lic";
+                string licenseFullPath = Path.Combine(textBoxLicPath.Text, "license.lic");
                 LicenseHelper.writeLicense(licenseFullPath, textBoxLicName.Text, DueDate, LogWriter);
                 MsgBox.Show("License file set", "Info", MsgBox.Buttons.OK, MsgBox.Icon.Information);
 
@@ -173,7 +173,7 @@ public partial class FormLicense : Form
         {
             // Name is read first; an empty name aborts before the date fields are touched, leaving
             // the old date shown.
-            textBoxLicName.Text = LicenseHelper.readCustomerNameLicense(textBoxLicPath.Text + "\\license.lic");
+            textBoxLicName.Text = LicenseHelper.readCustomerNameLicense(Path.Combine(textBoxLicPath.Text, "license.lic"));
 
             if (textBoxLicName.Text.Length == 0)
             {
@@ -182,7 +182,7 @@ public partial class FormLicense : Form
             }
 
             // Set NumericUpDowns
-            DateTime OldDate = LicenseHelper.readDueDateLicense(textBoxLicPath.Text + "\\license.lic");
+            DateTime OldDate = LicenseHelper.readDueDateLicense(Path.Combine(textBoxLicPath.Text, "license.lic"));
             LogWriter.LogWrite("Read license due date: " + OldDate.ToShortDateString());
             numericUpDownDay.Value = OldDate.Day;
             numericUpDownMonth.Value = OldDate.Month;

@@ -1138,14 +1138,14 @@ public class LogonProfiler
     {
         try
         {
-			license.customerName = LicenseHelper.readCustomerNameLicense(configDirectory + @"\license.lic");
+			license.customerName = LicenseHelper.readCustomerNameLicense(Path.Combine(configDirectory, "license.lic"));
 			
 			if (license.customerName != null)
             {
                 LogWriter.LogWrite("Licensed to " + license.customerName);
                 try
                 {
-                    DateTime lTmpDate = LicenseHelper.readDueDateLicense(configDirectory + @"\license.lic");
+                    DateTime lTmpDate = LicenseHelper.readDueDateLicense(Path.Combine(configDirectory, "license.lic"));
 					license.dueDate = lTmpDate.ToShortDateString();
                    
                     if (DateTime.Now <= lTmpDate)

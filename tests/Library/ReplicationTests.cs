@@ -10,9 +10,8 @@ using GARNELIX.TcpSyncFile;
 using Xunit;
 
 // The configuration replication: the transfer layer, one real client/server exchange, and the
-// client.sync marker that keeps replication and the console apart. Paths are built the way the
-// code builds them (configDir + "\\" + name on the client side and for the agent lists; the server
-// serves the names SyncNameGuard resolves inside its folder).
+// client.sync marker that keeps replication and the console apart. Every end keeps its files inside
+// its configuration folder.
 public class ReplicationTests
 {
     [Fact]
@@ -84,24 +83,26 @@ public class ReplicationTests
         File.WriteAllText(Path.Combine(serverDir, "settings.cfg"), "<Settings>v2</Settings>");
         Directory.CreateDirectory(Path.Combine(serverDir, "Script"));
         File.WriteAllText(Path.Combine(serverDir, "Script", "logon.cmd"), "echo hi");
-        File.WriteAllText(serverDir + "\\agents.cfg", "<Agents></Agents>");
+        File.WriteAllText(Path.Combine(serverDir, "agents.cfg"), "<Agents></Agents>");
         Thread listening = new Thread(receiver.startListening) { IsBackground = true };
         listening.Start();
         try
         {
             TcpSyncSend sender = new TcpSyncSend(clientDir, log, port, "127.0.0.1", 10000);
-            File.WriteAllText(clientDir + "\\menu.cfg", "<Menu/>");
+            File.WriteAllText(Path.Combine(clientDir, "menu.cfg"), "<Menu/>");
             Assert.True(WaitUntil(() => TCPSync.ServerIsReachable("127.0.0.1", port)));
 
             Assert.True(sender.startSyncFileOrDirForConsole(clientDir, port, "127.0.0.1", false,
                 new IEnumerable[] { "settings.cfg" }, new IEnumerable[] { "Script" }));
-            Assert.Equal("<Settings>v2</Settings>", File.ReadAllText(clientDir + "\\settings.cfg"));
-            Assert.Equal("echo hi", File.ReadAllText(Path.Combine(clientDir + "\\Script", "logon.cmd")));
+            Assert.Equal("<Settings>v2</Settings>", File.ReadAllText(Path.Combine(clientDir, "settings.cfg")));
+            Assert.Equal("echo hi", File.ReadAllText(Path.Combine(clientDir, "Script", "logon.cmd")));
 
             Assert.True(sender.singleSendForConsole("menu.cfg", false));
+            // The server stores a PUT after the client has hung up.
+            Assert.True(WaitUntil(() => File.Exists(Path.Combine(serverDir, "menu.cfg"))));
             Assert.Equal("<Menu/>", File.ReadAllText(Path.Combine(serverDir, "menu.cfg")));
 
-            Assert.Contains("<AgentIp>127.0.0.1</AgentIp>", File.ReadAllText(serverDir + "\\agents.cfg"));
+            Assert.Contains("<AgentIp>127.0.0.1</AgentIp>", File.ReadAllText(Path.Combine(serverDir, "agents.cfg")));
         }
         finally
         {
@@ -128,7 +129,7 @@ public class ReplicationTests
     {
         string dir = TestFolders.New();
         LogWriter log = new LogWriter(Path.Combine(dir, "Logs"), "sync.log", "TEST");
-        string path = Path.Combine(dir, "Config") + "\\client.sync";
+        string path = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "Config")).FullName, "client.sync");
         string console = SyncMarker.NewOwner();
 
         Assert.True(WaitFile.WaitForSync(path, true, log, console));

@@ -14,9 +14,8 @@ public class LicenceManagerTests
     public void Save_IsRefusedWithoutASigningKey_SoReadFindsNoLicence()
     {
         string dir = TestFolders.New();
-        // The path as the form builds it from its folder box (FormLicense.cs:151,176,185), and the
-        // log as LogWriter joins it: under Mono "x\name" is one file beside x, so both stay in dir.
-        string path = Path.Combine(dir, "Lic") + "\\license.lic";
+        // The path as the form builds it from its folder box.
+        string path = Path.Combine(dir, "license.lic");
         var log = new LogWriter(Path.Combine(dir, "Logs"), "licenseConsole.log", "LIC");
 
         var refused = Assert.Throws<InvalidOperationException>(() => LicenseHelper.writeLicense(path, "Acme", new DateTime(2030, 1, 31), log));
