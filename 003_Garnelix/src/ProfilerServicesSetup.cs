@@ -7,6 +7,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.ServiceProcess;
 
 public class ProfilerServicesSetup : ProfilerServices
@@ -40,10 +41,16 @@ public class ProfilerServicesSetup : ProfilerServices
     /// The state of one service as text: Running, Stopped or Paused as the service manager names
     /// them, Starting, Stopping, Pausing or Continuing while it changes, "Not installed" when the
     /// service manager does not know the name, and "Unknown (reason)" when the service manager
-    /// cannot be asked at all (as on a machine without one). It never throws.
+    /// cannot be asked at all. It never throws.
     /// </summary>
     private static string CheckService(string serviceName)
     {
+        // Stand-in off Windows, where there is no service manager to ask: the service runs when a
+        // process of this machine hosts its program (mono-service Vdipreplicationsrv.exe).
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+        {
+            return HostedByAProcess(serviceName + ".exe") ? "Running" : "Stopped";
+        }
         try
         {
             using (ServiceController service = new ServiceController(serviceName))
@@ -73,6 +80,28 @@ public class ProfilerServicesSetup : ProfilerServices
         {
             return "Unknown (" + e.Message + ")";
         }
+    }
+
+    /// <summary>
+    /// Whether the command line of a running process names the program (Linux: /proc/PID/cmdline).
+    /// </summary>
+    private static bool HostedByAProcess(string programName)
+    {
+        foreach (string processDir in Directory.GetDirectories("/proc"))
+        {
+            try
+            {
+                foreach (string argument in File.ReadAllText(Path.Combine(processDir, "cmdline")).Split('\0'))
+                {
+                    if (Path.GetFileName(argument).Equals(programName, StringComparison.OrdinalIgnoreCase)) return true;
+                }
+            }
+            catch (Exception)
+            {
+                // Not a process folder, or the process has ended meanwhile.
+            }
+        }
+        return false;
     }
 
     /// <summary>

@@ -37,10 +37,9 @@ public class BrandingTests
     }
 
     [Fact]
-    public void ServiceState_AnswersWithTextWhereThereIsNoServiceManager()
+    public void ServiceState_IsStoppedWhileNoProcessHostsTheService()
     {
-        string state = new ProfilerServicesSetup("").CheckServiceREPLICATION();
-        Assert.False(string.IsNullOrWhiteSpace(state));
-        Assert.NotEqual("Running", state);
+        // The console starts only on "Running"; no replication service runs during the tests.
+        Assert.Equal("Stopped", new ProfilerServicesSetup("").CheckServiceREPLICATION());
     }
 }
