@@ -1157,9 +1157,9 @@ public class LogWriter
                 return;
             }
 
-            // This concatenated string is the dictionary key, so instances share a lock only when
+            // This joined path is the dictionary key, so instances share a lock only when
             // they build the same text, compared without regard to case.
-            string fullPath = m_exePath + "\\" + m_logFile;
+            string fullPath = System.IO.Path.Combine(m_exePath, m_logFile);
             // GetOrAdd may run the factory more than once in a race, but only one LogFileState is
             // stored and handed to every caller, so all writers lock the same Gate.
             LogFileState state = _logFiles.GetOrAdd(fullPath, _ => new LogFileState { WritesSinceSizeCheck = SizeCheckEvery });
@@ -1358,7 +1358,7 @@ public class LogWriter
             // Uses the same key and lock as LogWrite, but the path is not stamped with the day and
             // there is no size check or directory creation, so the text goes to the unstamped file
             // in a directory that must already exist.
-            string fullPath = m_exePath + "\\" + m_logFile;
+            string fullPath = System.IO.Path.Combine(m_exePath, m_logFile);
             LogFileState state = _logFiles.GetOrAdd(fullPath, _ => new LogFileState { WritesSinceSizeCheck = SizeCheckEvery });
             lock (state.Gate)
             {

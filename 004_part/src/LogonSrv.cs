@@ -105,7 +105,7 @@ public class LogonSrv : ServiceBase
     static Utility utilSESSION = null;
 
     private static byte[] key = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-    private static string secretKey = "REPLACE_WITH_32_CHAR_SECRET_KEY!";
+    private static string secretKey = "REPLACE_WITH_32_CHARACTER_SECRET";
 
 
     private static readonly TimeSpan ContainerCheckInterval = TimeSpan.FromSeconds(60);
@@ -192,7 +192,7 @@ public class LogonSrv : ServiceBase
             else
             {
                 LogWriterSERVICE.LogWrite(LogType.Warning, "Icon not found: " + sIconFile);
-                SetConsoleIcon((System.Drawing.Icon)new System.Drawing.ImageConverter().ConvertFrom(Garnelix.Properties.Resources.ico_default_48));
+                SetConsoleIcon(new System.Drawing.Icon(new MemoryStream(Garnelix.Properties.Resources.ico_default_48)));
             }
         }
         catch (Exception ex)

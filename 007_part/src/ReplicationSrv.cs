@@ -4,10 +4,6 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Collections;
-using EVRETIX.ProfilerClass;
-using EVRETIX.ProfilerXmlConfig;
-using EVRETIX.ProfilerXmlSyncro;
-using EVRETIX.ProfilerTool;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 
@@ -109,7 +105,7 @@ public class ReplicationSrv : System.ServiceProcess.ServiceBase {
         // If the XML configuration cannot be read the constructor stops here: debug levels,
         // directories and server values stay at their defaults, and OnStart later sees server
         // false and an empty serverIpValue.
-        if (!XMLConfigReader.ReadXmlComplete(productName, productVersion, logDirectory, logFileNameSERVICE, LogWriterSERVICE, configDir, settingsFileName, exeServiceName, agentsFileName, containerFileName, ref currentCfg, ref debugService)) {
+        if (!XMLConfigReader.ReadXmlComplete(productName, productVersion, logDirectory, logFileNameSERVICE, LogWriterSERVICE, configDir, settingsFileName, exeServiceName, agentsFileName, containerFileName, out currentCfg, out debugService)) {
             LogWriterSERVICE.LogWrite(LogType.Warning, "Config file not loaded");
             Dispose(true);
             return;
@@ -140,7 +136,7 @@ public class ReplicationSrv : System.ServiceProcess.ServiceBase {
 
             ProfilerServices.setProgramIcon(LogWriterSERVICE, whitelabel);
             
-            ProfilerServices.getServerAndPortValues(LogWriterSERVICE, configDir, serverFileName, portFileName, ref serverIpValue, ref server, ref serverPortInt);
+            ProfilerServices.getServerAndPortValues(LogWriterSERVICE, configDir, serverFileName, portFileName, out serverIpValue, out server, out serverPortInt);
             
             // An empty server address ends construction early; OnStart then logs a check of
             // server.cfg instead of starting a sender.
