@@ -599,7 +599,7 @@ public partial class FormConsole : Form
                 XmlDocument doc = new XmlDocument();
                 if (System.IO.File.Exists(fullPathXml) && new FileInfo(fullPathXml).Length > 0)
                 {
-                    doc.Load(fullPathXml);
+                    doc.LoadXml(File.ReadAllText(fullPathXml));
                 }
                 else
                 {
@@ -739,7 +739,7 @@ public partial class FormConsole : Form
                 string fullPathXml = System.IO.Path.Combine(configDir, settingsFileName);
                 XmlDocument doc = new XmlDocument();
                 if (System.IO.File.Exists(fullPathXml) && new FileInfo(fullPathXml).Length > 0)
-                    doc.Load(fullPathXml);
+                    doc.LoadXml(File.ReadAllText(fullPathXml));
                 else
                     return;
 
@@ -839,7 +839,7 @@ public partial class FormConsole : Form
             XmlDocument doc = new XmlDocument();
             if (System.IO.File.Exists(fullPathXml) && new FileInfo(fullPathXml).Length > 0)
             {
-                doc.Load(fullPathXml);
+                doc.LoadXml(File.ReadAllText(fullPathXml));
             }
 
             // Rimozione di tutte le righe evidenziate
@@ -931,7 +931,7 @@ public partial class FormConsole : Form
             XmlDocument doc = new XmlDocument();
             if (System.IO.File.Exists(fullPathXml) && new FileInfo(fullPathXml).Length > 0)
             {
-                doc.Load(fullPathXml);
+                doc.LoadXml(File.ReadAllText(fullPathXml));
             }
 
             // Rimozione di tutte le righe evidenziate

@@ -77,7 +77,7 @@ public partial class FormConsole : Form {
 
                 // A missing or zero-length settings file ends the handler before any folder is
                 // created or file copied.
-                if (File.Exists(pathSettingsFile) && new FileInfo(pathSettingsFile).Length > 0) xmldoc.Load(pathSettingsFile);
+                if (File.Exists(pathSettingsFile) && new FileInfo(pathSettingsFile).Length > 0) xmldoc.LoadXml(File.ReadAllText(pathSettingsFile));
                 else return;
 
                 // Seleziono ignorando la config utente,
@@ -188,7 +188,7 @@ public partial class FormConsole : Form {
             // Loading only when the file has content avoids an XML parse exception on an empty
             // file.
             if (File.Exists(pathSettingsFile) && new FileInfo(pathSettingsFile).Length > 0) {
-                xmldoc.Load(pathSettingsFile);
+                xmldoc.LoadXml(File.ReadAllText(pathSettingsFile));
             }
 
             // Iterate backwards because of removal

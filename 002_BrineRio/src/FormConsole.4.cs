@@ -893,7 +893,7 @@ public partial class FormConsole : Form
         {
             try
             {
-                xdoc = XDocument.Load(configFilePath);
+                xdoc = XDocument.Parse(File.ReadAllText(configFilePath));
                 if (xdoc.Root == null)
                 {
                     xdoc.Add(new XElement("root"));
@@ -997,7 +997,7 @@ public partial class FormConsole : Form
 
         try
         {
-            XDocument doc = XDocument.Load(filePath);
+            XDocument doc = XDocument.Parse(File.ReadAllText(filePath));
             if (doc.Root == null) return true;
             if (!string.Equals(doc.Root.Name.LocalName, "root", StringComparison.OrdinalIgnoreCase)) return true;
 
@@ -1015,7 +1015,7 @@ public partial class FormConsole : Form
 
         try
         {
-            XDocument doc = XDocument.Load(filePath);
+            XDocument doc = XDocument.Parse(File.ReadAllText(filePath));
             if (doc.Root == null) return true;
             if (!string.Equals(doc.Root.Name.LocalName, "root", StringComparison.OrdinalIgnoreCase)) return true;
 
@@ -1177,13 +1177,13 @@ public static string GetCurrentDomainCONSOLE()
         {
             // Only the loaded copy is changed. The static file on disk is never written by this
             // method.
-            XDocument staticDoc = XDocument.Load(staticPath);
+            XDocument staticDoc = XDocument.Parse(File.ReadAllText(staticPath));
             int initialCount = staticDoc.Root?.Elements("Agent").Count() ?? 0;
             LogWriter.LogWrite($">>> [MERGE] Static file loaded. Found {initialCount} agents.");
 
             if (File.Exists(dynamicPath) && new FileInfo(dynamicPath).Length > 0)
             {
-                XDocument dynDoc = XDocument.Load(dynamicPath);
+                XDocument dynDoc = XDocument.Parse(File.ReadAllText(dynamicPath));
                 // Dynamic agents are keyed by their trimmed IP, ignoring case. Agents without an
                 // IP are skipped. Two dynamic agents with the same IP make ToDictionary throw,
                 // which leads to the fallback copy.

@@ -143,7 +143,7 @@ public partial class FormConsole : Form
                 {
                     // All changes for every new container are made in memory and saved once after
                     // the loop. Any exception drops them all and is only logged.
-                    XDocument menuXDoc = XDocument.Load(menuPath);
+                    XDocument menuXDoc = XDocument.Parse(File.ReadAllText(menuPath));
 
                     foreach (string newContName in nuoviContainers)
                     {
@@ -218,7 +218,7 @@ public partial class FormConsole : Form
                 {
                     // Mirrors the menu step with Settings nodes in place of Menu nodes, including
                     // the skip for IDs already present and the single save at the end.
-                    XDocument stXDoc = XDocument.Load(settingsPath);
+                    XDocument stXDoc = XDocument.Parse(File.ReadAllText(settingsPath));
 
                     foreach (string newContName in nuoviContainers)
                     {
@@ -290,7 +290,7 @@ public partial class FormConsole : Form
             {
                 try
                 {
-                    var doc = XDocument.Load(menuPath);
+                    var doc = XDocument.Parse(File.ReadAllText(menuPath));
                     // Per ID, only the first element with a matching containerId is removed. An ID
                     // with no entry is skipped by the null-conditional Remove.
                     foreach (int idToDelete in idCancellati)
@@ -313,7 +313,7 @@ public partial class FormConsole : Form
                 try
                 {
                     // Same removal as for the menu, applied to Settings nodes.
-                    var doc = XDocument.Load(settingsPath);
+                    var doc = XDocument.Parse(File.ReadAllText(settingsPath));
                     foreach (int idToDelete in idCancellati)
                     {
                         // compatible way for conditional access in .NET Framework 4.8
@@ -407,7 +407,7 @@ public partial class FormConsole : Form
             // it was.
             if (File.Exists(MyTemporaryMergedXML))
             {
-                XDocument tempDoc = XDocument.Load(MyTemporaryMergedXML);
+                XDocument tempDoc = XDocument.Parse(File.ReadAllText(MyTemporaryMergedXML));
                 // A document with no root is not saved either.
                 if (tempDoc.Root != null)
                 {
@@ -507,12 +507,12 @@ public partial class FormConsole : Form
             // XDocument.Load from throwing on an empty file.
             if (File.Exists(MyDynamicAgentsXML) && new FileInfo(MyDynamicAgentsXML).Length > 0)
             {
-                XDocument dynamicDoc = XDocument.Load(MyDynamicAgentsXML);
+                XDocument dynamicDoc = XDocument.Parse(File.ReadAllText(MyDynamicAgentsXML));
                 if (dynamicDoc.Root != null)
                 {
                     // If the static file is missing or unreadable, Load throws and the catch below
                     // logs it, leaving the dynamic file unchanged.
-                    XDocument staticDoc = XDocument.Load(MyStaticAgentsXML);
+                    XDocument staticDoc = XDocument.Parse(File.ReadAllText(MyStaticAgentsXML));
 
                     // Holds the trimmed, non-empty AgentIp values of the static agents. A static
                     // file with no root yields an empty list, which removes every dynamic agent

@@ -95,7 +95,7 @@ public partial class FormConsole : Form
             {
                 try
                 {
-                    var loadedDoc       = XDocument.Load(filePath);
+                    var loadedDoc       = XDocument.Parse(File.ReadAllText(filePath));
 
                     // Migration logic: If we encounter old schema where root element is directly <Menu> or other types
                     if (loadedDoc.Root != null && !string.Equals(loadedDoc.Root.Name.LocalName, "root", StringComparison.OrdinalIgnoreCase))
@@ -411,7 +411,7 @@ public partial class FormConsole : Form
         {
             // The load comes before the clear, so a missing or unreadable file leaves the existing
             // nodes in place.
-            XDocument xml        = XDocument.Load(filePath);
+            XDocument xml        = XDocument.Parse(File.ReadAllText(filePath));
             rootNode.Nodes.Clear();
             tv.ImageList           = imageList;
 

@@ -68,7 +68,7 @@ public partial class FormConsole : Form
                 }
 
                 // --- MIGRATION OF OLD FLAT XML LAYOUT TO MULTI-CONTAINER LAYOUT ---
-                System.Xml.Linq.XDocument orgDoc = System.Xml.Linq.XDocument.Load(SettingsPath);
+                System.Xml.Linq.XDocument orgDoc = System.Xml.Linq.XDocument.Parse(File.ReadAllText(SettingsPath));
                 // First old layout: the root element has any name other than root, compared
                 // ignoring case, for example a Settings element at the top of the file.
                 bool isOldFlatTag = orgDoc.Root != null && !string.Equals(orgDoc.Root.Name.LocalName, "root", StringComparison.OrdinalIgnoreCase);

@@ -220,7 +220,7 @@ public class ManageContainer : Form
         {
             try
             {
-                _docAgents = XDocument.Load(_agentsFilePath);
+                _docAgents = XDocument.Parse(File.ReadAllText(_agentsFilePath));
                 // The name-to-ID map below uses only live rows that have an ID, comparing names
                 // without case; rows added in this dialog have no ID and are left out, and two
                 // rows with the same name make ToDictionary throw into the catch below.

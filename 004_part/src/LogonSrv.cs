@@ -105,7 +105,7 @@ public class LogonSrv : ServiceBase
     static Utility utilSESSION = null;
 
     private static byte[] key = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-    private static string secretKey = "REPLACE_WITH_32_CHAR_SECRET_KEY!";
+    private static string secretKey = "REPLACE_WITH_32_CHARACTER_SECRET";
 
 
     private static readonly TimeSpan ContainerCheckInterval = TimeSpan.FromSeconds(60);
@@ -192,7 +192,7 @@ public class LogonSrv : ServiceBase
             else
             {
                 LogWriterSERVICE.LogWrite(LogType.Warning, "Icon not found: " + sIconFile);
-                SetConsoleIcon((System.Drawing.Icon)new System.Drawing.ImageConverter().ConvertFrom(Garnelix.Properties.Resources.ico_default_48));
+                SetConsoleIcon(new System.Drawing.Icon(new MemoryStream(Garnelix.Properties.Resources.ico_default_48)));
             }
         }
         catch (Exception ex)
@@ -367,7 +367,7 @@ public class LogonSrv : ServiceBase
         try
         {
             containerInUse_ = XMLConfigReader.GetContainerNameForCurrentMachine(
-                configDir + "\\" + agentsFileName, configDir + "\\" + containerFileName, LogWriterSERVICE);
+                Path.Combine(configDir, agentsFileName), Path.Combine(configDir, containerFileName), LogWriterSERVICE);
             settingsWrittenUtc_ = SettingsWrittenUtc();
             LogWriterSERVICE.LogWrite("Container in use at startup: '" + containerInUse_ +
                 "'. Checking for changes to the container and to the settings every " +
@@ -392,7 +392,7 @@ public class LogonSrv : ServiceBase
         try
         {
             string lCurrentContainerName = XMLConfigReader.GetContainerNameForCurrentMachine(
-                configDir + "\\" + agentsFileName, configDir + "\\" + containerFileName, LogWriterSERVICE);
+                Path.Combine(configDir, agentsFileName), Path.Combine(configDir, containerFileName), LogWriterSERVICE);
 
             // No container answer at all is transient (agents.cfg and container.cfg are mid-rewrite) - leave it for the next tick.
             if (string.IsNullOrEmpty(lCurrentContainerName))
@@ -450,7 +450,7 @@ public class LogonSrv : ServiceBase
     {
         try
         {
-            string lSettingsPath = configDir + "\\" + settingsFileName;
+            string lSettingsPath = Path.Combine(configDir, settingsFileName);
             if (!File.Exists(lSettingsPath))
             {
                 return DateTime.MinValue;

@@ -2068,7 +2068,7 @@ public class LogonProfiler
 					Utility dummyU = new Utility(productName, productVersion, configDirectory, "", "", LogWriter);
 						string localIp = TCPSync.GetLocalIPAddress().Trim();
 
-					XDocument docAgents = XDocument.Load(agentFile);
+					XDocument docAgents = XDocument.Parse(File.ReadAllText(agentFile));
 						XElement localAgent = null;
 						if (docAgents.Root != null)
 						{
@@ -2099,7 +2099,7 @@ public class LogonProfiler
 								string containerFile = Path.Combine(configDirectory, containerFileName);
 								if (File.Exists(containerFile))
 								{
-									XElement cRoot = XDocument.Load(containerFile).Root;
+									XElement cRoot = XDocument.Parse(File.ReadAllText(containerFile)).Root;
 									XElement config = cRoot?.Elements("Configuration").FirstOrDefault(x => string.Equals((string)x.Element("ConfigurationName"), cName, StringComparison.OrdinalIgnoreCase));
 									if (config != null && config.Element("ConfigurationId") != null)
 									{
@@ -2117,7 +2117,7 @@ public class LogonProfiler
 				}
 
 				// 2. Elaborate XML document
-			XDocument doc = XDocument.Load(Path.Combine(configDirectory, menuFileName));
+			XDocument doc = XDocument.Parse(File.ReadAllText(Path.Combine(configDirectory, menuFileName)));
 
 				// 3. Find target container by ID in Menu
 				XElement container = doc.Root.Elements().FirstOrDefault(e => 

@@ -47,7 +47,6 @@ public class ConsoleStartTests
             File.WriteAllText(Path.Combine(configDir, "agents.cfg"),
                 "<root><Agent><AgentName>a</AgentName><AgentFqdn>" + agentName + "</AgentFqdn><ContainerId>7</ContainerId></Agent></root>");
             File.WriteAllText(Path.Combine(configDir, "container.cfg"), container);
-            // The writer puts its file beside the folder it is given, so it gets one inside root.
             LogWriter log = new LogWriter("", Path.Combine(root, "Logs"), "test.log", "TST");
             return TargetContainerId.GetTargetContainerId(configDir, "agents.cfg", "container.cfg", "P", "1", log);
         };

@@ -68,7 +68,7 @@ public class StartMenuTests
         Assert.Empty(util.groupList);
         Assert.Empty(util.sidList);
         Assert.False(util.IsInGroupByGroupList("root", false, "root"));
-        string logged = string.Concat(Directory.GetFiles(folder, "*.log").Select(File.ReadAllText));
+        string logged = string.Concat(Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
         Assert.Contains("The server could not be contacted", logged);
     }
 }

@@ -101,7 +101,7 @@ using System.DirectoryServices;
                     if (File.Exists(settingsPath) && new FileInfo(settingsPath).Length > 0)
                     {
                         XmlDocument document = new XmlDocument();
-                        document.Load(settingsPath);
+                        document.LoadXml(File.ReadAllText(settingsPath));
                         XmlNode settingsNode = document.DocumentElement?.SelectSingleNode("Settings[@containerId='" + configurationId + "']");
                         if (settingsNode != null)
                         {
@@ -195,7 +195,7 @@ using System.DirectoryServices;
                     return;
 
                 XmlDocument document = new XmlDocument();
-                document.Load(settingsPath);
+                document.LoadXml(File.ReadAllText(settingsPath));
 
                 // Name matching ignores case, and listed names are trimmed. For example, "
                 // Logon.CMD " in the XML keeps logon.cmd on disk.

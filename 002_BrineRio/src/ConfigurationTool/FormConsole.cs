@@ -92,7 +92,7 @@ using System.Text.RegularExpressions;
                         // After the Save below, the file then holds only the node built in this
                         // call, and nodes of other profiles from the unreadable file are not
                         // carried over.
-                        doc = XDocument.Load(filePath);
+                        doc = XDocument.Parse(File.ReadAllText(filePath));
                     }
                     catch
                     {
