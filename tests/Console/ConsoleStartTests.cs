@@ -7,34 +7,11 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
-// The pieces the console's start and its joined FormConsole rest on. The form is built from its
-// Designer part alone (InitializeComponent), never through the constructor, so no test reaches
-// the licence check or the lock and sync steps.
+// The pieces the console's start and its joined FormConsole rest on (ConsoleHarness builds the form
+// behind the licence check).
+[Collection("Console")]
 public class ConsoleStartTests
 {
-    const BindingFlags Member = BindingFlags.NonPublic | BindingFlags.Instance;
-
-    // A FormConsole with every Designer control created, as the constructor has it right after
-    // InitializeComponent, and the SID lookup the constructor's field initialiser makes.
-    static FormConsole ConsoleWithControls()
-    {
-        FormConsole form = (FormConsole)FormatterServices.GetUninitializedObject(typeof(FormConsole));
-        typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(form, null);
-        typeof(FormConsole).GetMethod("InitializeComponent", Member).Invoke(form, null);
-        typeof(FormConsole).GetField("sidLookup", Member).SetValue(form, new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase));
-        return form;
-    }
-
-    static object Call(FormConsole form, string method, params object[] args)
-    {
-        return typeof(FormConsole).GetMethod(method, Member).Invoke(form, args);
-    }
-
-    static T Field<T>(FormConsole form, string name)
-    {
-        return (T)typeof(FormConsole).GetField(name, Member).GetValue(form);
-    }
-
     [Fact]
     public void TargetContainerId_GivesTheContainerOfThisMachineAndDefaultOtherwise()
     {
@@ -71,7 +48,7 @@ public class ConsoleStartTests
     [Fact]
     public void RegistryDefaults_SavedFlagsWinAndMissingOnesTakeTheCatalogueDefault()
     {
-        FormConsole form = ConsoleWithControls();
+        FormConsole form = ConsoleHarness.WithControls();
         RegistryTweak onByDefault = null, offByDefault = null;
         foreach (RegistryTweak t in RegistryTweakCatalog.All)
         {
@@ -82,40 +59,40 @@ public class ConsoleStartTests
         Dictionary<string, bool> saved = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase) {
             { onByDefault.Id, false }, { "not-in-catalogue", true }
         };
-        Call(form, "PopulateRegistryDefaultsGrid", saved);
+        ConsoleHarness.Call(form, "PopulateRegistryDefaultsGrid", saved);
 
-        DataGridView grid = Field<DataGridView>(form, "dataGridViewRegDefaults");
+        DataGridView grid = ConsoleHarness.Field<DataGridView>(form, "dataGridViewRegDefaults");
         Assert.Equal(RegistryTweakCatalog.All.Count, grid.Rows.Count);
         Dictionary<string, bool> shown = new Dictionary<string, bool>();
         foreach (DataGridViewRow row in grid.Rows)
-            shown[(string)row.Tag] = (bool)Call(form, "IsRegDefaultRowEnabled", row);
+            shown[(string)row.Tag] = (bool)ConsoleHarness.Call(form, "IsRegDefaultRowEnabled", row);
         Assert.False(shown[onByDefault.Id]);
         Assert.False(shown[offByDefault.Id]);
         Assert.Equal(RegistryTweakCatalog.DefaultEnabledIds().Count - 1, CountTrue(shown));
 
         // No settings node for the configuration: the catalogue defaults.
-        Call(form, "PopulateRegistryDefaultsGrid", new object[] { null });
+        ConsoleHarness.Call(form, "PopulateRegistryDefaultsGrid", new object[] { null });
         foreach (DataGridViewRow row in grid.Rows)
-            Assert.Equal(RegistryTweakCatalog.ById((string)row.Tag).DefaultEnabled, (bool)Call(form, "IsRegDefaultRowEnabled", row));
+            Assert.Equal(RegistryTweakCatalog.ById((string)row.Tag).DefaultEnabled, (bool)ConsoleHarness.Call(form, "IsRegDefaultRowEnabled", row));
 
         // An empty cell is not enabled.
         grid.Rows[0].Cells["columnRegDefEnabled"].Value = null;
-        Assert.False((bool)Call(form, "IsRegDefaultRowEnabled", grid.Rows[0]));
+        Assert.False((bool)ConsoleHarness.Call(form, "IsRegDefaultRowEnabled", grid.Rows[0]));
     }
 
     [Fact]
     public void GruppoScelto_ReturnsThePickedSidAndLetsTheGridShowItsName()
     {
-        FormConsole form = ConsoleWithControls();
+        FormConsole form = ConsoleHarness.WithControls();
         AdSearchForm picker = (AdSearchForm)FormatterServices.GetUninitializedObject(typeof(AdSearchForm));
         picker.ReturnName = "S-1-5-21-1-2-3-1001";
         picker.ReturnDisplayName = "Sales";
 
-        Assert.Equal("S-1-5-21-1-2-3-1001", Call(form, "GruppoScelto", picker));
-        Assert.Equal("Sales", Field<Dictionary<string, string>>(form, "sidLookup")["S-1-5-21-1-2-3-1001"]);
+        Assert.Equal("S-1-5-21-1-2-3-1001", ConsoleHarness.Call(form, "GruppoScelto", picker));
+        Assert.Equal("Sales", ConsoleHarness.Field<Dictionary<string, string>>(form, "sidLookup")["S-1-5-21-1-2-3-1001"]);
 
         picker.ReturnName = null;
-        Assert.Null(Call(form, "GruppoScelto", picker));
+        Assert.Null(ConsoleHarness.Call(form, "GruppoScelto", picker));
     }
 
     static int CountTrue(Dictionary<string, bool> values)
