@@ -1,46 +1,71 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
-// The licence manager's jobs on the library side: the licence file it saves and reads, and the
-// theme its window takes. FormLicense itself is not driven: touching the type runs its static
-// Whitelabel/LogWriter set-up, which needs an entry assembly (there is none inside the test
-// runner's AppDomain), and every branch of its Save handler ends in a modal message box.
+// The licence manager's jobs through its own form (FormLicense: Save, Read and the checks before them),
+// and the theme its window takes.
 public class LicenceManagerTests
 {
     [Fact]
-    public void Save_IsRefusedWithoutASigningKey_SoReadFindsNoLicence()
+    public void SaveIsRefusedWithoutASigningKey_AndReadTakesOnlyASignedLicence()
     {
-        string dir = TestFolders.New();
-        // The path as the form builds it from its folder box.
-        string path = Path.Combine(dir, "license.lic");
-        var log = new LogWriter(Path.Combine(dir, "Logs"), "licenseConsole.log", "LIC");
+        string folder = TestFolders.New();
+        string licence = Path.Combine(folder, "license.lic");
+        var shown = RunForm(folder, form =>
+        {
+            Click(form, "buttonLicSave_Click");                       // no customer name
+            Set(form, "textBoxLicName", "Acme");
+            Click(form, "buttonLicSave_Click");                       // no signing key in this build
+            Assert.False(File.Exists(licence));
+            Click(form, "buttonLicRead_Click");                       // nothing there
 
-        var refused = Assert.Throws<InvalidOperationException>(() => LicenseHelper.writeLicense(path, "Acme", new DateTime(2030, 1, 31), log));
-        Assert.Contains("no licence signing key", refused.Message);
-        Assert.False(File.Exists(path));
-
-        Assert.Null(LicenseHelper.readCustomerNameLicense(path));
-        Assert.ThrowsAny<IOException>(() => LicenseHelper.readDueDateLicense(path));
+            File.WriteAllText(licence, LicenseSigning.ComposePayload("Acme", DateTime.Today.AddYears(1), "BrineRio"));
+            Click(form, "buttonLicRead_Click");                       // unsigned
+            File.WriteAllText(licence, LicenseSigning.ComposeFile(LicenseSigning.ComposePayload("Acme", DateTime.Today.AddYears(1), "BrineRio"), new byte[256]));
+            Click(form, "buttonLicRead_Click");                       // signed by no accepted key
+        });
+        Assert.Equal(new[] { "You need to enter a customer name", "Unable to write license file",
+            "Unable to get name from license file", "Unable to get name from license file", "Unable to get name from license file" }, shown);
     }
 
     [Fact]
-    public void UnsignedOrAlteredFile_IsReadAsNoLicence()
+    public void SaveRefusesADateThatDoesNotExist()
     {
-        string path = Path.Combine(TestFolders.New(), "license.lic");
-        string payload = LicenseSigning.ComposePayload("Acme", DateTime.Today.AddYears(1), "BrineRio");
-
-        File.WriteAllText(path, payload);
-        Assert.Null(LicenseHelper.readCustomerNameLicense(path));
-        Assert.Contains("not in the signed format", Assert.Throws<InvalidDataException>(() => LicenseHelper.readDueDateLicense(path)).Message);
-
-        // Signed layout, but the signature is no accepted key's.
-        File.WriteAllText(path, LicenseSigning.ComposeFile(payload, new byte[256]));
-        Assert.Null(LicenseHelper.readCustomerNameLicense(path));
-        Assert.Contains("does not match", Assert.Throws<InvalidDataException>(() => LicenseHelper.readDueDateLicense(path)).Message);
+        string folder = TestFolders.New();
+        var shown = RunForm(folder, form =>
+        {
+            Set(form, "textBoxLicName", "Acme");
+            ((NumericUpDown)Member(form, "numericUpDownMonth")).Value = 2;
+            ((NumericUpDown)Member(form, "numericUpDownDay")).Value = 31;
+            Click(form, "buttonLicSave_Click");
+        });
+        Assert.Equal(new[] { "Unable to write license file, invalid date format" }, shown);
     }
+
+    // Builds the form as Program.Main does, on the folder given, runs the steps and closes it the
+    // way its window does (FormClosed removes the log folder it made beside the program).
+    static System.Collections.Generic.List<string> RunForm(string folder, Action<Form> steps)
+    {
+        return MessageBoxes.Run(() =>
+        {
+            Form form = (Form)Activator.CreateInstance(Type.GetType("FormLicense, LicenseManager"));
+            Set(form, "textBoxLicPath", folder);
+            try { steps(form); }
+            finally
+            {
+                form.GetType().GetMethod("FormLicense_FormClosed", Flags).Invoke(form, new object[] { form, null });
+                form.Dispose();
+            }
+        });
+    }
+
+    const BindingFlags Flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+    static object Member(Form form, string name) { return form.GetType().GetField(name, Flags).GetValue(form); }
+    static void Set(Form form, string name, string text) { ((Control)Member(form, name)).Text = text; }
+    static void Click(Form form, string handler) { form.GetType().GetMethod(handler, Flags).Invoke(form, new object[] { form, EventArgs.Empty }); }
 
     [Fact]
     public void Theme_ColoursTheFormKeepsSetColoursAndFillsTheCombo()
