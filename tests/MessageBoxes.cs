@@ -5,6 +5,11 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
+// The message boxes open in the whole process are visible to Run, so the test classes that use it
+// run in a collection of their own, one at a time ("Message boxes", or "Console").
+[Xunit.CollectionDefinition("Message boxes", DisableParallelization = true)]
+public class MessageBoxesCollection { }
+
 // Runs code that may show message boxes (which block under Xvfb) and answers each one with its
 // default button, returning their texts. Mono's message box keeps its text in a private field.
 static class MessageBoxes

@@ -7,6 +7,7 @@ using Xunit;
 
 // The licence manager's jobs through its own form (FormLicense: Save, Read and the checks before them),
 // and the theme its window takes.
+[Collection("Message boxes")]
 public class LicenceManagerTests
 {
     [Fact]

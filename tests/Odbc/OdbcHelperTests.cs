@@ -3,6 +3,7 @@ using System.IO;
 using Xunit;
 
 // The ODBC helper process's job (ODBC_RUN_64/32 → ODBCEXE.ExeByParam), as the console starts it.
+[Collection("Message boxes")]
 public class OdbcHelperTests
 {
     [Fact]
