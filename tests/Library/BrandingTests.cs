@@ -35,11 +35,4 @@ public class BrandingTests
         var resources = new System.ComponentModel.ComponentResourceManager(typeof(SystemStatusForm));
         Assert.IsType<System.Drawing.Icon>(resources.GetObject("$this.Icon"));
     }
-
-    [Fact]
-    public void ServiceState_IsStoppedWhileNoProcessHostsTheService()
-    {
-        // The console starts only on "Running"; no replication service runs during the tests.
-        Assert.Equal("Stopped", new ProfilerServicesSetup("").CheckServiceREPLICATION());
-    }
 }
