@@ -77,6 +77,13 @@ public partial class FormConsole : Form
                 if (idCurrent > lastAssignedId) lastAssignedId = idCurrent;
             }
         }
+        // The IDs from before editing count too: a container deleted in this session keeps its
+        // Menu and Settings nodes until the removal step below, so a new container given its ID
+        // would be left without nodes of its own.
+        foreach (int idBefore in containersBeforeMap.Values)
+        {
+            if (idBefore > lastAssignedId) lastAssignedId = idBefore;
+        }
 
         // 2. GIRO DI ASSEGNAZIONE ID E CLONAZIONI
         foreach (DataRow row in dtCopy.Rows)

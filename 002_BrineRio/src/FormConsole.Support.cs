@@ -91,7 +91,21 @@ public partial class FormConsole : Form
         checkBoxUpdateAutomatically.Checked = ReadUpdatesSetting(UpdatesAutoValue) == "1";
         checkBoxUpdateAutomatically.CheckedChanged += checkBoxUpdateAutomatically_CheckedChanged;
 
-        if (checkBoxUpdateAutomatically.Checked) CheckForUpdates(false);
+        if (!checkBoxUpdateAutomatically.Checked) return;
+        // At start the window has no handle yet, and the answer comes back through it: the check
+        // starts once the window exists.
+        if (IsHandleCreated) CheckForUpdates(false);
+        else
+        {
+            HandleCreated -= checkForUpdatesWhenWindowIsReady;
+            HandleCreated += checkForUpdatesWhenWindowIsReady;
+        }
+    }
+
+    private void checkForUpdatesWhenWindowIsReady(object sender, EventArgs e)
+    {
+        HandleCreated -= checkForUpdatesWhenWindowIsReady;
+        CheckForUpdates(false);
     }
 
     private void buttonCheckUpdates_Click(object sender, EventArgs e)

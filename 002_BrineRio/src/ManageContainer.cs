@@ -992,8 +992,10 @@ public class ManageContainer : Form
                             if (nameElem == null) xmlNode.Add(new XElement(ContainerColumnName, realName));
                             else nameElem.Value = realName;
                         }
-                        else
+                        else if (currentId != -1)
                         {
+                            // An agent assigned to a configuration added in this dialog (-1) keeps
+                            // the ContainerName that ties it to that configuration.
                             xmlNode.Element(ContainerColumnName)?.Remove();
                         }
                     }

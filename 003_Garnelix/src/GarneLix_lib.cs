@@ -361,6 +361,24 @@ public static class UpdateChecker
     public const string ManifestUrl = "https://updates.example/software/VDIProfiler.xml";
 
     /// <summary>
+    /// The application setting (an appSettings key of the host's .config file) that names another
+    /// manifest address (an http address), for example an update server inside the network.
+    /// </summary>
+    public const string ManifestUrlSetting = "UpdateManifestUrl";
+
+    /// <summary>
+    /// Where <see cref="Check"/> fetches the manifest: the <see cref="ManifestUrlSetting"/> setting
+    /// of the host when it names one, <see cref="ManifestUrl"/> otherwise.
+    /// </summary>
+    public static string ManifestAddress = ConfiguredManifestAddress();
+
+    static string ConfiguredManifestAddress()
+    {
+        string configured = ConfigurationManager.AppSettings.Get(ManifestUrlSetting);
+        return string.IsNullOrWhiteSpace(configured) ? ManifestUrl : configured.Trim();
+    }
+
+    /// <summary>
     /// Where the installer is taken from when the manifest names no package of
     /// its own to point at.
     /// </summary>
@@ -379,7 +397,7 @@ public static class UpdateChecker
     const int TimeoutMilliseconds = 15000;
 
     /// <summary>
-    /// Fetches the manifest from <see cref="ManifestUrl"/> and compares what it
+    /// Fetches the manifest from <see cref="ManifestAddress"/> and compares what it
     /// states with <paramref name="currentVersion"/>.
     /// </summary>
     /// <param name="currentVersion">
@@ -588,7 +606,7 @@ public static class UpdateChecker
     }
 
     /// <summary>
-    /// Performs the HTTP GET against <see cref="ManifestUrl"/> and returns the
+    /// Performs the HTTP GET against <see cref="ManifestAddress"/> and returns the
     /// body.
     /// </summary>
     static string DownloadManifest()
@@ -597,7 +615,7 @@ public static class UpdateChecker
         // is made.
         EnableModernTls();
 
-        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(WithoutCaching(ManifestUrl));
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(WithoutCaching(ManifestAddress));
         request.Method = "GET";
         // Timeout covers getting the response and ReadWriteTimeout covers reading the body, so a
         // site that sends headers and then stalls is also cut off after 15 seconds.

@@ -106,7 +106,7 @@ public class SystemStatusForm : System.Windows.Forms.Form
 
         try
         {
-            string percorso = configDir + @"\profiler.path";
+            string percorso = Path.Combine(configDir, "profiler.path");
             if(System.IO.File.Exists(percorso))
             {
                 // Trimmed because installDir is handed to ProfilerServicesSetup on every status
@@ -163,7 +163,7 @@ public class SystemStatusForm : System.Windows.Forms.Form
         //get values from file
         string serverFile = Path.Combine(configDir, serverFileName);
         string portFile = Path.Combine(configDir, portFileName);
-        string installDirFile = configDir + @"\profiler.path";
+        string installDirFile = Path.Combine(configDir, "profiler.path");
         string serverValue = "";
         string serverPortValue = "";
         string installDirValue = "";

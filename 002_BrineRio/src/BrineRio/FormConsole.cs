@@ -184,7 +184,7 @@ using System.Windows.Forms;
             // installDir is assigned only when profiler.path exists in the config folder. Trim
             // removes a trailing newline or spaces from the file text; when the file is missing,
             // installDir keeps whatever value it already had.
-            string probePathFile = configDir + "\\profiler.path";
+            string probePathFile = Path.Combine(configDir, "profiler.path");
             if (System.IO.File.Exists(probePathFile))
             {
                 installDir = System.IO.File.ReadAllText(probePathFile).Trim();
