@@ -3105,13 +3105,13 @@ public class LogonProfiler
         {
             string programFilesProfilerPath = "";
 
-            if (!File.Exists(profilerConfigPath + @"\profiler.path"))
+            if (!File.Exists(Path.Combine(profilerConfigPath, "profiler.path")))
             {
                 LogWriter.LogWrite(LogType.Error, profilerConfigPath + "\\profiler.path NOT EXISTS!\nCheck the config dir and set the profiler.path!");
             }
             else
             {
-                programFilesProfilerPath = File.ReadAllText(profilerConfigPath + @"\profiler.path");
+                programFilesProfilerPath = File.ReadAllText(Path.Combine(profilerConfigPath, "profiler.path"));
             }
             return programFilesProfilerPath;
         }
