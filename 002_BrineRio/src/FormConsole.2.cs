@@ -20,11 +20,11 @@ using System.Xml;
 public partial class FormConsole : Form
 {
     /// <summary>
-    /// Splits full_name at its last backslash into a folder and a file name, adds .lnk when it is
-    /// missing, and asks the Shell32 namespace of that folder for the item. Every exit, the catch
-    /// included, returns the AppModel created on the first line, so callers never get null. A path
-    /// with no backslash makes LastIndexOf return -1, Substring then throws, and the catch logs the
-    /// message.
+    /// Splits full_name at its last directory separator into a folder and a file name, adds .lnk
+    /// when it is missing, and asks the Shell32 namespace of that folder for the item. Every exit,
+    /// the catch included, returns the AppModel created on the first line, so callers never get
+    /// null. A path with no separator makes LastIndexOf return -1, Substring then throws, and the
+    /// catch logs the message.
     /// </summary>
     private AppModel getShortcutProperties(string full_name)
     {
@@ -38,8 +38,8 @@ public partial class FormConsole : Form
         try
         {
             Shell32.Shell shell = new Shell32.Shell();
-            string dir = full_name.Substring(0, full_name.LastIndexOf("\\"));
-            string filename = full_name.Substring(full_name.LastIndexOf("\\") + 1);
+            string dir = full_name.Substring(0, full_name.LastIndexOf(Path.DirectorySeparatorChar));
+            string filename = full_name.Substring(full_name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             if (!filename.EndsWith(".lnk")) filename += ".lnk";
             // NameSpace returns null for a folder that does not exist, so the Items call throws
             // and the failure ends up in the catch below.
@@ -143,6 +143,11 @@ public partial class FormConsole : Form
                     // into.
                     treeViewMenu.SelectedNode = InsertCollection[int.Parse(NodeIndexes[NodeIndexes.Length - 1])];
                     NewNode.Remove();
+                    // saveMenu writes an application's folder from its menuPath: the moved
+                    // application takes the folder it was dropped in (none under the root).
+                    AppModel moved = (AppModel)treeViewMenu.SelectedNode.Tag;
+                    TreeNode folder = treeViewMenu.SelectedNode.Parent;
+                    if (moved.isApp) moved.menuPath = folder == null || folder == docNode ? "" : folder.Text;
 
                 }
             }

@@ -306,7 +306,7 @@ public partial class FormConsole : Form {
                     importFolderAppList = new List<AppModel>();
 
                     // Lettura file
-                    var xdoc = XDocument.Load(openFileDialog.FileName);
+                    var xdoc = XDocument.Parse(File.ReadAllText(openFileDialog.FileName));
                     // Each Applications element anywhere below the root is treated as one app
                     // entry. A document without a root makes Root null, and the exception goes to
                     // the inner catch.

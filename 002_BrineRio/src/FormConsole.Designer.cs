@@ -2572,6 +2572,7 @@ partial class FormConsole
         // 
         // treeViewMenu
         // 
+        this.treeViewMenu.AllowDrop = true;
         this.treeViewMenu.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
         this.treeViewMenu.Location = new System.Drawing.Point(3, 36);
         this.treeViewMenu.Name = "treeViewMenu";

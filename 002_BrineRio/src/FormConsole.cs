@@ -226,9 +226,9 @@ public partial class FormConsole : Form
     }
 
     /// <summary>
-    /// Renames the selected node, which NodeMouseClick sets only on left click. Only Text changes:
-    /// Name and the AppModel keep the old value, and moveAppTo and the name lookup in
-    /// buttonMenuNewApp_Click match against those.
+    /// Renames the selected node, which NodeMouseClick sets only on left click. As the double-click
+    /// rename does, Text, Name and the AppModel name change together, and the direct children's
+    /// menuPath follows, since saveMenu writes each application's folder from its menuPath.
     /// </summary>
     private void renameFolderLabel_Click(object sender, EventArgs e)
     {
@@ -246,6 +246,11 @@ public partial class FormConsole : Form
             {
                 string tn = n.ReturnName;
                 treeViewMenu.SelectedNode.Text = tn;
+                treeViewMenu.SelectedNode.Name = tn;
+                ((AppModel)treeViewMenu.SelectedNode.Tag).Name = tn;
+                // The root's applications stay in no folder.
+                if (treeViewMenu.SelectedNode.Parent != null)
+                    foreach (TreeNode child in treeViewMenu.SelectedNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
                 setModifiedConsole();
             }
         }
@@ -1185,7 +1190,7 @@ public partial class FormConsole : Form
 
     /// <summary>
     /// Edits the selected node: nothing happens when nothing is selected or the root is selected.
-    /// An app opens editApplication, and a folder is renamed through its Text only.
+    /// An app opens editApplication, and a folder is renamed as by renameFolderLabel_Click.
     /// </summary>
     private void buttonMenuEdit_Click(object sender, EventArgs e)
     {
@@ -1216,6 +1221,9 @@ public partial class FormConsole : Form
                 {
                     string tn = form.ReturnName;
                     LeftMenuSelectedNode.Text = tn;
+                    LeftMenuSelectedNode.Name = tn;
+                    ((AppModel)LeftMenuSelectedNode.Tag).Name = tn;
+                    foreach (TreeNode child in LeftMenuSelectedNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
                     setModifiedConsole();
                 }
             }

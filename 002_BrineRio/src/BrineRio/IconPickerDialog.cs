@@ -36,7 +36,17 @@ using System.ComponentModel;
             // passed next, or the native side could write past it.
             var sb = new StringBuilder(FileName, MAX_PATH);
             int iconIndex;
-            var res = NativeMethods.SHPickIconDialog(hwndOwner, sb, MAX_PATH, out iconIndex);
+            bool res;
+            try
+            {
+                res = NativeMethods.SHPickIconDialog(hwndOwner, sb, MAX_PATH, out iconIndex);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                // No shell icon picker on this system (off Windows): the icon preset in FileName
+                // and IconIndex is taken, as when the picker is confirmed unchanged.
+                return !string.IsNullOrEmpty(FileName);
+            }
             if (res)
             {
                 // The shell can return paths that contain environment variables, so they are

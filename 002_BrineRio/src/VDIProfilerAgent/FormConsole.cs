@@ -371,7 +371,9 @@ using System.Windows.Forms;
 
             // 1. SALVA TASTI (PRIMA)
             // Questo ci permette di sapere quali sono le "vere" callback usate
-            saveMenu(targetLabel);
+            // A menu that fails its check is not saved: the save stops here, so its message stays
+            // on the label and nothing else is written or synced.
+            if (!saveMenu(targetLabel)) return;
 
             // 2. SALVA PRINTERS e ODBC
             saveSettings(targetLabel);
