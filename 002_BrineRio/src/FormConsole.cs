@@ -74,7 +74,7 @@ public partial class FormConsole : Form
             while (!finished)
             {
                 finished = true;
-                foreach (DataGridViewRow Row in dataGridViewFiletype.Rows)
+                foreach (DataGridViewRow Row in dataGridViewFiletype.Rows.Cast<DataGridViewRow>().ToList())
                 {
                     if ((bool)((DataGridViewCheckBoxCell)Row.Cells["ColumnFiletypeSelect"]).Value)
                     {

@@ -14,6 +14,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Linq;
 using System.IO;
 using System.DirectoryServices.AccountManagement;
 using Microsoft.Win32;
@@ -147,7 +148,7 @@ public partial class FormConsole : Form {
 	private void dataGridViewDrvSet_CellClick(object sender, DataGridViewCellEventArgs e){
         // Only cells in real rows (RowIndex 0 or more) of the button column open the picker;
         // header clicks and other columns do nothing.
-        if (e.RowIndex >= 0 && e.ColumnIndex == dataGridViewDrvSet.Columns["ColumnDrvSetBtn"].Index)
+        if (e.RowIndex >= 0 && e.ColumnIndex == dataGridViewDrvSet.Columns["columnDrvSetBtn"].Index)
 		{
 			try{
 				// Building a domain PrincipalContext first makes a machine with no reachable
@@ -308,12 +309,13 @@ public partial class FormConsole : Form {
 	private void buttonDrvSetRemove_Click(object sender, EventArgs e){
 		try{
 			Boolean flag=false;
-			// Each pass removes ticked rows while enumerating the collection. The loop repeats
-			// until a pass removes nothing and the second scan finds no ticked row, so a row
-			// passed over in one pass is caught by a later one.
+			// Each pass removes ticked rows while enumerating a copy of the collection (Mono's row
+			// enumerator refuses a removal). The loop repeats until a pass removes nothing and the
+			// second scan finds no ticked row, so a row passed over in one pass is caught by a
+			// later one.
 			while(!flag){
 				flag=true;
-				foreach (DataGridViewRow Row in dataGridViewDrvSet.Rows){
+				foreach (DataGridViewRow Row in dataGridViewDrvSet.Rows.Cast<DataGridViewRow>().ToList()){
 					// The select value is unboxed directly; a cell without a bool throws, the
 					// catch ends the removal, and rows already removed stay removed.
 					if ((Boolean)((DataGridViewCheckBoxCell)Row.Cells["ColumnDrvSetSelect"]).Value==true)
@@ -337,7 +339,7 @@ public partial class FormConsole : Form {
 	private void dataGridViewDrvSubst_CellClick(object sender, DataGridViewCellEventArgs e){
         // Returns early for header clicks and for any column other than the button column, so the
         // rest runs only for a row's button cell.
-        if (e.RowIndex < 0 || e.ColumnIndex != dataGridViewDrvSubst.Columns["ColumnDrvSubstBtn"].Index)
+        if (e.RowIndex < 0 || e.ColumnIndex != dataGridViewDrvSubst.Columns["columnDrvSubstBtn"].Index)
             return;
 		try{
 			// Throws when there is no domain context, which leads to the warning in the catch
@@ -487,7 +489,7 @@ public partial class FormConsole : Form {
 			Boolean flag=false;
 			while(!flag){
 				flag=true;
-				foreach (DataGridViewRow Row in dataGridViewDrvSubst.Rows){
+				foreach (DataGridViewRow Row in dataGridViewDrvSubst.Rows.Cast<DataGridViewRow>().ToList()){
 					if ((Boolean)((DataGridViewCheckBoxCell)Row.Cells["ColumnDrvSubstSelect"]).Value==true)
 					{
 						dataGridViewDrvSubst.Rows.Remove(Row);

@@ -180,14 +180,15 @@ public static class ODBC_TOOLS
             Process p = new Process();
 
             // Any platform other than 64 or 32 leaves FileName empty, so Start throws and the
-            // method returns false.
+            // method returns false. The helper is named by its full path beside this program:
+            // Mono's shell start does not look for a bare name in the WorkingDirectory.
             if (platform == 64)
             {
-                p.StartInfo.FileName = @"ODBC_RUN_64.exe";
+                p.StartInfo.FileName = Path.Combine(AppContext.BaseDirectory, @"ODBC_RUN_64.exe");
             }
             else if (platform == 32)
             {
-                p.StartInfo.FileName = @"ODBC_RUN_32.exe";
+                p.StartInfo.FileName = Path.Combine(AppContext.BaseDirectory, @"ODBC_RUN_32.exe");
             }
 
             string tempFilePath = Path.GetTempPath() + Guid.NewGuid().ToString() + ".txt";

@@ -1292,7 +1292,7 @@ public class LogonProfiler
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["PrintName"] != null)
 							{
 								Objects.MyPrinters v = new Objects.MyPrinters(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["PrintName"].InnerText.Trim());
-								if ((util.IsInGroupByGroupList(v.Group, v.Not, currentUsername)))
+								if ((util.IsInGroupByGroupList(v.Group, v.Not, currentUsername)) && (nd1["Enable"] == null || util.getBoolXML(nd1, "Enable")))
 								{
 									userCfg.printers.Add(v);
 								}
@@ -1316,7 +1316,7 @@ public class LogonProfiler
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Letter"] != null && nd1["Name"] != null && nd1["Path"] != null)
 							{
 								Objects.MyMapping m = new Objects.MyMapping(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["Letter"].InnerText.Trim(), nd1["Name"].InnerText.Trim(), nd1["Path"].InnerText.Trim());
-								if ((util.IsInGroupByGroupList(m.Group, m.Not, currentUsername)))
+								if ((util.IsInGroupByGroupList(m.Group, m.Not, currentUsername)) && (nd1["Enable"] == null || util.getBoolXML(nd1, "Enable")))
 								{
 									userCfg.mapping.Add(m);
 								}
@@ -1340,7 +1340,7 @@ public class LogonProfiler
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Letter"] != null && nd1["Visible"] != null && nd1["Access"] != null)
 							{
 								Objects.MyDrive r = new Objects.MyDrive(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["Letter"].InnerText.Trim(), util.ToBoolean(nd1["Visible"].InnerText.Trim()), util.ToBoolean(nd1["Access"].InnerText.Trim()));
-								if ((util.IsInGroupByGroupList(r.Group, r.Not, currentUsername)))
+								if ((util.IsInGroupByGroupList(r.Group, r.Not, currentUsername)) && (nd1["Enable"] == null || util.getBoolXML(nd1, "Enable")))
 								{
 									userCfg.drives.Add(r);
 								}
@@ -1364,7 +1364,7 @@ public class LogonProfiler
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Letter"] != null && nd1["Path"] != null)
 							{
 								Objects.MySubst s = new Objects.MySubst(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["Letter"].InnerText.Trim(), nd1["Path"].InnerText.Trim());
-								if ((util.IsInGroupByGroupList(s.Group, s.Not, currentUsername)))
+								if ((util.IsInGroupByGroupList(s.Group, s.Not, currentUsername)) && (nd1["Enable"] == null || util.getBoolXML(nd1, "Enable")))
 								{
 									userCfg.subst.Add(s);
 								}
@@ -1442,7 +1442,7 @@ public class LogonProfiler
 							   && nd1["Executable"] != null && nd1["Command"] != null && nd1["RunOnce"] != null)
 							{
 								Objects.MyFiletype ft = new Objects.MyFiletype(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["Extension"].InnerText.Trim(), nd1["Application"].InnerText.Trim(), nd1["Executable"].InnerText.Trim(), nd1["Command"].InnerText.Trim(), util.ToBoolean(nd1["RunOnce"].InnerText.Trim()));
-								if (util.IsInGroupByGroupList(ft.Group, ft.Not, currentUsername))
+								if (util.IsInGroupByGroupList(ft.Group, ft.Not, currentUsername) && (nd1["Enable"] == null || util.getBoolXML(nd1, "Enable")))
 								{
 									userCfg.fileType.Add(ft);
 									LogWriter.LogWrite("UserCfg added UserFTA -> " + ft.print());
@@ -1488,7 +1488,7 @@ public class LogonProfiler
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["DSN"] != null && nd1["Driver"] != null && nd1["Platform"] != null && nd1["CnnString"] != null)
 							{
 								Objects.MyODBC o = new Objects.MyODBC(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["DSN"].InnerText.Trim(), nd1["Driver"].InnerText.Trim(), nd1["Platform"].InnerText.Trim(), nd1["CnnString"].InnerText.Trim());
-								if ((util.IsInGroupByGroupList(o.Group, o.Not, currentUsername)))
+								if ((util.IsInGroupByGroupList(o.Group, o.Not, currentUsername)) && (nd1["Enable"] == null || util.getBoolXML(nd1, "Enable")))
 								{
 									userCfg.odbc.Add(o);
 								}

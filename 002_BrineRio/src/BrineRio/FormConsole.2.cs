@@ -32,7 +32,7 @@ using System.DirectoryServices;
         /// the Tag is empty, the old name is recovered from the settings XML by row position. On a
         /// real rename, the old file is copied to the new name, or an empty file is created. The
         /// old file is left in place, so only EseguiPuliziaFileOrfaniDalDisco removes it, and only
-        /// once it is no longer listed. Registry entries update only the cell and the Tag.
+        /// once it is no longer listed.
         /// </summary>
         private void dataGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
@@ -46,9 +46,9 @@ using System.DirectoryServices;
             else if (isRegistry)
                 fileColumnName = "columnRegFile";
 
-            // The check passes for the grid's file-name column, and also for any edit in column
-            // index 1 of any grid using this handler.
-            if (grid.Columns[e.ColumnIndex].Name != fileColumnName && e.ColumnIndex != 1)
+            // Only an edit of the grid's file-name column renames (column 1 of the script and
+            // registry grids is their "run once" tick).
+            if (grid.Columns[e.ColumnIndex].Name != fileColumnName)
                 return;
             if (e.RowIndex < 0 || e.RowIndex >= grid.Rows.Count)
                 return;
@@ -129,7 +129,8 @@ using System.DirectoryServices;
                 string oldPath = Path.Combine(sectionDirectory, oldName);
                 string newPath = Path.Combine(sectionDirectory, newName);
 
-                if (!isRegistry)
+                // Registry files too: the row must name a file on disk once the old one, no longer
+                // listed, is cleaned up after the save.
                 {
                     if (!Directory.Exists(sectionDirectory))
                         Directory.CreateDirectory(sectionDirectory);

@@ -119,7 +119,9 @@ using System.Security.Cryptography;
 	            { "columnScriptFile", ConfigText.FieldKind.BareFileName },
 	            { "columnRegFilesFilename", ConfigText.FieldKind.BareFileName },
 	            { "ColumnFiletypeExtension", ConfigText.FieldKind.Extension },
-	            { "ColumnFiletypeApplication", ConfigText.FieldKind.CommandLine },
+	            // The application is one of the ProgIDs or programs setValueList offers (SFTA takes it
+	            // as the association's ProgID).
+	            { "ColumnFiletypeApplication", ConfigText.FieldKind.ProgIdOrExePath },
 	            { "ColumnFiletypeExecutable", ConfigText.FieldKind.ProgIdOrExePath },
 	            { "ColumnFiletypeCommand", ConfigText.FieldKind.Parameters },
 	            { "dataGridViewColDSN", ConfigText.FieldKind.OdbcDsn },
@@ -127,7 +129,8 @@ using System.Security.Cryptography;
 	            { "dataGridViewColPiattaforma", ConfigText.FieldKind.OdbcPlatform },
 	            // dataGridViewColGroupUserODBC is a user-or-group target: it lives
 	            // in ConfigColumnKindsWarnOnly below.
-	            { "dataGridViewColCnnString", ConfigText.FieldKind.OdbcConnectionString }
+	            // The connection string cell holds the DSN's exported .reg text (addOrEditODBC).
+	            { "dataGridViewColCnnString", ConfigText.FieldKind.RegistryValueBlock }
 	        };
 
 	    // Like ConfigColumnKinds, but for the user/group columns, where a

@@ -69,7 +69,7 @@ using System.Windows.Forms;
                 {
                     exitFlag = true;
                     //searching row to remove
-                    foreach (DataGridViewRow row in dataGridViewPrinters.Rows)
+                    foreach (DataGridViewRow row in dataGridViewPrinters.Rows.Cast<DataGridViewRow>().ToList())
                     {
                         // The cast to bool throws when a select cell has a null Value. That ends
                         // the removal, and the catch only logs it.
@@ -538,7 +538,7 @@ using System.Windows.Forms;
                 {
                     exitFlag = true;
                     //searching row to remove
-                    foreach (DataGridViewRow row in dataGridViewMapping.Rows)
+                    foreach (DataGridViewRow row in dataGridViewMapping.Rows.Cast<DataGridViewRow>().ToList())
                     {
                         if ((bool)((DataGridViewCheckBoxCell)row.Cells["ColumnMapSelect"]).Value)
                         {
@@ -983,7 +983,7 @@ using System.Windows.Forms;
                 {
                     exitFlag = true;
                     //searching row to remove
-                    foreach (DataGridViewRow row in dataGridViewODBC.Rows)
+                    foreach (DataGridViewRow row in dataGridViewODBC.Rows.Cast<DataGridViewRow>().ToList())
                     {
                         if ((bool)((DataGridViewCheckBoxCell)row.Cells["ODBCSelect"]).Value)
                         {
