@@ -51,7 +51,7 @@ public partial class FormLicense : Form
             // Logs live beside the executable, not in the working directory, so this folder may be
             // unwritable when installed under a protected path; failure is shown but setup
             // continues.
-            logDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Logs";
+            logDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Logs");
             if (!Directory.Exists(logDirectory))
             {
                 Directory.CreateDirectory(logDirectory);
