@@ -18,11 +18,14 @@ static class MessageBoxes
     {
         var shown = new List<string>();
         Exception failure = null;
-        var worker = new Thread(() => { try { job(); } catch (Exception e) { failure = e; } });
+        var worker = new Thread(() => { try { job(); } catch (Exception e) { failure = e; } }) { IsBackground = true };
         worker.SetApartmentState(ApartmentState.STA);
         worker.Start();
+        // A job that never ends fails its test instead of holding the run.
+        DateTime end = DateTime.UtcNow.AddMinutes(2);
         while (!worker.Join(100))
         {
+            if (DateTime.UtcNow > end) throw new TimeoutException("the job did not end");
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
                 box.Invoke((Action)(() =>

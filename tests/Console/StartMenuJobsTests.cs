@@ -423,13 +423,15 @@ public class StartMenuJobsTests
         link.Save();
     }
 
-    // Mono's OpenFileDialog: type the full name and press Open.
+    // Mono's OpenFileDialog: the file is picked and the dialog closed with OK, as the user's pick
+    // would (Mono's own Open button would also record it in the user's recently-used list).
     static bool PickFile(Form dialog, string file)
     {
         object owner = dialog.GetType().GetField("owner", ConsoleHarness.Member)?.GetValue(dialog);
         if (!(owner is FileDialog)) return false;
-        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", ConsoleHarness.Member).GetValue(owner)).Text = Path.GetFullPath(file);
-        ((Button)typeof(FileDialog).GetField("openSaveButton", ConsoleHarness.Member).GetValue(owner)).PerformClick();
+        typeof(FileDialog).GetField("fileNames", ConsoleHarness.Member).SetValue(owner, new[] { Path.GetFullPath(file) });
+        typeof(FileDialog).GetField("disable_form_closed_event", ConsoleHarness.Member).SetValue(owner, true);
+        dialog.DialogResult = DialogResult.OK;
         return true;
     }
 
@@ -484,17 +486,23 @@ public class StartMenuJobsTests
         public static List<string> Run(Action job, Action<Form> answer)
         {
             var shown = new List<string>();
-            var handled = new HashSet<Form>();
+            // A dialog still open a few seconds after its answer (one that was not ready for it) is
+            // answered again; a job that never ends fails the test instead of holding the run.
+            var answered = new Dictionary<Form, DateTime>();
             Exception failure = null;
-            var worker = new Thread(() => { try { job(); } catch (Exception e) { failure = e; } });
+            var worker = new Thread(() => { try { job(); } catch (Exception e) { failure = e; } }) { IsBackground = true };
             worker.SetApartmentState(ApartmentState.STA);
             worker.Start();
+            DateTime end = DateTime.UtcNow.AddMinutes(2);
             while (!worker.Join(100))
             {
+                Assert.True(DateTime.UtcNow < end, "the job's dialogs did not close");
                 foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    if (handled.Contains(dialog) || !dialog.IsHandleCreated || !dialog.Visible || dialog is FormConsole) continue;
-                    handled.Add(dialog);
+                    if (!dialog.IsHandleCreated || !dialog.Visible || dialog is FormConsole) continue;
+                    DateTime at;
+                    if (answered.TryGetValue(dialog, out at) && (dialog.GetType().Name == "MessageBoxForm" || DateTime.UtcNow - at < TimeSpan.FromSeconds(3))) continue;
+                    answered[dialog] = DateTime.UtcNow;
                     if (dialog.GetType().Name == "MessageBoxForm")
                     {
                         dialog.Invoke((Action)(() =>
