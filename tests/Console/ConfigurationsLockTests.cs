@@ -54,6 +54,10 @@ public class ConfigurationsLockTests
                 AgentRow(manage, "BB"); Pick(manage, "Kiosk"); Click(manage, "buttonAssignContainer");
                 Pick(manage, "Lab"); Click(manage, "buttonDelete");
                 Click(manage, "buttonViewMore");
+            });
+            // The wider layout settles before its notes column is edited.
+            Ui.Act(manage, () =>
+            {
                 DataGridView agents = Ui.Field<DataGridView>(manage, "dataGridViewAgents");
                 agents.CurrentCell = AgentRow(manage, "AA").Cells["AgentNotes"];
                 agents.BeginEdit(true);
