@@ -24,8 +24,8 @@ public class OdbcHelperTests
         string temp = Path.Combine(TestFolders.New(), "result.txt");
         File.Create(temp).Close();
 
-        // unixODBC's installer (the dllmap in Garnelix.dll.config) asks the SQLite3 driver's setup,
-        // which refuses to add a DSN without a dialog: the answer that comes back is False.
+        // unixODBC's installer (the dllmap in Garnelix.dll.config) hands the request to the ConfigDSN
+        // entry of the SQLite3 driver's setup library, which has none ("General installer error"): False.
         var shown = MessageBoxes.Run(() => ODBCEXE.ExeByParam(64, new[] { "Request=" + (int)RequestFlags.ODBC_ADD_DSN, "Driver=SQLite3", "Attributes=DSN=brinerio-test", "TempFile=" + temp }));
 
         Assert.Empty(shown);

@@ -8,6 +8,7 @@
  * those two out. No value is checked or converted, and instances share no state.
  */
 using System;
+using System.Collections.Generic;
 
     /// <summary>
     /// Objects
@@ -2305,6 +2306,118 @@ using System;
                 {
                     _Enable = value;
                 }
+            }
+        }
+        /// <summary>
+        /// The next few types each wrap a single Enable flag and have no print(). Callers must log them
+        /// by reading Enable themselves.
+        /// </summary>
+        public class MyDebugLogon
+        {
+            private bool _Enable;
+
+            public MyDebugLogon(bool enable)
+            {
+                _Enable = enable;
+            }
+            public bool Enable
+            {
+                get { return _Enable; }
+                set { _Enable = value; }
+            }
+        }
+        public class MyDebugFullVerbose
+        {
+            private bool _Enable;
+
+            public MyDebugFullVerbose(bool enable)
+            {
+                _Enable = enable;
+            }
+            public bool Enable
+            {
+                get { return _Enable; }
+                set { _Enable = value; }
+            }
+        }
+        public class MyDiscMapDrvLogon
+        {
+            private bool _Enable;
+
+            public MyDiscMapDrvLogon(bool enable)
+            {
+                _Enable = enable;
+            }
+            public bool Enable
+            {
+                get { return _Enable; }
+                set { _Enable = value; }
+            }
+        }
+        public class MyFirtLogonDetection
+        {
+            private bool _Enable;
+
+            public MyFirtLogonDetection(bool enable)
+            {
+                _Enable = enable;
+            }
+            public bool Enable
+            {
+                get { return _Enable; }
+                set { _Enable = value; }
+            }
+        }
+        public class MyRunForAdministrators
+        {
+            private bool _Enable;
+
+            public MyRunForAdministrators(bool enable)
+            {
+                _Enable = enable;
+            }
+            public bool Enable
+            {
+                get { return _Enable; }
+                set { _Enable = value; }
+            }
+        }
+        /// <summary>
+        /// A registry key name with its values. The values are held as name and object pairs, so
+        /// duplicate names are kept in the order they are added.
+        /// </summary>
+        public class Key
+        {
+            public string KeyName { get; set; }
+            public List<KeyValuePair<string, object>> Values { get; set; }
+
+            /// <summary>
+            /// Values starts as an empty list, so callers can add to it straight away. The setter can
+            /// still replace it, including with null.
+            /// </summary>
+            public Key()
+            {
+                Values = new List<KeyValuePair<string, object>>();
+            }
+        }
+
+        /// <summary>
+        /// A start menu path value. It is kept apart from MyStartMenu, which stores its path as Path
+        /// and offers print().
+        /// </summary>
+        public class MyPathStartMenu
+        {
+            private string _Value;
+
+            public MyPathStartMenu(string value)
+            {
+                _Value = value;
+            }
+
+            public string Value
+            {
+                get { return _Value; }
+                set { _Value = value; }
             }
         }
         }
