@@ -45,7 +45,7 @@ public class StartMenu
                 // pathStartMenu\Name.lnk.
                 if (app.menuPath.Length == 0 || app.menuPath == "")
                 {
-                    app.Parameters = util.replaceEnvVariableFull(app.Parameters);
+                    app.Parameters = (currentSession.Sid.Trim() != "" && currentSession.SessionID != 0) ? util.replaceEnvUserVariableFull(app.Parameters, currentSession.Sid, currentSession.SessionID.ToString()) : util.replaceEnvVariableFull(app.Parameters);
                     createStartMenuShortcut(LogWriter, util, app, pathStartMenu, productName, currentSession);
                     LogWriter.LogWrite("StartMenu.   created shortcut");
                 }
@@ -64,7 +64,7 @@ public class StartMenu
                     // Expansion must come before the shortcut is built, because
                     // createStartMenuShortcut copies Parameters directly into the shortcut's
                     // Arguments.
-                    app.Parameters = util.replaceEnvVariableFull(app.Parameters);
+                    app.Parameters = (currentSession.Sid.Trim() != "" && currentSession.SessionID != 0) ? util.replaceEnvUserVariableFull(app.Parameters, currentSession.Sid, currentSession.SessionID.ToString()) : util.replaceEnvVariableFull(app.Parameters);
                     createStartMenuShortcut(LogWriter, util, app, pathStartMenu, productName, currentSession);
                     LogWriter.LogWrite("StartMenu.    created shortcut"); 
                 }

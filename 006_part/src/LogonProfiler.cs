@@ -439,6 +439,11 @@ public class LogonProfiler
 			LogWriter.LogWrite("Session started from " + currentSession.UserName);
 			LogWriter.LogWrite("Session started from " + currentSession.Sid);
 
+			// The user's workspace, where the "once" markers of registry files and browser are kept.
+			workSpacePathUsr = Path.Combine(util.replaceEnvUserVariableFull("%APPDATA%", currentSession.Sid, currentSession.SessionID.ToString()), productName);
+			LogWriter.LogWrite("User WorkSpace: " + workSpacePathUsr);
+			Directory.CreateDirectory(workSpacePathUsr);
+
 			UpdateProgressBar(5);
 
 			string userSidPath = "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\ProfileList\\" + currentSession.Sid;
@@ -481,7 +486,7 @@ public class LogonProfiler
 			foreach (Objects.MyDrive dr in currentCfg.drives)
 			{
 				LogWriter.LogWrite("Hide local drives... drive settings for drive " + dr.letter + " group " + dr.Group + " drive not " + dr.Not);
-				if ((util.IsInGroupByGroupList(dr.Group, dr.Not, currentSession.UserName)))
+				if (dr.Enable && (util.IsInGroupByGroupList(dr.Group, dr.Not, currentSession.UserName)))
 				{
 					LogWriter.LogWrite("Hide local drives... drive settings for " + dr.letter + " visible: " + dr.Visible + ", access: " + dr.Access);
 					if (!(dr.Visible))
@@ -533,7 +538,7 @@ public class LogonProfiler
 							evTimer.Start();
 							if (reg.Once)
 							{
-								string regOnceFile = (workSpacePathUsr + @"\" + fileInfoReg.Name + ".once");
+								string regOnceFile = Path.Combine(workSpacePathUsr, fileInfoReg.Name + ".once");
 								LogWriter.LogWrite(" Registry ONCE: " + regOnceFile);
 								if (File.Exists(regOnceFile))
 								{
@@ -544,6 +549,17 @@ public class LogonProfiler
 									if (!(loadRegistryFile(fileInfoReg.FullName, rh)))
 									{
 										LogWriter.LogWrite(LogType.Error, "On load registry file " + fileInfoReg.Name);
+									}
+									else
+									{
+										try
+										{
+											File.Create(regOnceFile).Close();
+										}
+										catch (Exception e)
+										{
+											LogWriter.LogWrite(LogType.Error, "Error creating file '" + regOnceFile + "': " + e.Message);
+										}
 									}
 								}
 								evTimer.Stop();
@@ -588,7 +604,7 @@ public class LogonProfiler
 			defaultbrowserTime.Start();
 			foreach (Objects.MyDefBrowser db in currentCfg.defBrowser)
 			{
-				if (util.IsInGroupByGroupList(db.Group, db.Not, currentSession.UserName))
+				if (db.Enable && util.IsInGroupByGroupList(db.Group, db.Not, currentSession.UserName))
 				{
 					if (db.Application.Length > 0)
 					{
@@ -2817,7 +2833,7 @@ public class LogonProfiler
 
     public static int setDefaultBrowser(string browser, bool once)
     {
-        string file = workSpacePathUsr + @"\Browser_default.once";
+        string file = Path.Combine(workSpacePathUsr, "Browser_default.once");
         string defaultApp = null;
         if (!File.Exists(file) || !once)
         {

@@ -47,6 +47,7 @@ public class LogonAgentTests : IDisposable
         {
             env.SetValue("APPDATA", Path.Combine(dir_, "AppData"));
             env.SetValue("HOMESHARE", @"\\srv\home\alice");
+            env.SetValue("USERNAME", "alice");
         }
     }
 
@@ -152,7 +153,7 @@ public class LogonAgentTests : IDisposable
     }
 
     [Fact]
-    public void Composition_HidesAndBlocksTheDrivesOfTheUsersGroups()
+    public void Composition_HidesAndBlocksTheDrivesOfTheUsersGroupsAndSkipsDisabledRules()
     {
         LogonProfiler.userCfg.pathStartMenu = Path.Combine(dir_, "StartMenu");
         Directory.CreateDirectory(LogonProfiler.userCfg.pathStartMenu);
@@ -161,8 +162,13 @@ public class LogonAgentTests : IDisposable
         LogonProfiler.currentCfg.drives.Add(new Objects.MyDrive(false, "Sales", "D", true, false, true));
         LogonProfiler.currentCfg.drives.Add(new Objects.MyDrive(false, "Sales", "Z", false, false, true));
         LogonProfiler.currentCfg.drives.Add(new Objects.MyDrive(false, "HR", "E", false, false, true));
+        LogonProfiler.currentCfg.drives.Add(new Objects.MyDrive(false, "Sales", "F", false, false, false));
+        LogonProfiler.currentCfg.defBrowser.Add(new Objects.MyDefBrowser(false, "Sales", "Opera", false, false));
 
         LogonProfiler.startComposition();
+
+        // An enabled browser rule would have looked for SetDefaultBrowser.exe and logged its absence.
+        Assert.DoesNotContain("SetDefaultBrowser", string.Concat(Directory.GetFiles(dir_, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)));
 
         using (RegistryKey policy = Registry.Users.OpenSubKey(sid_ + @"\Software\Microsoft\Windows\CurrentVersion\Policies\Explorer"))
         {
@@ -182,7 +188,7 @@ public class LogonAgentTests : IDisposable
         using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(PngBase64()))) { icon = Image.FromStream(ms); }
         LogonProfiler.menuElements = new List<AppModel>
         {
-            new AppModel(true, "Office", 7, "Calc", true, false, false, "d", "calc.exe", "c:\\", "", icon, "Sales", false),
+            new AppModel(true, "Office", 7, "Calc", true, false, false, "d", "calc.exe", "c:\\", "--user %USERNAME%", icon, "Sales", false),
             new AppModel(true, "", 8, "Paint", true, false, false, "d", "paint.exe", "c:\\", "", icon, "HR", false),
         };
 
@@ -190,7 +196,32 @@ public class LogonAgentTests : IDisposable
 
         Assert.Equal(new[] { "Office" }, Directory.GetDirectories(startMenu).Select(Path.GetFileName));
         Assert.Empty(Directory.GetFiles(startMenu));
-        Assert.True(File.Exists(Path.Combine(startMenu, "Office", "Calc.lnk")));
+        // The parameters are expanded for the session's user, not for the agent's own account.
+        Assert.Contains("Arguments=--user alice", File.ReadAllLines(Path.Combine(startMenu, "Office", "Calc.lnk")));
+    }
+
+    [Fact]
+    public void Composition_ImportsAOnceRegistryFileAtTheFirstLogonOnly()
+    {
+        LogonProfiler.userCfg.pathStartMenu = Path.Combine(dir_, "StartMenu");
+        Directory.CreateDirectory(LogonProfiler.userCfg.pathStartMenu);
+        LogonProfiler.menuElements = new List<AppModel>();
+        Directory.CreateDirectory(Path.Combine(config_, "Registry"));
+        File.WriteAllText(Path.Combine(config_, "Registry", "once.reg"), "Windows Registry Editor Version 5.00\r\n\r\n"
+            + "[HKEY_CURRENT_USER\\Software\\BrineRioTest]\r\n\"Count\"=dword:00000001\r\n", System.Text.Encoding.Unicode);
+        LogonProfiler.currentCfg.registry.Add(new Objects.MyRegistry(false, "Sales", true, true, "once.reg"));
+        string key = sid_ + @"\Software\BrineRioTest";
+
+        LogonProfiler.startComposition();
+        using (RegistryKey imported = Registry.Users.OpenSubKey(key, true))
+        {
+            Assert.Equal(1, imported.GetValue("Count"));
+            imported.SetValue("Count", 2);
+        }
+        LogonProfiler.startComposition();
+
+        using (RegistryKey kept = Registry.Users.OpenSubKey(key)) { Assert.Equal(2, kept.GetValue("Count")); }
+        Assert.True(File.Exists(Path.Combine(dir_, "AppData", "BrineRioTest", "once.reg.once")));
     }
 
     [Fact]
