@@ -54,8 +54,7 @@ public partial class FormConsole : Form
     private void setValueList(DataGridViewCell dcc)
     {
         // Refreshes the drop-down list of one application cell. Cells from any other column are
-        // ignored. If the row's extension or application Value is null, ToString throws and the
-        // catch below reports it in a message box.
+        // ignored. A row whose extension is not set yet gets no list.
         try
         {
 
@@ -71,8 +70,8 @@ public partial class FormConsole : Form
                     // as the cell being refreshed.
                     DataGridViewRow dr = dataGridViewFiletype.Rows[dcc.RowIndex];
 
-                    string Extension = dr.Cells["ColumnFiletypeExtension"].Value.ToString();
-                    string AssignedApp = dr.Cells["ColumnFiletypeApplication"].Value.ToString();
+                    string Extension = Convert.ToString(dr.Cells["ColumnFiletypeExtension"].Value);
+                    string AssignedApp = Convert.ToString(dr.Cells["ColumnFiletypeApplication"].Value);
 
                     // Evita null ref se la prima cella è vuota
                     if (!string.IsNullOrEmpty(Extension))

@@ -301,7 +301,7 @@ public partial class FormConsole : Form
             // only slightly from the failed-sync message below.
             if (canSync() == true)
             {
-                bool results = syncAllFilesOnServer(serverIp);
+                bool results = syncAllFilesOnServer(serverIp) && syncIconsOnServer(serverIp);
 
                 if (results == true)
                 {

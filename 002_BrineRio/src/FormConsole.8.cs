@@ -29,6 +29,8 @@ public partial class FormConsole : Form
         try
         {
             LogWriter.LogWrite("ReadXmlFile: start reading settings...");
+            findLogHistory = false;
+            findPrintDelay = false;
 
             try
             {

@@ -324,7 +324,7 @@ public class ConfigurationsLockTests
 
     // The replication service (007) as the server, in a folder of its own: mono-service runs it there,
     // and it is stopped by the process id it records.
-    sealed class ReplicationServer : IDisposable
+    internal sealed class ReplicationServer : IDisposable
     {
         public readonly string ConfigDir;
         public readonly int Port = Ui.FreePort();

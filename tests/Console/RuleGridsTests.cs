@@ -563,7 +563,8 @@ public class RuleGridsTests
             using (RegistryKey progIds = Registry.CurrentUser.CreateSubKey(key + @"\OpenWithProgids"))
                 progIds.SetValue("BrineRioTest.Document", "");
 
-            OnConsole(configDir, form =>
+            // The new row's empty cells raise no error box while its application list is made.
+            Assert.Empty(OnConsole(configDir, form =>
             {
                 DataGridView grid = Grid(form, "dataGridViewFiletype");
                 Control<TabControl>(form, "tabConsole").SelectedTab = Control<TabPage>(form, "tabFiletype");
@@ -574,7 +575,7 @@ public class RuleGridsTests
                 Assert.Contains("BrineRioTest.Document", application.Items.Cast<object>());
                 application.Value = "BrineRioTest.Document";
                 Click(form, "buttonFiletypeSave_Click");
-            });
+            }));
         }
         finally
         {
@@ -743,6 +744,21 @@ public class RuleGridsTests
             Assert.True(Control<CheckBox>(form, "checkBoxDebugLogon").Checked);
             Assert.True(Control<CheckBox>(form, "checkBoxDebugFullVerb").Checked);
             Assert.Equal("Dark", Control<ComboBox>(form, "comboBoxTheme").Text);
+        });
+    }
+
+    [Fact]
+    public void GeneralSettings_AConfigurationWithoutReadableValuesShowsTheDefaultsNotThePreviousConfigurations()
+    {
+        string configDir = NewConfig("<root><Settings containerId=\"0\"><LogsHistory><Days>7</Days></LogsHistory><PrintSettings><Delay>12</Delay><Enable>true</Enable></PrintSettings></Settings>"
+            + "<Settings containerId=\"7\"><LogsHistory><Days>abc</Days></LogsHistory></Settings></root>");
+        OnConsole(configDir, form =>
+        {
+            Combo(form).SelectedIndex = Combo(form).FindStringExact("Default");
+            Assert.Equal(7, Control<NumericUpDown>(form, "numericUpDownLogs").Value);
+            Combo(form).SelectedIndex = Combo(form).FindStringExact("Sales");
+            Assert.Equal(30, Control<NumericUpDown>(form, "numericUpDownLogs").Value);
+            Assert.Equal(30, Control<NumericUpDown>(form, "numericUpDownPrintDelay").Value);
         });
     }
 

@@ -16,12 +16,15 @@ using Xunit;
 public class StartMenuJobsTests
 {
     [Fact]
-    public void NewApplication_FormAppFieldsAndIconReachMenuCfgOfTheSelectedConfiguration()
+    public void NewApplication_FormAppFieldsAndIconReachMenuCfgOfTheSelectedConfigurationAndTheServer()
     {
         string configDir = null;
         FormConsole form = null;
+        using var server = new ConfigurationsLockTests.ReplicationServer();
         Dialogs.Run(() =>
         {
+            ConsoleHarness.SetStatic("serverIp", "127.0.0.1");
+            ConsoleHarness.SetStatic("serverPortInt", server.Port);
             form = MenuForm(out configDir);
             File.WriteAllBytes(Path.Combine(configDir, "writer.ico"), Garnelix.Properties.Resources.ico_default_48);
             Tree(form).SelectedNode = Node(form, "Office");
@@ -47,6 +50,8 @@ public class StartMenuJobsTests
         Assert.Equal(new[] { "Office", "7", "C:\\Apps\\writer.exe", "C:\\Apps", "-new", "True", "True", "S-1-5-32-545" },
             new[] { "MenuPath", "ID", "CommandLine", "WorkingDir", "Parameters", "DskShortcut", "DskShortcutOnce", "Permission" }.Select(f => (string)writer.Element(f)));
         Assert.True(File.Exists(Path.Combine(configDir, "Icons", "ICO_7.ICO")));
+        // The save's push carries the icon to the server, from which the farm machines take it.
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(server.ConfigDir, "Icons", "ICO_7.ICO")), 15000));
         Assert.Single(Saved(configDir, 0));
         Assert.Equal("Office", Node(form, "Writer").Parent.Text);
     }
