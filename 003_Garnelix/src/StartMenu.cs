@@ -40,12 +40,15 @@ public class StartMenu
             if (app.Enable)
             {
                 LogWriter.LogWrite("StartMenu.    enable");
+                // Expansion, for the session's user, must come before the shortcut is built,
+                // because createStartMenuShortcut copies Parameters directly into the shortcut's
+                // Arguments.
+                app.Parameters = (currentSession.Sid.Trim() != "" && currentSession.SessionID != 0) ? util.replaceEnvUserVariableFull(app.Parameters, currentSession.Sid, currentSession.SessionID.ToString()) : util.replaceEnvVariableFull(app.Parameters);
                 // An empty menuPath puts the shortcut straight into pathStartMenu. Path.Combine in
                 // createStartMenuShortcut ignores the empty segment, so the result is
                 // pathStartMenu\Name.lnk.
                 if (app.menuPath.Length == 0 || app.menuPath == "")
                 {
-                    app.Parameters = (currentSession.Sid.Trim() != "" && currentSession.SessionID != 0) ? util.replaceEnvUserVariableFull(app.Parameters, currentSession.Sid, currentSession.SessionID.ToString()) : util.replaceEnvVariableFull(app.Parameters);
                     createStartMenuShortcut(LogWriter, util, app, pathStartMenu, productName, currentSession);
                     LogWriter.LogWrite("StartMenu.   created shortcut");
                 }
@@ -61,10 +64,6 @@ public class StartMenu
                         LogWriter.LogWrite("StartMenu.    created folder '" + app.menuPath + "'");
                     }
 
-                    // Expansion must come before the shortcut is built, because
-                    // createStartMenuShortcut copies Parameters directly into the shortcut's
-                    // Arguments.
-                    app.Parameters = (currentSession.Sid.Trim() != "" && currentSession.SessionID != 0) ? util.replaceEnvUserVariableFull(app.Parameters, currentSession.Sid, currentSession.SessionID.ToString()) : util.replaceEnvVariableFull(app.Parameters);
                     createStartMenuShortcut(LogWriter, util, app, pathStartMenu, productName, currentSession);
                     LogWriter.LogWrite("StartMenu.    created shortcut"); 
                 }
