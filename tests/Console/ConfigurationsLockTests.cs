@@ -364,14 +364,16 @@ public class ConfigurationsLockTests
     {
         public readonly string Address = "http://127.0.0.1:" + Ui.FreePort();
         readonly HttpListener listener = new HttpListener();
+        readonly Thread thread;
+        volatile bool closed;
 
         public ManifestServer(Dictionary<string, string> pages)
         {
             listener.Prefixes.Add(Address + "/");
             listener.Start();
-            new Thread(() =>
+            thread = new Thread(() =>
             {
-                while (listener.IsListening)
+                while (!closed) // under Mono, Close leaves IsListening true
                 {
                     try
                     {
@@ -382,12 +384,15 @@ public class ConfigurationsLockTests
                     }
                     catch (Exception) { /* stopped */ }
                 }
-            }) { IsBackground = true }.Start();
+            }) { IsBackground = true };
+            thread.Start();
         }
 
         public void Dispose()
         {
+            closed = true;
             listener.Close();
+            thread.Join();
         }
     }
 }
