@@ -212,13 +212,12 @@ public class AdSearchForm : Form
                     }
                 }
 
-                PrincipalContext prc1 = new PrincipalContext(ContextType.Domain);
-
-                GroupPrincipal groupsSet = new GroupPrincipal(prc1);
-
-                PrincipalSearcher searchGroup = new PrincipalSearcher(groupsSet);
-
-                foreach (Principal p in searchGroup.FindAll())
+                using (PrincipalContext prc1 = new PrincipalContext(ContextType.Domain))
+                using (GroupPrincipal groupsSet = new GroupPrincipal(prc1))
+                using (PrincipalSearcher searchGroup = new PrincipalSearcher(groupsSet))
+                using (PrincipalSearchResult<Principal> gruppi = searchGroup.FindAll())
+                {
+                foreach (Principal p in gruppi)
                 {
                     // Groups take the SID from the principal first and read the raw objectSid only
                     // when that is missing; if both are absent the group is still added, with an
@@ -237,17 +236,19 @@ public class AdSearchForm : Form
 
                     i++;
                 }
+                }
 
-                // Reached only when both searches finish; any exception skips this line, so the
-                // grid stays on the designer's empty binding source and none of the rows gathered
-                // so far are shown.
+                // Reached only when both searches finish; on an exception the catch below binds
+                // the rows gathered so far instead.
                 dataGridViewAd.DataSource = arrayList;
                 workerThread.Abort();
                 workerThread.DisableComObjectEagerCleanup();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
                 // No valid domain, no need to get AD Info
+                LogWriter.LogWrite(LogType.Warning, "Could not load users and groups: " + ex.ToString());
+                dataGridViewAd.DataSource = arrayList;
                 workerThread.Abort();
                 workerThread.DisableComObjectEagerCleanup();
             }
@@ -309,9 +310,11 @@ public class AdSearchForm : Form
                 }
             }
 
-            var prc1 = new PrincipalContext(ContextType.Domain);
-            var searchGroup = new PrincipalSearcher(new GroupPrincipal(prc1));
-            foreach (Principal p in searchGroup.FindAll())
+            using (var prc1 = new PrincipalContext(ContextType.Domain))
+            using (var searchGroup = new PrincipalSearcher(new GroupPrincipal(prc1)))
+            using (var gruppi = searchGroup.FindAll())
+            {
+            foreach (Principal p in gruppi)
             {
                 string sid = p.Sid?.Value;
                 if (string.IsNullOrEmpty(sid))
@@ -325,6 +328,7 @@ public class AdSearchForm : Form
                 }
                 nuovi.Add(new MyObject(p.SamAccountName, "Group", sid));
                 i++;
+            }
             }
             // Only this path adds the built-in groups, skipping any SID the domain search already
             // returned; a list loaded by the first constructor shows them after the first refresh.
@@ -391,6 +395,8 @@ public class AdSearchForm : Form
 
     private void dataGridViewAd_CellDoubleClick(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
     {
+        if (IsDisposed || Disposing)
+            return;
         returnResult();
     }
 
