@@ -63,10 +63,11 @@ namespace BrineRio
                         }
                     }
                 }
-                PrincipalContext principalContext = new PrincipalContext(ContextType.Domain);
-                GroupPrincipal groupPrincipal = new GroupPrincipal(principalContext);
-                PrincipalSearcher principalSearche = new PrincipalSearcher(groupPrincipal);
-                foreach (Principal principal in principalSearche.FindAll())
+                using (PrincipalContext principalContext = new PrincipalContext(ContextType.Domain))
+                using (GroupPrincipal groupPrincipal = new GroupPrincipal(principalContext))
+                using (PrincipalSearcher principalSearche = new PrincipalSearcher(groupPrincipal))
+                using (PrincipalSearchResult<Principal> groupResults = principalSearche.FindAll())
+                foreach (Principal principal in groupResults)
                 {
                     // Group SIDs are read from the principal first. The raw objectSid attribute is
                     // decoded only when that value is empty. A group that has neither is still
@@ -98,6 +99,7 @@ namespace BrineRio
             }
             catch (Exception ex)
             {
+                LogWriter.LogWrite(LogType.Error, "Error reading AD entries: " + ex.Message);
                 thread.Abort();
                 thread.DisableComObjectEagerCleanup();
 
@@ -199,10 +201,11 @@ namespace BrineRio
                     }
                 }
 
-                PrincipalContext principalContext = new PrincipalContext(ContextType.Domain);
-                GroupPrincipal groupPrincipal = new GroupPrincipal(principalContext);
-                PrincipalSearcher principalSearche = new PrincipalSearcher(groupPrincipal);
-                foreach (Principal principal in principalSearche.FindAll())
+                using (PrincipalContext principalContext = new PrincipalContext(ContextType.Domain))
+                using (GroupPrincipal groupPrincipal = new GroupPrincipal(principalContext))
+                using (PrincipalSearcher principalSearche = new PrincipalSearcher(groupPrincipal))
+                using (PrincipalSearchResult<Principal> groupResults = principalSearche.FindAll())
+                foreach (Principal principal in groupResults)
                 {
                     string sidString = principal.Sid?.Value;
                     // Fallback if Sid is null
@@ -354,7 +357,7 @@ namespace BrineRio
             // DialogResult is set before the form is closed so ShowDialog returns OK to the
             // caller. ReturnName is assigned first and can still be read from the disposed form.
             this.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.Dispose();
+            this.BeginInvoke(new MethodInvoker(this.Dispose));
             this.Close();
         }
     }
