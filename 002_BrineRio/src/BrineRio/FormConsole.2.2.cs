@@ -168,7 +168,8 @@ namespace BrineRio
             {
                 string h = exp.Message;
                 //Log
-                LogWriter.LogWrite(LogType.Error, " Remove row error: ");
+                LogWriter.LogWrite(LogType.Error, " Remove row error: " + h);
+                System.Windows.Forms.MessageBox.Show(h);
             }
         }
 
@@ -178,8 +179,8 @@ namespace BrineRio
         {
             // The row total is taken when the grid is bound, and the checked count restarts at
             // zero; header logic compares against these two numbers.
-            PrtTotalCheckBoxes = dataGridViewODBC.RowCount;
-            PrtTotalCheckedCheckBoxes = 0;
+            ODBCTotalCheckBoxes = dataGridViewODBC.RowCount;
+            ODBCTotalCheckedCheckBoxes = 0;
         }
 
         //Cell value changed
@@ -290,7 +291,7 @@ namespace BrineRio
                     {
                         // Building a domain context throws when the machine is outside a domain,
                         // which routes to the warning below before the dialog opens.
-                        PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
+                        using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain)) { }
 
                         using (AdSearchForm dlg = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
                         {
@@ -504,7 +505,7 @@ namespace BrineRio
                     {
                         // Building a domain context throws when the machine is outside a domain,
                         // which routes to the warning below.
-                        PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
+                        using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain)) { }
 
                         using (AdSearchForm dlg = new AdSearchForm(adArrayList, LogWriter,wl, currentCfg.theme))
                         {
@@ -714,7 +715,7 @@ namespace BrineRio
                     {
                         // Building a domain context throws when the machine is outside a domain,
                         // which routes to the warning below.
-                        PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
+                        using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain)) { }
 
                         using (AdSearchForm dlg = new AdSearchForm(adArrayList, LogWriter,wl, currentCfg.theme))
                         {
@@ -875,7 +876,7 @@ namespace BrineRio
                     {
                         // Building a domain context throws when the machine is outside a domain,
                         // which routes to the warning below.
-                        PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
+                        using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain)) { }
 
                         using (AdSearchForm dlg = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
                         {
