@@ -77,8 +77,8 @@ namespace BrineRio
                 short_name = folderItem.Name;
                 description = link.Description;
                 target = link.Path;
-                arguments = link.WorkingDirectory;
-                mydocuments = link.Arguments;
+                arguments = link.Arguments;
+                mydocuments = link.WorkingDirectory;
 
                 return shortcut;
             }
@@ -171,6 +171,7 @@ namespace BrineRio
                   treeViewMenu.ImageList.Images[NodeOver.ImageIndex].Size.Width + 8;
 
                 Graphics g = treeViewMenu.CreateGraphics();
+                g.Dispose();
 
                 // Only "leaves" can be inserted between
                 if (NodeOver.ImageIndex == 1)
@@ -381,8 +382,10 @@ namespace BrineRio
             // Disegniamo:
             g.FillPolygon(System.Drawing.Brushes.Black, UpNode);
             g.FillPolygon(System.Drawing.Brushes.Black, DownNode);
-            g.DrawLine(new Pen(Color.Black, 2), new Point(Pos, NodeOver.Bounds.Top),
-                     new Point(RightPos, NodeOver.Bounds.Top));
+            using (Pen pen = new Pen(Color.Black, 2))
+                g.DrawLine(pen, new Point(Pos, NodeOver.Bounds.Top),
+                         new Point(RightPos, NodeOver.Bounds.Top));
+            g.Dispose();
         }
 
         /// <summary>
@@ -564,7 +567,11 @@ namespace BrineRio
             _stringFlags.Alignment = StringAlignment.Center;
             _stringFlags.LineAlignment = StringAlignment.Center;
 
-            g.DrawString(_tabPage.Text, _tabFont, _textBrush, _tabBounds, new StringFormat(_stringFlags));
+            using (StringFormat _drawFlags = new StringFormat(_stringFlags))
+                g.DrawString(_tabPage.Text, _tabFont, _textBrush, _tabBounds, _drawFlags);
+            _stringFlags.Dispose();
+            _tabFont.Dispose();
+            _textBrush.Dispose();
         }
 
         private void dataGridViewReg_CellContentClick_1(object sender, DataGridViewCellEventArgs e)
