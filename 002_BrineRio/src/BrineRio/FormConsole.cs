@@ -486,10 +486,11 @@ using System.Windows.Forms;
                 // The same value is stored twice: once in a field and once in the combo's own Tag.
                 vecchioIdValido = comboBoxConfiguration.SelectedValue;
                 comboBoxConfiguration.Tag = comboBoxConfiguration.SelectedValue;
-                // CellEndEdit for the Script, Files and Reg grids uses the same shared handler.
-                dataGridViewScript.CellEndEdit += dataGridView_CellEndEdit;
-                dataGridViewFiles.CellEndEdit += dataGridView_CellEndEdit;
-                dataGridViewReg.CellEndEdit += dataGridView_CellEndEdit;
+                // CellEndEdit for the Script, Files and Reg grids uses the same shared handler;
+                // any existing subscription is removed here and it is attached once below.
+                dataGridViewScript.CellEndEdit -= dataGridView_CellEndEdit;
+                dataGridViewFiles.CellEndEdit -= dataGridView_CellEndEdit;
+                dataGridViewReg.CellEndEdit -= dataGridView_CellEndEdit;
 
                 // --- setup config dati drop 
 
