@@ -24,8 +24,8 @@ using System.Windows.Forms;
         /// </summary>
         private static List<AppModel> importFolderAppList = new List<AppModel>();
         /// <summary>
-        /// Static and never cleared here, so selections from earlier OK clicks stay in the list and
-        /// get returned again by later dialogs.
+        /// Static, so it is shared by every instance of the form; each OK click clears it before
+        /// adding its own selections.
         /// </summary>
         public static List<AppModel> importFolderAppListChecked = new List<AppModel>();
         private DataGridViewCheckBoxColumn ColumnMenuImportCheck;
@@ -239,6 +239,7 @@ using System.Windows.Forms;
         /// </summary>
         private void buttonFormImpFolderOK_Click(object sender, EventArgs e)
         {
+            importFolderAppListChecked.Clear();
             try
             {
                 foreach (DataGridViewRow row in this.dataGridViewShortcutList.Rows)
@@ -255,8 +256,8 @@ using System.Windows.Forms;
             }
             catch (Exception err) { LogWriter.LogWrite(LogType.Error, err.ToString()); }
 
-            // Returns a reference to the shared static list, not a copy.
-            ReturnName = importFolderAppListChecked;
+            // Returns a copy of the shared static list.
+            ReturnName = new List<AppModel>(importFolderAppListChecked);
             foreach (AppModel i in importFolderAppListChecked)
                 LogWriter.LogWrite("App: " + i.Name);
             DialogResult = DialogResult.OK;
