@@ -101,9 +101,9 @@ using System.Windows.Forms;
         // OK - conferma nuova cartella
         private void buttonOk_Click(object sender, EventArgs e)
         {
-            // The check looks at the untrimmed text: " Docs " passes and is trimmed to "Docs" for
-            // ReturnName, while an empty box ends with Abort and leaves ReturnName unset.
-            if (textBoxName.Text.Length >= 1 && textBoxName.Text!=" ")
+            // The check looks at the trimmed text: " Docs " passes and is trimmed to "Docs" for
+            // ReturnName, while an empty or blank box ends with Abort and leaves ReturnName unset.
+            if (textBoxName.Text.Trim().Length >= 1)
             {
                 ReturnName = textBoxName.Text.Trim();
                 DialogResult = DialogResult.OK;
