@@ -546,7 +546,7 @@ namespace BrineRio
             // configuration without an id. This makes the in-use count cover them too.
             int currentId = selectedRow["ConfigurationId"] != DBNull.Value ? Convert.ToInt32(selectedRow["ConfigurationId"]) : -1;
 
-            int assignedCount = this._agentsBindingList.Count(agent => agent.ContainerId == currentId);
+            int assignedCount = this._agentsBindingList.Count(agent => agent.ContainerId == currentId && (currentId != -1 || string.Equals(agent.ContainerName, name, StringComparison.OrdinalIgnoreCase)));
 
             if (assignedCount > 0)
             {
@@ -819,8 +819,9 @@ namespace BrineRio
 
                 if (result == System.Windows.Forms.DialogResult.Yes)
                 {
-                    // Removing the item from the bound list takes it off the grid only. Its XML
-                    // node stays in the document.
+                    // Removing the item from the bound list takes it off the grid. Its XML
+                    // node is removed from the document too, so saving drops the agent.
+                    agentNode?.Remove();
                     var bindingList = this.dataGridViewAgents.DataSource as System.Collections.IList;
 
                     if (bindingList != null)
