@@ -29,9 +29,9 @@ namespace ConfigurationTool
     {
         /// <summary>
         /// Runs the full load, clean, rebuild and save cycle for the current profile and returns
-        /// nothing. labelErrTab receives status only for printer failures, while every other
-        /// section writes to its own tab label. Errors outside the sections are logged only, and
-        /// the file changes on disk only if the final Save runs.
+        /// nothing. labelErrTab receives status for printer failures and for errors outside the
+        /// sections, while every other section writes to its own tab label. The file changes on
+        /// disk only if the final Save runs.
         /// </summary>
         public void saveAllXml(Label labelErrTab)
         {
@@ -88,15 +88,16 @@ namespace ConfigurationTool
                 {
                     try
                     {
-                        // If this load fails, the catch starts from an empty <root>. The file
-                        // saved at the end then contains only this call's node, and the other
-                        // profiles from the unreadable file are not kept.
+                        // If this load fails, the save stops and the unreadable file is left
+                        // as it is, so the other profiles it holds are not overwritten.
                         doc = XDocument.Load(filePath);
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        // Se il file è corrotto, lo ricreiamo
-                        doc = new XDocument(new XElement("root"));
+                        // Se il file è corrotto, non lo sovrascriviamo
+                        LogWriter.LogWrite(LogType.Error, "Settings file could not be read, save aborted: " + ex.Message);
+                        setStatus("There is a file error on save file CFG", Color.DarkRed, labelErrTab);
+                        return;
                     }
                 }
                 else
@@ -850,7 +851,7 @@ namespace ConfigurationTool
                     doc.Root.Add(targetNode);
                     // This single Save rewrites the file with the sanitized values, the legacy
                     // removals and the new node together. A locked or unwritable file is reported
-                    // only in the log.
+                    // in the log and on labelErrTab.
                     doc.Save(filePath);
                     LogWriter.LogWrite($"Saving CFG file... Done. Profile ID [{currentContainerId}] replaced successfully.");
                 }
@@ -858,8 +859,9 @@ namespace ConfigurationTool
             catch (Exception ex)
             {
                 // Handles anything the section blocks did not catch, such as a failed id
-                // conversion or a failed Save. It writes only to the log and sets no status label.
+                // conversion or a failed Save. It writes to the log and sets labelErrTab.
                 LogWriter.LogWrite(LogType.Error, "General error in saveAllXml: " + ex.Message);
+                setStatus("There is a file error on save file CFG", Color.DarkRed, labelErrTab);
             }
         }
     }
