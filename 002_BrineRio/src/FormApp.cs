@@ -306,15 +306,14 @@ public class FormApp : Form
     }
 
     /// <summary>
-    /// Takes ownership of icon and of every entry in splitIcons and disposes them all, yet
-    /// app.Icons keeps the disposed array and app.Ico may hold a disposed entry. The bitmap in
-    /// app.Img is a separate copy.
+    /// Takes ownership of icon and of every entry in splitIcons and disposes them all; the form
+    /// icon, app.Icons and app.Ico receive copies. The bitmap in app.Img is a separate copy.
     /// </summary>
     public void setIconsProc(Icon icon, Icon[] splitIcons)
     {
-        this.Icon = icon;
+        this.Icon = (Icon)icon.Clone();
         icon.Dispose();
-        app.Icons = splitIcons;
+        app.Icons = splitIcons.Select(i => (Icon)i.Clone()).ToArray();
 
         foreach (Icon icon2 in splitIcons)
         {
@@ -322,7 +321,7 @@ public class FormApp : Form
             if ((size.Width == 32) && (size.Height == 32))
             {
                 LogWriter.LogWrite("BrowseIcon. find icon " + size.Width.ToString() + "x" + size.Height.ToString() + " pixel");
-                app.Ico = icon2;
+                app.Ico = (Icon)icon2.Clone();
             }
 
             if ((size.Width == 32) && (size.Height == 32))
@@ -444,7 +443,7 @@ public class FormApp : Form
             return;
         }
 
-        this.Icon = icon;
+        this.Icon = (Icon)icon.Clone();
         icon.Dispose();
 
         foreach (Icon icon2 in splitIcons)
@@ -493,7 +492,7 @@ public class FormApp : Form
     {
         try
         {
-            PrincipalContext context = new PrincipalContext(ContextType.Domain);
+            using (PrincipalContext context = new PrincipalContext(ContextType.Domain))
 
             using (AdSearchForm adsf = new AdSearchForm(adArrayList, LogWriter, wlRef, _configTheme))
             {
@@ -590,7 +589,7 @@ public class FormApp : Form
         LogWriter.LogWrite("App: open " + textBoxAppCmd.Text);
         try
         {
-            if (app.CommandLine != null) Process.Start("explorer.exe", Path.GetDirectoryName(app.CommandLine));
+            if (!string.IsNullOrEmpty(textBoxAppCmd.Text)) Process.Start("explorer.exe", Path.GetDirectoryName(textBoxAppCmd.Text));
         }
         catch (Exception x)
         {
@@ -603,11 +602,11 @@ public class FormApp : Form
     #region form.KeyDown
 
     /// <summary>
-    /// Enter anywhere in the form confirms, as if Ok were clicked.
+    /// Enter anywhere in the form but the multi-line description confirms, as if Ok were clicked.
     /// </summary>
     private void formApp_KeyDown(object sender, KeyEventArgs e)
     {
-        if (e.KeyCode == Keys.Return)
+        if (e.KeyCode == Keys.Return && ActiveControl != textBoxAppDesc)
             buttonAppOk.PerformClick();
     }
 
@@ -658,7 +657,11 @@ public class FormApp : Form
 
         try
         {
-            string currentDomain = System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain().Name;
+            string currentDomain;
+            using (System.DirectoryServices.ActiveDirectory.Domain domain = System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain())
+            {
+                currentDomain = domain.Name;
+            }
             SecurityIdentifier sid = new SecurityIdentifier(sidString.Trim());
 
             NTAccount ntAccount = (NTAccount)sid.Translate(typeof(NTAccount));
@@ -1062,6 +1065,7 @@ public class FormApp : Form
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
         this.Text = "Application";
         this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.formApp_KeyDown);
+        this.KeyPreview = true;
         ((System.ComponentModel.ISupportInitialize)(this.pictureBoxAppIcon)).EndInit();
         this.ResumeLayout(false);
         this.PerformLayout();
