@@ -310,10 +310,6 @@ public partial class FormConsole : System.Windows.Forms.Form
         dataGridViewFiles.AllowDrop = true;
         dataGridViewReg.AllowDrop = true;
 
-        dataGridViewScript.CellEndEdit += new DataGridViewCellEventHandler(dataGridView_CellEndEdit);
-        dataGridViewFiles.CellEndEdit += new DataGridViewCellEventHandler(dataGridView_CellEndEdit);
-        dataGridViewReg.CellEndEdit += new DataGridViewCellEventHandler(dataGridView_CellEndEdit);
-
         dataGridViewScript.CellContentClick += DataGridView_CellContentClick;
         dataGridViewFiles.CellContentClick += DataGridView_CellContentClick;
         dataGridViewReg.CellContentClick += DataGridView_CellContentClick;
@@ -428,10 +424,11 @@ public partial class FormConsole : System.Windows.Forms.Form
 
             // For groups, the Sid property is preferred. The raw objectSid attribute is read only
             // when Sid is missing. A group with neither is still added, with a null SID.
-            PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
-            GroupPrincipal group = new GroupPrincipal(ctx);
-            PrincipalSearcher search = new PrincipalSearcher(group);
-            foreach (var result in search.FindAll())
+            using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain))
+            using (GroupPrincipal group = new GroupPrincipal(ctx))
+            using (PrincipalSearcher search = new PrincipalSearcher(group))
+            using (var groupResults = search.FindAll())
+            foreach (var result in groupResults)
             {
                 string sid = result.Sid?.Value;
                 if (string.IsNullOrEmpty(sid))
@@ -588,14 +585,14 @@ public partial class FormConsole : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// A cell counts as empty when its value is DBNull or its text has zero length. Whitespace is
+    /// A cell counts as empty when its value is null or DBNull or its text has zero length. Whitespace is
     /// not trimmed here, unlike getCellValue, so "  " counts as non-empty.
     /// </summary>
     private bool cellIsEmpty(DataGridViewCell c)
     {
         try
         {
-            if (c.Value == System.DBNull.Value) return true;
+            if (c.Value == null || c.Value == System.DBNull.Value) return true;
             if (c.Value.ToString().Length == 0) return true;
             return false;
         }
