@@ -113,8 +113,8 @@ public partial class FormConsole : System.Windows.Forms.Form
     }
     /// <summary>
     /// Returns true when opening may go ahead without taking a new lock: the lock already carries
-    /// this machine's IP, or the control files cannot be read. Returns false for a second local
-    /// process, which also closes the console, and for the normal case where neither applies.
+    /// this machine's IP. Returns false for a second local process, which also closes the console,
+    /// when the control files cannot be read, and for the normal case where neither applies.
     /// </summary>
     private bool CheckIsOpenedButErroredConsole(string machineMyIp)
     {
@@ -181,15 +181,15 @@ public partial class FormConsole : System.Windows.Forms.Form
             // Se il file è fisicamente bloccato a livello di sistema operativo (handle di scrittura o condivisione aperti),
             // significa che un'altra console Windows sta scrivendo in modo esclusivo in questo istante.
             LogWriter.LogWrite(LogType.Warning, "[CheckConsole] Cannot read control files because they are locked. Skipping for safety.");
-            // A sharing violation counts as permission to open, so the caller skips taking its own
-            // lock.
-            return true;
+            // A sharing violation does not count as permission to open, so the caller goes on to
+            // wait for the sync file.
+            return false;
         }
         catch (Exception ex)
         {
             LogWriter.LogWrite(LogType.Error, "[CheckConsole] Unexpected error during check: " + ex.Message);
-            // Any other failure is also treated as permission to open.
-            return true;
+            // Any other failure is also not treated as permission to open.
+            return false;
         }
 
         // False lets the caller wait for the sync file and write a new lock.
@@ -339,7 +339,7 @@ public partial class FormConsole : System.Windows.Forms.Form
             {
                 // Creating a domain context throws when the machine is not in a domain; that is
                 // what leads to the warning below.
-                PrincipalContext adServer = new PrincipalContext(ContextType.Domain);
+                using (PrincipalContext adServer = new PrincipalContext(ContextType.Domain))
                 using (var form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
                 {
                     var result = form.ShowDialog();
@@ -382,9 +382,9 @@ public partial class FormConsole : System.Windows.Forms.Form
                 conferma = true;
                 foreach (DataGridViewRow item in dataGridViewPrinters.Rows)
                 {
-                    // The cast assumes every selection cell holds a bool; a null value throws and
-                    // ends removal through the catch.
-                    if ((bool)((DataGridViewCheckBoxCell)(item.Cells["ColumnPrtSelect"])).Value == true)
+                    // Only a selection cell holding true counts; a null value is treated as not
+                    // selected.
+                    if (true.Equals(((DataGridViewCheckBoxCell)(item.Cells["ColumnPrtSelect"])).Value))
                     {
                         dataGridViewPrinters.Rows.Remove(item);
                         conferma = false;
@@ -392,7 +392,7 @@ public partial class FormConsole : System.Windows.Forms.Form
                 }
                 foreach (DataGridViewRow item in dataGridViewPrinters.Rows)
                 {
-                    if ((bool)((DataGridViewCheckBoxCell)(item.Cells["ColumnPrtSelect"])).Value == true)
+                    if (true.Equals(((DataGridViewCheckBoxCell)(item.Cells["ColumnPrtSelect"])).Value))
                         conferma = false; // Ripete il ciclo perché è cambiato il numero delle righe a disposizione
                 }
             }
@@ -400,7 +400,7 @@ public partial class FormConsole : System.Windows.Forms.Form
         catch (Exception ex)
         {
             string errore = ex.Message;
-            LogWriter.LogWrite(LogType.Error, " Remove row error: ");
+            LogWriter.LogWrite(LogType.Error, " Remove row error: " + errore);
         }
     }
 
@@ -695,7 +695,7 @@ public partial class FormConsole : System.Windows.Forms.Form
         {
             try
             {
-                PrincipalContext adServer1 = new PrincipalContext(ContextType.Domain);
+                using (PrincipalContext adServer1 = new PrincipalContext(ContextType.Domain))
                 using (var form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
                 {
                     var result = form.ShowDialog();
@@ -818,7 +818,7 @@ public partial class FormConsole : System.Windows.Forms.Form
                 conferma = true;
                 foreach (DataGridViewRow item in dataGridViewMapping.Rows)
                 {
-                    if ((bool)((DataGridViewCheckBoxCell)(item.Cells["ColumnMapSelect"])).Value == true)
+                    if (true.Equals(((DataGridViewCheckBoxCell)(item.Cells["ColumnMapSelect"])).Value))
                     {
                         dataGridViewMapping.Rows.Remove(item);
                         conferma = false;
@@ -826,7 +826,7 @@ public partial class FormConsole : System.Windows.Forms.Form
                 }
                 foreach (DataGridViewRow item in dataGridViewMapping.Rows)
                 {
-                    if ((bool)((DataGridViewCheckBoxCell)(item.Cells["ColumnMapSelect"])).Value == true)
+                    if (true.Equals(((DataGridViewCheckBoxCell)(item.Cells["ColumnMapSelect"])).Value))
                         conferma = false; // Ripete il ciclo perché è cambiato il numero delle righe a disposizione
                 }
             }
@@ -834,7 +834,7 @@ public partial class FormConsole : System.Windows.Forms.Form
         catch (Exception ex)
         {
             string errore = ex.Message;
-            LogWriter.LogWrite(LogType.Error, " Remove row error: ");
+            LogWriter.LogWrite(LogType.Error, " Remove row error: " + errore);
         }
     }
 
