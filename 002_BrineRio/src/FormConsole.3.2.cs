@@ -60,7 +60,7 @@ public partial class FormConsole : Form
             {
                 // Creating a domain context throws when the machine is not in a domain, and the
                 // catch turns that into the warning shown below.
-                PrincipalContext domain = new PrincipalContext(ContextType.Domain);
+                using (PrincipalContext domain = new PrincipalContext(ContextType.Domain))
 
                 using (AdSearchForm formCollect = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
                 {
@@ -76,6 +76,7 @@ public partial class FormConsole : Form
             }
             catch (Exception ex)
             {
+                LogWriter.LogWrite(LogType.Error, "Filetype group select: " + ex.ToString());
                 MessageBox.Show("You are not in Active Directory domain context", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                 this.BringToFront();
             }
@@ -212,7 +213,7 @@ public partial class FormConsole : Form
         catch (Exception exc)
         {
             string task = exc.Message;
-            LogWriter.LogWrite(LogType.Error, " Remove row error: ");
+            LogWriter.LogWrite(LogType.Error, " Remove row error: " + task);
         }
     }
     #endregion
@@ -282,7 +283,7 @@ public partial class FormConsole : Form
     {
         //look for the starting Control of this context menu if possible…
         if (Sender is ContextMenuStrip)
-            return this.ContextMenuStrip.SourceControl;
+            return ((ContextMenuStrip)Sender).SourceControl;
 
         //…otherwise it must be a ToolStripMenuItem:
         ToolStripItem item = Sender as ToolStripItem;
@@ -318,9 +319,12 @@ public partial class FormConsole : Form
     private void renameFolderLabel_Click(object sender, EventArgs e)
     {
         ToolStripItem NG = sender as ToolStripItem;
+        // get node on click position
+        var hitTestInfo = this.treeViewMenu.HitTest(treeViewMenu.PointToClient(new Point(docMenuFolder.Left, docMenuFolder.Top)));
+        TreeNode tn = hitTestInfo.Node;
         string fname = "";
-        if (treeViewMenu.SelectedNode.Text != null)
-            fname = treeViewMenu.SelectedNode.Text;
+        if (tn.Text != null)
+            fname = tn.Text;
 
         LogWriter.LogWrite("RenameLabel: current text " + fname);
         using (FormTextBox formCollect = new FormTextBox(fname, "Rename", LogWriter, wl, currentCfg.theme))
@@ -330,7 +334,13 @@ public partial class FormConsole : Form
                 if (result == DialogResult.OK)
                 {
                     string NodeText = formCollect.ReturnName;
-                    treeViewMenu.SelectedNode.Text = NodeText;
+                    tn.Text = NodeText;
+                    tn.Name = NodeText;
+                    ((AppModel)tn.Tag).Name = NodeText;
+                    foreach (TreeNode treeNode in tn.Nodes)
+                    {
+                        ((AppModel)treeNode.Tag).menuPath = NodeText;    // rename FolderMenu
+                    }
                     setModifiedConsole();
                 }
             }
@@ -375,27 +385,26 @@ public partial class FormConsole : Form
     private void deleteFolderLabel_Click(object sender, EventArgs e)
     {
         // get node on click position
-        var hitTestInfo = this.treeViewMenu.HitTest(treeViewMenu.PointToClient(new Point(docMenuApplication.Left, docMenuApplication.Top)));        
+        var hitTestInfo = this.treeViewMenu.HitTest(treeViewMenu.PointToClient(new Point(docMenuFolder.Left, docMenuFolder.Top)));
         TreeNode tn = hitTestInfo.Node;
         
         List<MenuElement> appElements = new List<MenuElement>();
-        // Unlike the hit-tested node above, the folder deleted here is the selected node;
-        // SelectedNode must be non-null.
-        LogWriter.LogWrite("DeleteFolder: name: " + treeViewMenu.SelectedNode.Text + " tag: " + treeViewMenu.SelectedNode.Tag + " level: " + treeViewMenu.SelectedNode.Level.ToString());
+        // The folder deleted here is the hit-tested node above; it must be non-null.
+        LogWriter.LogWrite("DeleteFolder: name: " + tn.Text + " tag: " + tn.Tag + " level: " + tn.Level.ToString());
         try
         {
             
             DialogResult MsgBoxResult = DialogResult.None;
-            MsgBoxResult = MsgBox.Show("Confirm delete '" + treeViewMenu.SelectedNode.Text + "' ?", "Warning", MsgBox.Buttons.OKCancel, MsgBox.Icon.Question);
+            MsgBoxResult = MsgBox.Show("Confirm delete '" + tn.Text + "' ?", "Warning", MsgBox.Buttons.OKCancel, MsgBox.Icon.Question);
             if (MsgBoxResult == System.Windows.Forms.DialogResult.OK)
             {
                 DialogResult MsgBoxResult2 = DialogResult.None;
                 MsgBoxResult2 = MsgBox.Show("This also delete all contained applications, are you sure?", "Warning", MsgBox.Buttons.OKCancel, MsgBox.Icon.Question);
                 if (MsgBoxResult2 == System.Windows.Forms.DialogResult.OK)
                 {
-                    LogWriter.LogWrite("DeleteFolder: deleting folder " + treeViewMenu.SelectedNode.Text);
+                    LogWriter.LogWrite("DeleteFolder: deleting folder " + tn.Text);
                     // Removing a folder node also removes every application nested under it.
-                    treeViewMenu.SelectedNode.Remove();
+                    tn.Remove();
                 }
             }
         }
@@ -629,6 +638,7 @@ public partial class FormConsole : Form
     {
         bool f = false;
         int i = 0;
+        TreeNode target = null;
 
         List<TreeNode> visitedNodes = EnumerateAllTreeNodes(treeViewMenu);
         foreach (var visitedNode in visitedNodes)
@@ -638,11 +648,12 @@ public partial class FormConsole : Form
                 if (((AppModel)visitedNode.Tag).isApp == false)
                 {
                     // When several folders share the same name, the last one in enumeration order
-                    // supplies i.
+                    // supplies i and the target.
                     if (visitedNode.Name == folder)
                     {
                         f = true;
                         i = visitedNode.Index;
+                        target = visitedNode;
                     }
                 }
             }
@@ -656,15 +667,12 @@ public partial class FormConsole : Form
             {
                 int nodeIndex = thisNodeParent.Nodes.IndexOf(tn);
 
-                // An application at index 0 is never moved, because only indexes greater than zero
-                // pass this check.
-                if (nodeIndex > 0)
+                // Any application found in its parent, including the first child, is moved.
+                if (nodeIndex >= 0)
                 {
                     thisNodeParent.Nodes.RemoveAt(nodeIndex);
-                    // i is the folder's index among its own siblings, yet it is used as a position
-                    // inside the application's current parent; if i is larger than that parent's
-                    // remaining child count, Insert throws.
-                    thisNodeParent.Nodes.Insert(i, tn);
+                    // The application is appended to the children of the matching folder.
+                    target.Nodes.Add(tn);
                 }
             }
         }
@@ -682,9 +690,11 @@ public partial class FormConsole : Form
     {
         try
         {
-            System.IO.FileStream FS = new System.IO.FileStream(IconFilename, System.IO.FileMode.Create);
-            SourceIcon.Save(FS);
-            FS.Close();
+            using (System.IO.FileStream FS = new System.IO.FileStream(IconFilename, System.IO.FileMode.Create))
+            {
+                SourceIcon.Save(FS);
+                FS.Close();
+            }
         }
         catch (Exception ex)
         {
@@ -802,10 +812,9 @@ public partial class FormConsole : Form
         try
         {
             byte[] imageBytes2 = Convert.FromBase64String(base64);
-            using (var ms2 = new MemoryStream(imageBytes2))
-            {
-                img = Image.FromStream(ms2);
-            }
+            // The stream stays open for the life of the image, as the image reads from it later.
+            var ms2 = new MemoryStream(imageBytes2);
+            img = Image.FromStream(ms2);
         }
         catch
         {
@@ -813,6 +822,9 @@ public partial class FormConsole : Form
         }
         return img;
     }
+
+    [DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+    private static extern bool DestroyExtractedIcon(IntPtr hIcon);
 
     public static Icon Extract(string file, int number, bool largeIcon)
     {
@@ -823,11 +835,16 @@ public partial class FormConsole : Form
         ExtractIconEx(file, number, out large, out small, 1);
         try
         {
-            return Icon.FromHandle(largeIcon ? large : small);
+            return (Icon)Icon.FromHandle(largeIcon ? large : small).Clone();
         }
         catch
         {
             return null;
+        }
+        finally
+        {
+            DestroyExtractedIcon(large);
+            DestroyExtractedIcon(small);
         }
     }
 
