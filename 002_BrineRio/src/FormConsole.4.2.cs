@@ -21,8 +21,8 @@ public partial class FormConsole : System.Windows.Forms.Form
             // 1. Catturiamo la mappatura storica originale dalla UI PRIMA di aprire il manager (guardia avanzata)
             DataTable origDT = comboBoxConfiguration.DataSource as DataTable;
             if (origDT == null) return;
-            // Snapshot of name-to-id taken before the dialog edits anything; deletions and new
-            // containers are later found by diffing names against it. Names compare
+            // Snapshot of name-to-id taken before the dialog edits anything; new containers are
+            // later found by diffing names against it, deletions by diffing ids. Names compare
             // case-insensitively, and a duplicate name (ignoring case) among the rows makes
             // ToDictionary throw, which lands in the outer catch and aborts the whole operation.
             Dictionary<string, int> containersBeforeMap = origDT.AsEnumerable()
@@ -67,12 +67,12 @@ public partial class FormConsole : System.Windows.Forms.Form
                     Dictionary<string, string> localRenamedMap = mc.RenamedContainers;
 
                     // --- Calcoliamo le vere eliminazioni reali confrontando il pre-stato ---
-                    List<int> deletedContainerIds = containersBeforeMap.Where(kvp => !validContainers.Contains(kvp.Key))
+                    List<int> deletedContainerIds = containersBeforeMap.Where(kvp => !dt.AsEnumerable().Any(r => r.RowState != DataRowState.Deleted && r["ConfigurationId"] != DBNull.Value && Convert.ToInt32(r["ConfigurationId"]) == kvp.Value))
                                                                        .Select(kvp => kvp.Value)
                                                                        .ToList();
 
-                    // A renamed container shows up here as new under its new name and among the
-                    // deletions under its old name, because the diff is by name only.
+                    // A renamed container shows up here as new under its new name, because this
+                    // diff is by name only; it is not among the deletions, which are found by id.
                     List<string> brandNewContainers = validContainers.Where(name => !containersBeforeMap.ContainsKey(name)).ToList();
 
                     // 3. Save Container File with CREATIVE ASSIGNMENT OF UNIQUE IDs
@@ -80,10 +80,10 @@ public partial class FormConsole : System.Windows.Forms.Form
                     XDocument containerDoc = new XDocument(new XElement("root"));
 
                     // A. Individuiamo l'ID più grande finora presente nel DataTable to fare da base counter
-                    int maxKnownId = 0;
-                    // Base for new ids is the highest id still present after the dialog. An id
-                    // freed by a deletion can therefore be reused; e.g. ids 0,1,2 with 2 deleted
-                    // gives the next new container id 2.
+                    int maxKnownId = Math.Max(0, containersBeforeMap.Values.DefaultIfEmpty(0).Max());
+                    // Base for new ids is the highest id known before or after the dialog. An id
+                    // freed by a deletion in this session is therefore not reused; e.g. ids 0,1,2
+                    // with 2 deleted gives the next new container id 3.
                     foreach (DataRow row in dt.Rows)
                     {
                         if (row.RowState != DataRowState.Deleted && row["ConfigurationId"] != DBNull.Value)
@@ -137,13 +137,14 @@ public partial class FormConsole : System.Windows.Forms.Form
                     // SCRITTURA FISICA DELL'XML CON SALVATAGGIO DIRETTO SU DISCO
                     try
                     {
-                        // A failed save is only logged; the menu, settings and agents steps still
-                        // run against the ids held in memory.
+                        // A failed save is logged and stops the menu, settings, agents and sync
+                        // steps.
                         containerDoc.Save(containerPath);
                     }
                     catch (Exception exC)
                     {
                         LogWriter.LogWrite(LogType.Error, "Error saving Container XML with unique IDs: " + exC.Message);
+                        return;
                     }
 
                     // --- MAPPA LATO CONSUMER: Leggiamo gli ID che abbiamo appena confermato come sicuri su scrittura ---
