@@ -148,9 +148,9 @@ public partial class FormConsole : Form
                 var appModel = new AppModel(true, menuPath, id, name, enable, dskShortcut, dskShortcutOnce, desc, cmd, wrkdir, param, ico, permission, notpermission);
                 appList.Add(appModel);
 
-                // A missing MenuPath leaves menuPath null, so this throws and the outer catch
-                // skips that application after it has already been added to appList and imageList.
-                if (menuPath.Length < 1)
+                // A missing MenuPath leaves menuPath null, which is treated like an empty path and
+                // places the application at the root.
+                if (string.IsNullOrEmpty(menuPath))
                 {
                     var newItm = rootNode.Nodes.Add(appModel.Name, appModel.Name, appModel, aimgid, imgid);
                 }
