@@ -123,10 +123,10 @@ public partial class FormConsole : Form
             );
         }
 
-        // A failed save is only logged; the method goes on to update the Menu, Settings and agent
-        // files.
+        // A failed save is logged and stops the method before the Menu, Settings and agent files
+        // are touched.
         try { containerXDoc.Save(MyContainerXML); LogWriter.LogWrite($">>> [SAVE] Container XML saved: '{MyContainerXML}'"); }
-        catch (Exception ex) { LogWriter.LogWrite(LogType.Error, "Error saving Container XML: " + ex.Message); }
+        catch (Exception ex) { LogWriter.LogWrite(LogType.Error, "Error saving Container XML: " + ex.Message); return; }
 
         // This map must be built after ID assignment, because Convert.ToInt32 on DBNull would
         // throw. Lookups ignore case, and two live rows whose names differ only by case make
