@@ -25,12 +25,11 @@ public partial class FormConsole : Form
                 DataTable dtData = comboBoxConfiguration.DataSource as DataTable;
                 if (dtData != null)
                 {
-                    // SelectedIndex is used as a row position in the DataTable. This holds only
-                    // while the combobox shows the table's rows in their original order, with no
-                    // sorting or filtering view in between.
-                    if (comboBoxConfiguration.SelectedIndex < dtData.Rows.Count)
+                    // The selected item is the row view the combobox shows, so the row read here
+                    // matches the selection whatever sorting or filtering the view applies.
+                    if (comboBoxConfiguration.SelectedItem is DataRowView)
                     {
-                        DataRow rowData = dtData.Rows[comboBoxConfiguration.SelectedIndex];
+                        DataRow rowData = ((DataRowView)comboBoxConfiguration.SelectedItem).Row;
                         // Reading a field from a row in the Deleted state throws, so those rows
                         // are skipped and the id stays 0.
                         if (rowData.RowState != DataRowState.Deleted)
@@ -60,14 +59,13 @@ public partial class FormConsole : Form
             {
                 try
                 {
-                    // If the existing file cannot be parsed, it is replaced by an empty root. The
-                    // save at the end then rewrites the whole file with only this configuration's
-                    // entry, so entries saved for other configurations are gone.
+                    // If the existing file cannot be parsed, the error is passed on and the file
+                    // is left as it is, so entries saved for other configurations are kept.
                     xmlDoc = XDocument.Load(filePath);
                 }
                 catch
                 {
-                    xmlDoc = new XDocument(new XElement("root"));
+                    throw;
                 }
             }
             else
@@ -611,9 +609,11 @@ public partial class FormConsole : Form
         }
         catch (Exception ex)
         {
-            // Errors are only logged, not shown to the user or passed on to the caller. The caller
+            // Errors are logged and shown to the user, not passed on to the caller. The caller
             // cannot tell from this method whether the save happened.
             LogWriter.LogWrite(LogType.Error, "General error in saveAllXml: " + ex.Message);
+            this.BringToFront();
+            setStatus("There is a file error on save file CFG", Color.DarkRed, labelErrTab);
         }
     }
 }
