@@ -235,7 +235,7 @@ public partial class FormConsole : Form
                             string icoPath      = Path.Combine(configDir, "Icons", string.Format("ICO_{0}.ICO", myApp.appID));
                             string icoDir       = Path.GetDirectoryName(icoPath);
                             if (!Directory.Exists(icoDir)) Directory.CreateDirectory(icoDir);
-                            using (FileStream fs = new FileStream(icoPath, FileMode.OpenOrCreate))
+                            using (FileStream fs = new FileStream(icoPath, FileMode.Create))
                             {
                                 myApp.Ico.Save(fs);
                                 LogWriter.LogWrite(myApp.Name + " icon saved");
@@ -415,8 +415,8 @@ public partial class FormConsole : Form
             rootNode.Nodes.Clear();
             tv.ImageList           = imageList;
 
-            // The container id is found the same way as in saveMenu, except that there is no
-            // SelectedValue fallback, so it stays 0 without a DataTable source.
+            // The container id is found the same way as in saveMenu, including the SelectedValue
+            // fallback when the data source is not a DataTable.
             int currentContainerId      = 0;
             if (comboBoxConfiguration.SelectedIndex != -1)
             {
@@ -431,6 +431,10 @@ public partial class FormConsole : Form
                             currentContainerId      = Convert.ToInt32(drConfig["ConfigurationId"]);
                         }
                     }
+                }
+                else if (comboBoxConfiguration.SelectedValue != null && int.TryParse(comboBoxConfiguration.SelectedValue.ToString(), out int configId))
+                {
+                    currentContainerId      = configId;
                 }
             }
 
@@ -544,9 +548,8 @@ public partial class FormConsole : Form
                 AppModel appInfo = new AppModel(true, menuPath, appId, appName, enable, dskShortcut, dskShortcutOnce, description, cmdLine, wrkdir, param, icon, permission, notPermission);
                 appList.Add(appInfo);
 
-                // A null menuPath makes this check throw, and the outer catch logs it, so that
-                // element gets no tree node.
-                if (menuPath.Length >= 1)
+                // An element without MenuPath goes to the root, as one with an empty MenuPath.
+                if (!string.IsNullOrEmpty(menuPath))
                 {
                     // Folders are one level deep and keyed by the full menuPath. Example: two
                     // entries with MenuPath "Office" give one "Office" folder, created by the
