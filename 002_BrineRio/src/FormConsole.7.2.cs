@@ -430,9 +430,9 @@ public partial class FormConsole : Form
                 if (activeContainerNode == null)
                 {
                     LogWriter.LogWrite($"No configuration settings found in XML for containerId: {containerId}");
-                    // Returning here skips the option defaults below but not the registry, script
-                    // and files loaders after the outer try.
-                    return;
+                    // An empty block is used here, so the option defaults below are applied and the
+                    // registry, script and files loaders after the outer try still run.
+                    activeContainerNode = xmlDoc.CreateElement("Settings");
                 }
 
                 LogWriter.LogWrite($"Loading settings elements for container profile ID: [{containerId}]");
@@ -586,6 +586,8 @@ public partial class FormConsole : Form
                 }
 
                 // 7. Apply UI Controls state & Preferences bound to current active block
+                findLogHistory = false;
+                findPrintDelay = false;
                 try
                 {
                     XmlNodeList nodeLogs = activeContainerNode.SelectNodes(".//LogsHistory");
@@ -962,10 +964,9 @@ public partial class FormConsole : Form
                     bool.TryParse(node["RunOnce"]?.InnerText, out runOnce);
 
                     string group = node["Group"]?.InnerText.Trim() ?? "";
-                    // An empty group is filled with the current Windows account name. The later
-                    // loop over the grid (domain\Domain Users) therefore only catches rows added
-                    // before this point or with a null cell.
-                    if (string.IsNullOrEmpty(group)) group = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                    // An empty group is filled with the current domain's Domain Users group, the
+                    // same default the later loop over the grid applies.
+                    if (string.IsNullOrEmpty(group)) group = GetCurrentDomainCONSOLE() + "\\Domain Users";
 
                     bool notUserGroup = false;
                     bool.TryParse(node["NotUserGroup"]?.InnerText, out notUserGroup);
