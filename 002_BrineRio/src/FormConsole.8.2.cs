@@ -724,10 +724,10 @@ public partial class FormConsole : System.Windows.Forms.Form
         if (dgvAttiva.CurrentRow.Index == rowMin) return;
 
         string colonnaID = OttieniColonnaID(dgvAttiva);
-        // Each pass moves the row one step. The loop also ends as soon as CurrentRow is null.
-        while (dgvAttiva.CurrentRow != null && dgvAttiva.CurrentRow.Index > rowMin)
+        // The row is moved straight to the top in a single move.
+        if (dgvAttiva.CurrentRow != null && dgvAttiva.CurrentRow.Index > rowMin)
         {
-            SpostaRigaSu(dgvAttiva, colonnaID);
+            SpostaRiga(dgvAttiva, dgvAttiva.CurrentRow.Index, rowMin, colonnaID);
         }
     }
 
@@ -741,9 +741,9 @@ public partial class FormConsole : System.Windows.Forms.Form
         if (rowMax < 0 || dgvAttiva.CurrentRow.Index >= rowMax) return;
 
         string colonnaID = OttieniColonnaID(dgvAttiva);
-        while (dgvAttiva.CurrentRow != null && dgvAttiva.CurrentRow.Index < rowMax)
+        if (dgvAttiva.CurrentRow != null && dgvAttiva.CurrentRow.Index < rowMax)
         {
-            SpostaRigaGiu(dgvAttiva, colonnaID);
+            SpostaRiga(dgvAttiva, dgvAttiva.CurrentRow.Index, rowMax, colonnaID);
         }
     }
 
