@@ -152,11 +152,9 @@ public partial class FormConsole : Form
                 if (settingsNode == null)
                 {
                     LogWriter.LogWrite(string.Format("No configuration settings found in XML for containerId: {0}", currentContainerId));
-                    // With no matching section the six grids stay empty and the registry defaults
-                    // grid is filled from null. The method then returns without resetting the
-                    // other controls and without running the registry, script and file loaders.
-                    PopulateRegistryDefaultsGrid(null);
-                    return;
+                    // With no matching section an empty one is read: the grids stay empty, the other
+                    // controls get their defaults and the registry, script and file loaders run.
+                    settingsNode = doc.CreateElement("Settings");
                 }
 
                 LogWriter.LogWrite(string.Format("Loading settings elements for container profile ID: [{0}]", currentContainerId));
@@ -793,8 +791,8 @@ public partial class FormConsole : Form
                             savedDefaults[id] = enabled;
                         }
                     }
-                    // This is called even when no Reg nodes exist, passing an empty dictionary
-                    // rather than the null used in the no-section path above.
+                    // This is called even when no Reg nodes exist, passing an empty dictionary,
+                    // which gives every entry its catalogue default.
                     PopulateRegistryDefaultsGrid(savedDefaults);
                 }
                 catch (Exception err)
@@ -903,7 +901,7 @@ public partial class FormConsole : Form
                     bool.TryParse(node["RunOnce"]?.InnerText, out runOnce);
 
                     string group = node["Group"]?.InnerText.Trim() ?? "";
-                    if (string.IsNullOrEmpty(group)) group = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                    if (string.IsNullOrEmpty(group)) group = GetCurrentDomainCONSOLE() + "\\Domain Users";
 
                     bool notUserGroup = false;
                     bool.TryParse(node["NotUserGroup"]?.InnerText, out notUserGroup);
