@@ -327,9 +327,10 @@ public partial class FormConsole : Form
         }
         // isPopulating is true only while the rows are being rebuilt.
         isPopulating = true;
-        // Clearing the items also drops all marks, so the header state from an earlier build no
-        // longer matches any row.
+        // Clearing the items also drops all marks, so the header state is reset to match.
         lv.Items.Clear();
+        allCheckedState = false;
+        lv.Columns[1].Text = "☐";
         lv.BeginUpdate();
         ArrayList elencoCategorie = new ArrayList { "Start Menu" };
         foreach (TreeNode nodo in targetTV.Nodes)
@@ -840,16 +841,25 @@ public partial class FormConsole : Form
         chiudiConsole();
     }
 
+    /// <summary>
+    /// True while the expiry warning is open: the ticks meanwhile keep the sync marker alive but
+    /// open no second warning.
+    /// </summary>
+    bool lockWarningOpen_ = false;
+
     private void lockTimer_Tick(object sender, EventArgs e)
     {
         // Keep the stale-sync marker alive: while this console is open we keep
         // away from every folder it may have modified without saving.
+        bool markerEraTenuto = syncMarkerHeld_;
         renewSyncMarker();
+        if (markerEraTenuto && !syncMarkerHeld_) return;
 
         try
         {
             // DateTime.MinValue means no lock is held; lockLost sets it.
             if (lockTakenUtc_ == DateTime.MinValue) return;
+            if (lockWarningOpen_) return;
 
             DateTime adesso = DateTime.UtcNow;
             // For a lock taken at 10:00, the deadline is 10:15; at 10:12:30 minutiRimasti is 2.5,
@@ -873,19 +883,27 @@ public partial class FormConsole : Form
             // The modal warning ends with Expired, which refreshes from the server and closes
             // through lockLost, or Renew, which runs renewLock. Any other outcome leaves the lock
             // as it is.
-            using (LockExpiryDialog dlg = new LockExpiryDialog(scadenza))
+            lockWarningOpen_ = true;
+            try
             {
-                dlg.ShowDialog(this);
-                if (dlg.Outcome == LockExpiryDialog.Esito.Expired)
+                using (LockExpiryDialog dlg = new LockExpiryDialog(scadenza))
                 {
-                    LogWriter.LogWrite(LogType.Warning, "[LOCK] nobody answered the warning, the lock has expired");
-                    refreshLockFromServer(serverIp);
-                    lockLost(readLocalLock(), DateTime.UtcNow);
+                    dlg.ShowDialog(this);
+                    if (dlg.Outcome == LockExpiryDialog.Esito.Expired)
+                    {
+                        LogWriter.LogWrite(LogType.Warning, "[LOCK] nobody answered the warning, the lock has expired");
+                        refreshLockFromServer(serverIp);
+                        lockLost(readLocalLock(), DateTime.UtcNow);
+                    }
+                    else if (dlg.Outcome == LockExpiryDialog.Esito.Renew)
+                    {
+                        renewLock();
+                    }
                 }
-                else if (dlg.Outcome == LockExpiryDialog.Esito.Renew)
-                {
-                    renewLock();
-                }
+            }
+            finally
+            {
+                lockWarningOpen_ = false;
             }
         }
         catch (Exception ex)
@@ -937,7 +955,11 @@ public partial class FormConsole : Form
 
         // The start time moves only when the read-back still names this address; otherwise the
         // lock is reported lost.
-        refreshLockFromServer(serverIp);
+        if (!refreshLockFromServer(serverIp))
+        {
+            LogWriter.LogWrite(LogType.Error, "[LOCK] the renewal could not be confirmed by the server");
+            return;
+        }
         SyncLock.Holder conferma = readLocalLock();
         if (conferma.IsHeldBy(lockOwnerAddress_))
         {
