@@ -213,10 +213,11 @@ public partial class FormConsole{
                 // type's registered edit action.
                 editorProcess.StartInfo.UseShellExecute = true;
                 editorProcess.StartInfo.Verb = "edit";
-                editorProcess.Start();
                 // This blocks the UI thread until the editor exits, so the grid is marked changed
-                // only after the user has finished editing.
-                editorProcess.WaitForExit();
+                // only after the user has finished editing. When the file is handed to an editor
+                // that is already running, no process is returned and there is nothing to wait on.
+                if (editorProcess.Start())
+                    editorProcess.WaitForExit();
                 editorClosed = true;
             }
             LogWriter.LogWrite($"{subFolder}Edit: Editor closed and save completed for {fileName}");
@@ -258,6 +259,7 @@ public partial class FormConsole{
 
             if (groupAgent == null || groupCPU == null) {
                 LogWriter.LogWrite(LogType.Error, "Unable to retrieve groups from SystemStatus form. Check access modifiers.");
+                ssf.Dispose();
                 return;
             }
             // Reading Handle forces the window handles to be created before the boxes are restyled
@@ -394,6 +396,7 @@ public partial class FormConsole{
             // Aggiungiamo i gruppi nel container principale
             groupBoxConfigurations.Controls.Add(groupAgent);
             groupBoxConfigurations.Controls.Add(groupCPU);
+            ssf.Dispose();
 
             // Confiniamo gli ancoraggi orizzontali
             groupAgent.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
