@@ -14,11 +14,14 @@ public partial class FormConsole : Form
         if(e.RowIndex < 0 || !(e.ColumnIndex == dataGridViewODBC.Columns["dataGridViewColumnSelectUserGroupODBC"].Index))
             return;
             
+        bool inDomain = false;
         try
         {
             // Creating a domain context throws when the machine is not in a domain, which the
             // catch reports as a warning.
             System.DirectoryServices.AccountManagement.PrincipalContext ctx = new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Domain);
+            ctx.Dispose();
+            inDomain = true;
             using(AdSearchForm adSF = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme)) {
                 DialogResult result = adSF.ShowDialog();
                 if(result == DialogResult.OK) {
@@ -31,7 +34,7 @@ public partial class FormConsole : Form
         {
             // DefaultDesktopOnly can show the box behind or away from this form, so the form is
             // brought back to the front afterwards.
-            MessageBox.Show("You are not in Active Directory domain context", "Warning", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
+            MessageBox.Show(inDomain ? exc.Message : "You are not in Active Directory domain context", "Warning", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
             this.BringToFront();
         }
     }
