@@ -122,13 +122,13 @@ public partial class FormConsole
 
 
 
-            OpenFileDialog dlg = new OpenFileDialog()
+            using (OpenFileDialog dlg = new OpenFileDialog()
             {
                 FileName = "Select menu file",
                 Filter = "File (*.cfg)|*.cfg",
                 Title = "Open menu file",
                 Multiselect = false
-            };
+            })
 
             try
             {
@@ -182,9 +182,10 @@ public partial class FormConsole
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogWriter.LogWrite(LogType.Error,  "CfgAdd: menu file copy " );
+                LogWriter.LogWrite(LogType.Error,  "Error on reading menu file: " + ex.ToString());
+                MessageBox.Show("Menu import failed: " + ex.Message, "Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         catch (Exception er)
@@ -201,6 +202,7 @@ public partial class FormConsole
     {
         LogWriter.LogWrite("Start execution of readWriteLockFile with 15s timeout...");
 
+        var cts = new System.Threading.CancellationTokenSource();
         var readLockTask = Task.Run(() =>
         {
             try
@@ -210,6 +212,7 @@ public partial class FormConsole
                 // Called first to stop early when another machine holds the lock, before any
                 // network work starts.
                 checkConsoleIsAlreadyOpened(myIp); // check if console is running
+                if (lockedByOtherAgent) return;
 
                 try
                 {
@@ -271,11 +274,13 @@ public partial class FormConsole
                 // The sync can take long enough for another agent to take the lock in the
                 // meantime, so the check is repeated just before locking.
                 checkConsoleIsAlreadyOpened(myIp); // recheck because in the meantime too long time is passed...
+                if (lockedByOtherAgent) return;
 
 
                 // serverIp is checked only here, after the sync has already used it.
                 if (serverIp.Trim() != "")
                 {
+                    if (cts.IsCancellationRequested) return;
                     bool lockFile = lockFileAndServer(myIp, serverIp); // start lock file on server and local and get it result
                     if (lockFile)
                     {
@@ -312,12 +317,15 @@ public partial class FormConsole
 
         if (!isComplete)
         {
+            cts.Cancel();
             LogWriter.LogWrite(LogType.Error, "TIMEOUT: Operations took longer than 15 seconds. Closing.");
             MessageBox.Show("Connection error, retry later!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
             chiudiConsole();
             return;
         }
     }
+
+    private volatile bool lockedByOtherAgent;
 
     private void checkConsoleIsAlreadyOpened(string machineMyIp)
     {
@@ -340,9 +348,11 @@ public partial class FormConsole
                     {
                         LogWriter.LogWrite(LogType.Warning, "Locked by agent: " + strTxt);
                         MessageBox.Show("Console is opened by agent: " + strTxt, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
-                        // chiudiConsole does not stop the caller, so readWriteLockFile goes on to
-                        // read server info after this returns.
-                        chiudiConsole();
+                        // The flag lets readWriteLockFile stop after this returns; the close runs
+                        // on the UI thread.
+                        lockedByOtherAgent = true;
+                        if (InvokeRequired) BeginInvoke(new Action(() => chiudiConsole()));
+                        else chiudiConsole();
                     }
                 }
             }
@@ -880,10 +890,11 @@ public partial class FormConsole
         if (e.ColumnIndex == ColumnFiletypeApplication.Index)
         {
             // An empty application cell is seeded with "Default Value" before editing. The item is
-            // added each time this fires, so the column's list can hold repeats.
+            // added to the column's list only once.
             if (dataGridViewFiletype[e.ColumnIndex, e.RowIndex].Value == null || dataGridViewFiletype[e.ColumnIndex, e.RowIndex].Value.ToString() == "")
             {
-                ColumnFiletypeApplication.Items.Add("Default Value");
+                if (!ColumnFiletypeApplication.Items.Contains("Default Value"))
+                    ColumnFiletypeApplication.Items.Add("Default Value");
                 dataGridViewFiletype[e.ColumnIndex, e.RowIndex].Value = "Default Value";
             }
 
