@@ -278,10 +278,11 @@ public partial class FormConsole : System.Windows.Forms.Form
                 editor.StartInfo.FileName = fullPath;
                 editor.StartInfo.UseShellExecute = true;
                 editor.StartInfo.Verb = "edit";
-                editor.Start();
                 // WaitForExit blocks the UI thread until the editor closes, so the grid is marked
-                // changed only after editing finishes.
-                editor.WaitForExit();
+                // changed only after editing finishes. An editor already running takes the file
+                // without a new process, and there is nothing to wait on.
+                if (editor.Start())
+                    editor.WaitForExit();
                 
                 salvataggioAvvenuto = true;
             }
@@ -333,9 +334,10 @@ public partial class FormConsole : System.Windows.Forms.Form
     /// </summary>
     private void RiempiGroupConfigurations()
     {
+        SystemStatusForm ss = null;
         try
         {
-            var ss = new SystemStatusForm();
+            ss = new SystemStatusForm();
             GroupBox agentGroup = ss.groupBoxAgentType;
             GroupBox containerGroup = ss.groupBox2;
 
@@ -517,6 +519,11 @@ public partial class FormConsole : System.Windows.Forms.Form
         catch (Exception ex)
         {
             LogWriter.LogWrite(LogType.Error, $"Error loading configuration groups: {ex.Message}");
+        }
+        finally
+        {
+            // The hidden source form is released once its groups have been moved out of it.
+            if (ss != null) ss.Dispose();
         }
     }
     /// <summary>
