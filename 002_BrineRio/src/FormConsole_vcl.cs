@@ -24,9 +24,9 @@ public partial class FormConsole : Form {
 	/***********  ODBC  ************/
 	private void ODBCBindGridView(){
        // Get total CheckBoxes in the GridView
-       PrtTotalCheckBoxes = dataGridViewODBC.RowCount;
+       ODBCTotalCheckBoxes = dataGridViewODBC.RowCount;
        // Initialized total CheckBoxes checked by user to 0.
-       PrtTotalCheckedCheckBoxes = 0;
+       ODBCTotalCheckedCheckBoxes = 0;
 	}
 	
 	/// <summary>
@@ -153,7 +153,7 @@ public partial class FormConsole : Form {
 			try{
 				// Building a domain PrincipalContext first makes a machine with no reachable
 				// domain throw before the picker opens; the object is not used any further here.
-				PrincipalContext prn=new PrincipalContext(ContextType.Domain);
+				using (PrincipalContext prn=new PrincipalContext(ContextType.Domain))
 				// The using block disposes the picker on every path, including when reading the
 				// chosen group throws.
 				using (AdSearchForm opened_form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
@@ -168,7 +168,8 @@ public partial class FormConsole : Form {
 						dataGridViewDrvSet.Rows[e.RowIndex].Cells["ColumnDrvSetGroup"].Value =GruppoSc;
 					}
 				}
-			}catch(Exception){
+			}catch(Exception ex){
+				LogWriter.LogWrite(LogType.Error, "Drive group select: " + ex.ToString());
 				// Any exception in the block, whether from the context, the picker or the cell
 				// write, ends here with the same domain warning. DefaultDesktopOnly shows the box
 				// on the default desktop with no owner window, which is why the form is brought
@@ -344,7 +345,7 @@ public partial class FormConsole : Form {
 		try{
 			// Throws when there is no domain context, which leads to the warning in the catch
 			// before the picker opens.
-			PrincipalContext prn=new PrincipalContext(ContextType.Domain);
+			using (PrincipalContext prn=new PrincipalContext(ContextType.Domain))
 			using (AdSearchForm opened_form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
 			{
 				DialogResult dialogresult = opened_form.ShowDialog();
@@ -357,7 +358,8 @@ public partial class FormConsole : Form {
 					dataGridViewDrvSubst.Rows[e.RowIndex].Cells["ColumnDrvSubstGroup"].Value =GruppoSc;
 				}
 			}
-		}catch(Exception){
+		}catch(Exception ex){
+			LogWriter.LogWrite(LogType.Error, "Drive substitution group select: " + ex.ToString());
 			// The same warning covers every exception in the block, not just a missing domain; the
 			// form is brought back to the front because the box has no owner window.
 			MessageBox.Show("You are not in Active Directory domain context",
@@ -515,7 +517,7 @@ public partial class FormConsole : Form {
 		try{
 			// A domain context is required before the picker opens; without one, control goes to
 			// the warning.
-			PrincipalContext prn=new PrincipalContext(ContextType.Domain);
+			using (PrincipalContext prn=new PrincipalContext(ContextType.Domain))
 			using (AdSearchForm opened_form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
 			{
 				DialogResult dialogresult = opened_form.ShowDialog();
@@ -527,7 +529,8 @@ public partial class FormConsole : Form {
 						dataGridViewReg.Rows[e.RowIndex].Cells["columnRegGroup"].Value =GruppoSc;
 				}
 			}
-		}catch(Exception){
+		}catch(Exception ex){
+			LogWriter.LogWrite(LogType.Error, "Registry group select: " + ex.ToString());
 			// The form is brought back to the front because the warning box appears on the default
 			// desktop with no owner window.
 			MessageBox.Show("You are not in Active Directory domain context",
@@ -660,7 +663,7 @@ public partial class FormConsole : Form {
 		try{
 			// The domain context is built before the picker so that a machine outside a domain
 			// gets the warning instead of the dialog.
-			PrincipalContext prn=new PrincipalContext(ContextType.Domain);
+			using (PrincipalContext prn=new PrincipalContext(ContextType.Domain))
 			using (AdSearchForm opened_form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
 			{
 				DialogResult dialogresult = opened_form.ShowDialog();
@@ -672,7 +675,8 @@ public partial class FormConsole : Form {
 						dataGridViewScript.Rows[e.RowIndex].Cells["columnScriptGroup"].Value =GruppoSc;
 				}
 			}
-		}catch(Exception){
+		}catch(Exception ex){
+			LogWriter.LogWrite(LogType.Error, "Script group select: " + ex.ToString());
 			MessageBox.Show("You are not in Active Directory domain context",
 							"Warning",
 							MessageBoxButtons.OK,
@@ -799,7 +803,7 @@ public partial class FormConsole : Form {
 			try{
 				// The domain context check comes first, so that a machine outside a domain jumps
 				// straight to the warning.
-				PrincipalContext prn=new PrincipalContext(ContextType.Domain);
+				using (PrincipalContext prn=new PrincipalContext(ContextType.Domain))
 				using (AdSearchForm opened_form = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
 				{
 					DialogResult dialogresult = opened_form.ShowDialog();
@@ -811,7 +815,8 @@ public partial class FormConsole : Form {
 						dataGridViewFiletype.Rows[e.RowIndex].Cells["ColumnFiletypeGroup"].Value =GruppoSc;
 					}
 				}
-			}catch(Exception){
+			}catch(Exception ex){
+				LogWriter.LogWrite(LogType.Error, "Filetype group select: " + ex.ToString());
 				// The same warning is shown for any exception in the block, and the form is then
 				// brought back to the front.
 				MessageBox.Show("You are not in Active Directory domain context",
