@@ -54,7 +54,7 @@ public class LockExpiryDialog : Form {
     Aggiorna();
   }
 
-  protected override void OnShown(EventArgs e) { base.OnShown(e); tick_.Start(); }
+  protected override void OnShown(EventArgs e) { base.OnShown(e); tick_.Start(); Aggiorna(); }
 
   protected override void OnFormClosed(FormClosedEventArgs e) {
     // Stopping and disposing the timer here stops further ticks, which would otherwise try to
@@ -67,6 +67,7 @@ public class LockExpiryDialog : Form {
     TimeSpan rimasto = expiresUtc_ - DateTime.UtcNow;
     if (rimasto <= TimeSpan.Zero) {
       Outcome = Esito.Expired;
+      if (!IsHandleCreated) return; // not shown yet: OnShown closes it
       DialogResult = DialogResult.Abort; // scaduta mentre questa finestra era aperta
       Close();
       return;
