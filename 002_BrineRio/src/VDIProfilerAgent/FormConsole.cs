@@ -31,7 +31,7 @@ using System.Windows.Forms;
             {
                 // If creating the domain context or the search dialog throws, the catch below
                 // shows the domain warning instead of opening the dialog.
-                PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
+                using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain))
                 using (AdSearchForm adSearch = new AdSearchForm(this.adArrayList, LogWriter, wl, currentCfg.theme))
                 {
                     DialogResult res = adSearch.ShowDialog();
@@ -71,9 +71,8 @@ using System.Windows.Forms;
                     //searching row to remove
                     foreach (DataGridViewRow row in dataGridViewPrinters.Rows.Cast<DataGridViewRow>().ToList())
                     {
-                        // The cast to bool throws when a select cell has a null Value. That ends
-                        // the removal, and the catch only logs it.
-                        if ((bool)((DataGridViewCheckBoxCell)row.Cells["ColumnPrtSelect"]).Value)
+                        // A select cell with a null Value counts as not ticked.
+                        if (((DataGridViewCheckBoxCell)row.Cells["ColumnPrtSelect"]).Value as bool? == true)
                         {
                             dataGridViewPrinters.Rows.Remove(row);
                             exitFlag = false;
@@ -81,14 +80,14 @@ using System.Windows.Forms;
                     }
                     foreach (DataGridViewRow row in dataGridViewPrinters.Rows)
                     {
-                        if ((bool)((DataGridViewCheckBoxCell)row.Cells["ColumnPrtSelect"]).Value) exitFlag = false;
+                        if (((DataGridViewCheckBoxCell)row.Cells["ColumnPrtSelect"]).Value as bool? == true) exitFlag = false;
                     }
                 }
             }
             catch (Exception ex)
             {
                 string strErMsg = ex.Message;
-                LogWriter.LogWrite(LogType.Error, " Remove row error: ");
+                LogWriter.LogWrite(LogType.Error, " Remove row error: " + strErMsg);
             }
         }
 
@@ -410,7 +409,7 @@ using System.Windows.Forms;
             try
             {
                 // If the domain context or the dialog throws, the catch shows the domain warning.
-                PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
+                using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain))
                 using (AdSearchForm adSearch = new AdSearchForm(this.adArrayList, LogWriter, wl, currentCfg.theme))
                 {
                     DialogResult res = adSearch.ShowDialog();
@@ -570,12 +569,11 @@ using System.Windows.Forms;
             try
             {
                 //1. INIZIO: Recupero registro originale
-                string path64 = "Software\\WOW6432Node\\ODBC\\ODBC.INI";
-                // The platform text picks both the registry path and the DSN list to read: text
-                // containing "32" or "86" uses the WOW6432Node path and the 32-bit list, and
-                // anything else uses the plain path and the 64-bit list.
+                // The platform text picks the DSN list to read: text containing "32" or "86" uses
+                // the 32-bit list, and anything else the 64-bit list. User DSNs of both platforms
+                // are stored under the plain path.
                 string path32 = "Software\\ODBC\\ODBC.INI";
-                string pathEditOdbc = (piattaforma.Contains("32") || piattaforma.Contains("86")) ? path64 : path32;
+                string pathEditOdbc = path32;
                 // Snapshot of the user DSNs before the dialog runs. Comparing it with the list
                 // afterwards is how the created or changed DSN is found.
                 List<ODBCDSN> dsnCompleteBefore = (piattaforma.Contains("32") || piattaforma.Contains("86")) ? ODBCManager.GetCurrentUserDSNList32() : ODBCManager.GetCurrentUserDSNList64();
@@ -657,7 +655,7 @@ using System.Windows.Forms;
                                 else
                                 {
                                     // SE ANNULLA: Cancellazione immediata dal registro per evitare DSN orfani
-                                    try { ODBCManager.RemoveDSNCurrentUser(odbcDSN, pathEditOdbc); }
+                                    try { ODBCManager.RemoveDSNCurrentUser(odbcDSN, pathEditOdbc + "\\"); }
                                     catch (Exception exRem) { LogWriter.LogWrite(LogType.Warning, $"ODBC: the DSN '{odbcDSN}' could not be removed from this machine: {exRem.Message}"); }
 
                                     // On No the DSN just created is deleted from the local
@@ -676,7 +674,7 @@ using System.Windows.Forms;
                                 dataGridViewODBC.Rows[i].Cells["columnEnable"].Value = true;
                             }
                             //fine verifica riga
-                            try { ODBCManager.RemoveDSNCurrentUser(odbcDSN, pathEditOdbc); }
+                            try { ODBCManager.RemoveDSNCurrentUser(odbcDSN, pathEditOdbc + "\\"); }
                             catch (Exception exRem) { LogWriter.LogWrite(LogType.Warning, $"ODBC: the DSN '{odbcDSN}' could not be removed from this machine: {exRem.Message}"); }
                         }
                     }
@@ -706,7 +704,7 @@ using System.Windows.Forms;
                         //verifica se esiste la riga con la presenza della note
                         // 4. CERCA RIGA ESISTENTE
                         DataGridViewRow existingRow = dataGridViewODBC.Rows.Cast<DataGridViewRow>()
-                            .FirstOrDefault(r => r.Cells["dataGridViewColDSN"].Value.ToString().Equals(editDSNname));
+                            .FirstOrDefault(r => r.Cells["dataGridViewColDSN"].Value?.ToString().Equals(editDSNname) ?? false);
 
                         if (existingRow != null)
                         {
@@ -728,14 +726,14 @@ using System.Windows.Forms;
                         }
                         //fine verifica riga
 
-                        try { ODBCManager.RemoveDSNCurrentUser(key, pathEditOdbc); }
+                        try { ODBCManager.RemoveDSNCurrentUser(key, pathEditOdbc + "\\"); }
                         catch (Exception exRem) { LogWriter.LogWrite(LogType.Warning, $"ODBC: the DSN '{key}' could not be removed from this machine: {exRem.Message}"); }
                         // After a rename both the new key and the previous name are deleted, so
                         // neither remains on this machine. For example, editing "Sales" into
                         // "Sales2" renames the row and removes both keys.
                         if (key != editDSNname)
                         {
-                            try { ODBCManager.RemoveDSNCurrentUser(editDSNname, pathEditOdbc); }
+                            try { ODBCManager.RemoveDSNCurrentUser(editDSNname, pathEditOdbc + "\\"); }
                             catch (Exception exRem) { LogWriter.LogWrite(LogType.Warning, $"ODBC: the previous DSN '{editDSNname}' could not be removed from this machine: {exRem.Message}"); }
 
                         }
