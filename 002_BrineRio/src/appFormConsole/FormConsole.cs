@@ -202,10 +202,11 @@ using GARNELIX.TcpSyncFile;
                 }
 
                 // List groups
-                PrincipalContext domainContext2 = new System.DirectoryServices.AccountManagement.PrincipalContext(ContextType.Domain);
-                GroupPrincipal query = new GroupPrincipal(domainContext2);
-                PrincipalSearcher searcher2 = new PrincipalSearcher(query);
-                foreach (Principal result in searcher2.FindAll())
+                using (PrincipalContext domainContext2 = new System.DirectoryServices.AccountManagement.PrincipalContext(ContextType.Domain))
+                using (GroupPrincipal query = new GroupPrincipal(domainContext2))
+                using (PrincipalSearcher searcher2 = new PrincipalSearcher(query))
+                using (PrincipalSearchResult<Principal> groupResults = searcher2.FindAll())
+                foreach (Principal result in groupResults)
                 {
                     // For groups the Sid property is tried first, and the raw objectSid attribute
                     // is the fallback. If neither is present, the sid stays empty and the group is
@@ -875,9 +876,9 @@ using GARNELIX.TcpSyncFile;
         }
         /// <summary>
         /// Returns true when opening should go ahead with a forced marker renewal. That happens for
-        /// leftover lock state from this IP, and also whenever the control files can't be read.
-        /// Returns false when no leftover state is found, or when another process with the same
-        /// name is running; in that case a message is shown and an exit is queued.
+        /// leftover lock state from this IP. Returns false when no leftover state is found, when
+        /// the control files can't be read, or when another process with the same name is
+        /// running; in that case a message is shown and an exit is queued.
         /// </summary>
         private bool CheckIsOpenedButErroredConsole(string machineMyIp)
         {
@@ -936,12 +937,12 @@ using GARNELIX.TcpSyncFile;
             catch (IOException)
             {
                 LogWriter.LogWrite(LogType.Warning, $"[CheckConsole] Cannot read control files because they are locked. Skipping for safety.");
-                return true;
+                return false;
             }
             catch (Exception ex)
             {
                 LogWriter.LogWrite(LogType.Error, $"[CheckConsole] Unexpected error during check: {ex.Message}");
-                return true;
+                return false;
             }
 
             return false;
