@@ -54,8 +54,8 @@ public class ConfigSettings
         this._debugFullVerbose = debugFullVerbose;
         this._printDelay = printDelay;
         this._discMapDrvLogon = discMapDrvLogon;
-        // The field is filled from the firstLogonDetection argument.
-        this._firtLogonDetection = firstLogonDetection;
+        // The field is set when either first-logon argument is true.
+        this._firtLogonDetection = firtLogonDetection || firstLogonDetection;
         this._runForAdministrators = runForAdministrators;
         this._pathStartMenu = pathStartMenu;
         this._daysPasswordExpiring = daysPasswordExpiring;
