@@ -512,7 +512,7 @@ public static class ConfigText {
 	public static string SanitizeAndValidate(string value, FieldKind kind, out string report, out bool isValid, out string reason) {
 		// The returned value is the sanitized one and report is kept whatever the validation
 		// outcome, so a caller can show both the changes and the rejection reason.
-		var sanitized = Sanitize(value, out report);
+		var sanitized = kind == FieldKind.RegistryValueBlock ? SanitizeMultiline(value, out report) : Sanitize(value, out report);
 		isValid = TryValidate(sanitized, kind, out reason);
 		return sanitized;
 	}
