@@ -1074,8 +1074,8 @@ public class LogWriter
     public string _logDirectory = "";
 
     /// <summary>
-    /// Log file name set by <see cref="setLogsVar"/> where no product name is
-    /// configured: the process name with <c>.log</c>.
+    /// Log file name set by <see cref="setLogsVar"/>: the process name with
+    /// <c>.log</c>.
     /// </summary>
     public string _logFileName = "";
 
@@ -1428,6 +1428,7 @@ public class LogWriter
         else
         {
             _logDirectory = "C:\\ProgramData\\" + productName + "\\Logs";
+            _logFileName = Process.GetCurrentProcess().ProcessName + ".log";
         }
     }
 
