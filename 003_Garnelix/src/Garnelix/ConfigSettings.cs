@@ -86,7 +86,7 @@ namespace Garnelix
             this._debugFullVerbose = debugFullVerbose;
             this._printDelay = printDelay;
             this._discMapDrvLogon = discMapDrvLogon;
-            this._firtLogonDetection = firstLogonDetection;
+            this._firtLogonDetection = firtLogonDetection || firstLogonDetection;
             this._runForAdministrators = runForAdministrators;
             this._pathStartMenu = pathStartMenu;
             this._daysPasswordExpiring = daysPasswordExpiring;
