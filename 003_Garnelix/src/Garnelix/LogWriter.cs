@@ -174,6 +174,7 @@ namespace Garnelix
             else
             {
                 _logDirectory = @"C:\ProgramData\" + productName + @"\Logs";
+                _logFileName = Process.GetCurrentProcess().ProcessName + ".log";
             }
         }
 
