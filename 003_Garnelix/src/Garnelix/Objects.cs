@@ -1793,7 +1793,7 @@ using System.Collections.Generic;
             /// Prints this instance.
             /// </summary>
             /// <returns></returns>
-            public string print() { return "ODBC - group: " + _group + " not: " + _not.ToString() + " dsn: " + _dsn + " driver: " + _driver + " platform " + _platform + " cnnString: " + _cnnString + " enable: " + _enable.ToString(); }
+            public string print() { return "ODBC - group: " + _group + " not: " + _not.ToString() + " dsn: " + _dsn + " driver: " + _driver + " platform: " + _platform + " cnnString: " + _cnnString + " enable: " + _enable.ToString(); }
 
             /// <summary>
             /// Prints the empty group.
