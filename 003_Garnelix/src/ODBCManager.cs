@@ -180,12 +180,12 @@ public static class ODBCManager
         nameKey = OpenComplexSubKey(baseKey, DSN_LOC_IN_REGISTRY, false);//open ODBC Data Sources key
         if (nameKey != null)
         {
-            // GetValue returns null when the name is absent, so ToString throws; callers that list
-            // names only pass names already read from this key.
-            complexDsn = nameKey.GetValue(dsnName).ToString();
+            // GetValue returns null when the name is absent, and then no source is returned.
+            complexDsn = nameKey.GetValue(dsnName)?.ToString();
 
 
             nameKey.Close();
+            if (complexDsn == null) { return null; }
         }
 
         dsnRegistryKey = OpenComplexSubKey(baseKey, ODBC_INI_LOC_IN_REGISTRY + dsnName, false);//open data source key
@@ -201,9 +201,10 @@ public static class ODBCManager
             valueNames = new string[attributesNames.Length];
             foreach (string name in attributesNames)
             {
-                // ToString on a binary or multi-string value gives the type name, not its
-                // contents.
-                valueNames[valueReader] = dsnRegistryKey.GetValue(name).ToString();
+                // Binary values are read as hex digits and multi-string values are joined with
+                // commas.
+                object value = dsnRegistryKey.GetValue(name);
+                valueNames[valueReader] = value is byte[] bytes ? BitConverter.ToString(bytes).Replace("-", "") : value is string[] lines ? string.Join(",", lines) : value.ToString();
                 valueReader++;
             }
 
@@ -252,7 +253,12 @@ public static class ODBCManager
 
                 // Once a segment is missing, OpenSubKey returns null and the next segment throws;
                 // the catch then turns any missing segment into a null result.
-                if (!key.Equals(string.Empty)) currentBaseKey = currentBaseKey.OpenSubKey(key, writable);
+                if (!key.Equals(string.Empty))
+                {
+                    RegistryKey nextKey = currentBaseKey.OpenSubKey(key, writable);
+                    if (currentBaseKey != baseKey) currentBaseKey.Close();
+                    currentBaseKey = nextKey;
+                }
             }
             while (index != -1);
 
@@ -330,6 +336,7 @@ public static class ODBCManager
         if (dsnKeyDSN == null) { throw new Exception("ODBC Registry key for datasources does not exist"); }
 
         dsnKeyDSN.SetValue(dsnName, driverName);//a registry entry is always written as a key-value pair
+        dsnKeyDSN.Close();
 
 
         RegistryKey dsnKey = Registry.CurrentUser.CreateSubKey(ODBC_INI_REG_PATH + dsnName);
@@ -341,9 +348,8 @@ public static class ODBCManager
             //this statement used to convert to binary value where needed
             if (currentAttribute.Key == "ReadOnly")
             {
-                // Binary and DWord kinds need a byte array or an integer; passing a string here
-                // throws ArgumentException.
-                dsnKey.SetValue(currentAttribute.Key, currentAttribute.Value, RegistryValueKind.Binary);
+                // The Binary kind needs a byte array, so the hex digits are converted first.
+                dsnKey.SetValue(currentAttribute.Key, HexToBytes(currentAttribute.Value), RegistryValueKind.Binary);
             }
             else if (currentAttribute.Key == "SafeTransactions" || currentAttribute.Key == "DriverId") 
             {
@@ -356,14 +362,24 @@ public static class ODBCManager
                 dsnKey.SetValue(currentAttribute.Key, currentAttribute.Value, RegistryValueKind.Unknown);
             }
         }
+        dsnKey.Close();
 
 
     }
 
 
+    private static byte[] HexToBytes(string hex)
+    {
+        if (hex.Length % 2 != 0) hex = "0" + hex;
+        byte[] bytes = new byte[hex.Length / 2];
+        for (int i = 0; i < bytes.Length; i++)
+            bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+        return bytes;
+    }
+
     /// <summary>
-    /// Creates both keys first, then imports the .reg content from a temp file. It returns true
-    /// even when the import reports failure, and false only when an exception is thrown.
+    /// Creates both keys first, then imports the .reg content from a temp file. It returns the
+    /// import result, and false when an exception is thrown.
     /// </summary>
     public static bool CreateDSNCurrentUserByFileReg(string dsnName, string driverName, string completeFileContent, string ODBC_INI_REG_PATH)  
     {
@@ -374,10 +390,12 @@ public static class ODBCManager
             if (dsnKeyDSN == null) { throw new Exception("ODBC Registry key for datasources does not exist"); }
 
             dsnKeyDSN.SetValue(dsnName, driverName);
+            dsnKeyDSN.Close();
 
             RegistryKey dsnKey = Registry.CurrentUser.CreateSubKey(ODBC_INI_REG_PATH + dsnName);
 
             if (dsnKey == null) { throw new Exception("ODBC Registry key for DSN was not created"); }
+            dsnKey.Close();
 
             // A GUID name keeps concurrent imports from overwriting each other's temp file.
             var pathTempFile = Path.GetTempPath()+Guid.NewGuid().ToString()+".reg";
@@ -387,7 +405,7 @@ public static class ODBCManager
             System.Threading.Thread.Sleep(5);
             System.IO.File.Delete(pathTempFile);
 
-            return true;
+            return Result;
         }
         catch (Exception)
         {
@@ -414,6 +432,7 @@ public static class ODBCManager
         if (dsnKeyDSN == null) { throw new Exception("ODBC Registry key for datasources does not exist"); }
 
         dsnKeyDSN.DeleteValue(dsnName);
+        dsnKeyDSN.Close();
     }
 
 
