@@ -209,8 +209,9 @@ public static class ODBC_TOOLS
 
             p.WaitForExit();
 
-            // This reads the last Win32 error of this thread, not the exit status of the helper.
-            int lastError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+            // This reads the exit status of the helper.
+            int lastError = p.ExitCode;
+            p.Dispose();
             //If an error occurred, show the error code
             if (lastError != 0)
             {
