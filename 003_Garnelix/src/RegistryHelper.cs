@@ -110,17 +110,22 @@ public class RegistryHelper
     {
         try
         {
-            RegistryKey registry = Registry.Users.OpenSubKey(sid + "\\" + path, false);
-            RegistryKey process = registry.OpenSubKey(path, true);
-
-            if (process == null)
+            using (RegistryKey registry = Registry.Users.OpenSubKey(sid, true))
             {
-                process = registry.CreateSubKey(path);
+                RegistryKey process = registry.OpenSubKey(path, true);
+
+                if (process == null)
+                {
+                    process = registry.CreateSubKey(path);
+                }
+
+                using (process)
+                {
+                    process.SetValue(name, value, type);
+                }
+
+                return true;
             }
-
-            process.SetValue(name, value, type);
-
-            return true;
         }
         catch (Exception ex)
         {
@@ -335,8 +340,10 @@ public class RegistryHelper
 
         // As in GetDefSessionPrinter, the SID must already end with a backslash. A missing key
         // throws here, since there is no try block.
-        RegistryKey printerKey = Registry.Users.OpenSubKey(sid + @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows", true);
-        rstr = Convert.ToString(printerKey.GetValue("Device"));
+        using (RegistryKey printerKey = Registry.Users.OpenSubKey(sid + @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows", false))
+        {
+            rstr = Convert.ToString(printerKey.GetValue("Device"));
+        }
 
         return rstr;
     }
@@ -345,8 +352,10 @@ public class RegistryHelper
     {
         string rstr = null;
 
-        RegistryKey printerKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows", true);
-        rstr = Convert.ToString(printerKey.GetValue("Device"));
+        using (RegistryKey printerKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows", false))
+        {
+            rstr = Convert.ToString(printerKey.GetValue("Device"));
+        }
 
         return rstr;
     }
@@ -653,26 +662,27 @@ public class RegistryHelper
             // Here "\" is inserted after the SID, so the SID must not already end with a
             // backslash.
             string subKeyPath = sid + @"\Software\Microsoft\Windows\CurrentVersion\Policies\Explorer";
-            Microsoft.Win32.RegistryKey printerKey = Microsoft.Win32.Registry.Users.CreateSubKey(subKeyPath, true);
-
-            if (printerKey == null)
+            using (Microsoft.Win32.RegistryKey printerKey = Microsoft.Win32.Registry.Users.CreateSubKey(subKeyPath, true))
             {
-                logWriter_.LogWrite(LogType.Error, "Set hide drives error: unable to create or open the registry key.");
-                return false;
+                if (printerKey == null)
+                {
+                    logWriter_.LogWrite(LogType.Error, "Set hide drives error: unable to create or open the registry key.");
+                    return false;
+                }
+
+                // The value is stored as a DWORD and read back to confirm the write.
+                printerKey.SetValue("NoDrives", value, Microsoft.Win32.RegistryValueKind.DWord);
+                string rstr = Convert.ToString(printerKey.GetValue("NoDrives"));
+
+                if (string.IsNullOrEmpty(rstr))
+                {
+                    logWriter_.LogWrite(LogType.Error, "Set hide drives error: NoDrives value not found after writing.");
+                    return false;
+                }
+
+                logWriter_.LogWrite("Set hide drives " + value + " completed successfully (key created/verified).");
+                return true;
             }
-
-            // The value is stored as a DWORD and read back to confirm the write.
-            printerKey.SetValue("NoDrives", value, Microsoft.Win32.RegistryValueKind.DWord);
-            string rstr = Convert.ToString(printerKey.GetValue("NoDrives"));
-
-            if (string.IsNullOrEmpty(rstr))
-            {
-                logWriter_.LogWrite(LogType.Error, "Set hide drives error: NoDrives value not found after writing.");
-                return false;
-            }
-
-            logWriter_.LogWrite("Set hide drives " + value + " completed successfully (key created/verified).");
-            return true;
         }
         catch (Exception ex)
         {
@@ -752,7 +762,7 @@ public class RegistryHelper
                 }
             }
 
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\FileExts\" + extension);
+            Microsoft.Win32.Registry.Users.DeleteSubKeyTree(sid + @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\FileExts\" + extension);
         }
         catch (Exception)
         {
@@ -815,7 +825,7 @@ public class RegistryHelper
                     logWriter_.LogWrite(ex.Message);
                 }
             }
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(regKey);
+            Microsoft.Win32.Registry.Users.DeleteSubKeyTree(sid + regPathKey);
 
         }
         catch (Exception ex)
@@ -826,7 +836,7 @@ public class RegistryHelper
         try
         {
             RegistryKey parentKey = Microsoft.Win32.Registry.CurrentUser;
-            parentKey.DeleteValue(regPathKey);
+            parentKey.DeleteValue(regPathKey, false);
             parentKey.Close();
         }
         catch (Exception)
@@ -837,8 +847,13 @@ public class RegistryHelper
         try
         {
             // Successfully opening the key counts as the key still being present, so this path
-            // reports failure. Reaching the catch is reported as success.
-            RegistryKey fileKey = Microsoft.Win32.Registry.Users.OpenSubKey(sid + regKey, true);
+            // reports failure. A null result or reaching the catch is reported as success.
+            RegistryKey fileKey = Microsoft.Win32.Registry.Users.OpenSubKey(sid + regPathKey, true);
+            if (fileKey == null)
+            {
+                return true;
+            }
+            fileKey.Close();
             logWriter_.LogWrite(" Error on delete key " + regKey);
             return false;
         }
@@ -866,17 +881,14 @@ public class RegistryHelper
                 try
                 {
                     path = path + subkey + "\\";
-                    RegistryKey validKey = Microsoft.Win32.Registry.Users.OpenSubKey(sid + subkey, true);
+                    RegistryKey validKey = Microsoft.Win32.Registry.Users.OpenSubKey(sid + path, true);
 
                     if (validKey == null)
                     {
-                        Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey);
-                        parentKey = Microsoft.Win32.Registry.Users.OpenSubKey(sid + subkey, true);
+                        validKey = Microsoft.Win32.Registry.Users.CreateSubKey(sid + path);
                     }
-                    else
-                    {
-                        parentKey = Microsoft.Win32.Registry.Users.OpenSubKey(sid + subkey, true);
-                    }
+                    parentKey.Close();
+                    parentKey = validKey;
                 }
                 catch (Exception ex)
                 {
@@ -992,10 +1004,11 @@ public class RegistryHelper
     {
         string rstr = null;
 
-        // The key is opened writable although it is only read. A missing key throws, since there
-        // is no try block.
-        RegistryKey printerKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows", true);
-        rstr = Convert.ToString(printerKey.GetValue("Device"));
+        // A missing key throws, since there is no try block.
+        using (RegistryKey printerKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows", false))
+        {
+            rstr = Convert.ToString(printerKey.GetValue("Device"));
+        }
 
         return rstr;
     }
