@@ -44,11 +44,12 @@ public class SFTA_User
 					string detPath = app.Replace("\"", "").Trim();
 					// When app is a rooted path to an existing .exe, SFTA-EXE.ps1 is asked for a
 					// ProgId, and that result replaces app before SFTA.ps1 runs. If that step
-					// fails, app becomes an empty string.
+					// gives no ProgId, the executable path itself is passed.
 					if (detPath.ToLower().EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Path.IsPathRooted(detPath) && File.Exists(detPath)) {
 						try {
 							LogWriter.LogWrite(LogType.Warning, "I am a .EXE!");
 							app = getOrSetFtaByExeFullPath(app, extension, LogWriter);
+							if (app.Trim() == "") app = detPath;
 						} catch (Exception ex) {
 							LogWriter.LogWrite(LogType.Error, "ERROR PS1 .exe -> " + ex.Message);
 						}
@@ -58,8 +59,8 @@ public class SFTA_User
 					LogWriter.LogWrite("Reading FTA " + ps1Name);
 					var ps1 = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyPs1Path(), ps1Name);
 					LogWriter.LogWrite("Starting FTA -> File type " + extension);
-					StreamReader sr = new StreamReader(ps1);
-					string script = sr.ReadToEnd();
+					string script;
+					using (StreamReader sr = new StreamReader(ps1)) { script = sr.ReadToEnd(); }
 					using (PowerShell powerShellInstance = PowerShell.Create()) {
 						try {
 							powerShellInstance.AddScript(script);
@@ -92,7 +93,7 @@ public class SFTA_User
                         // An empty file is enough as the run-once marker. A failure to create it
                         // is only logged and the method still returns 0, so that association will
                         // run again next time.
-                        FileStream fs = File.Create(fileTypeDone);
+                        using (FileStream fs = File.Create(fileTypeDone)) { }
                     }
                     catch (Exception ex)
                     {
@@ -126,8 +127,8 @@ public class SFTA_User
             LogWriter.LogWrite("Reading " + ps1Name);
             var ps1 = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyPs1Path(), ps1Name);
             LogWriter.LogWrite("Starting SFTA-EXE -> File type " + extension);
-            StreamReader sr = new StreamReader(ps1);
-            string script = sr.ReadToEnd();
+            string script;
+            using (StreamReader sr = new StreamReader(ps1)) { script = sr.ReadToEnd(); }
             using (PowerShell powerShellInstance = PowerShell.Create())
             {
                 try
@@ -188,9 +189,8 @@ public class SFTA_User
                 }
 
                 LogWriter.LogWrite("CheckFirstLogon: creating file " + firstLogonPath);
-                // The stream returned by File.Create is not disposed here, so the handle stays
-                // open until collection or process exit.
-                File.Create(firstLogonPath);
+                // The stream returned by File.Create is disposed at once; an empty file is enough.
+                File.Create(firstLogonPath).Dispose();
                 // With the check disabled, the marker is still written and true is still returned.
                 // The caller therefore skips associations on that first logon even without logging
                 // the user off.
@@ -203,7 +203,7 @@ public class SFTA_User
             {
                 LogWriter.LogWrite("CheckFirstLogon: creating file and dir "+ firstLogonPath);
                 Directory.CreateDirectory(path);
-                File.Create(firstLogonPath);
+                File.Create(firstLogonPath).Dispose();
                 if (enabledCheckFirstLogon) {
                     currentUserDISCONNECTING(LogWriter, messageFirstLogon, allTime, progressBarLab); 
                 }
