@@ -132,8 +132,11 @@ public class SFTA_User
                     Stream stream = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyPs1Path(), SFTA);
 
                     LogWriter.LogWrite("Starting FTA -> File type " + extension);
-                    StreamReader streamReader = new System.IO.StreamReader(stream);
-                    String fileContent = streamReader.ReadToEnd();
+                    String fileContent;
+                    using (StreamReader streamReader = new System.IO.StreamReader(stream))
+                    {
+                        fileContent = streamReader.ReadToEnd();
+                    }
                     using (PowerShell ps = PowerShell.Create())
                     {
                         try
@@ -226,8 +229,11 @@ public class SFTA_User
             Stream stream = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyPs1Path(), SFTA);
 
             LogWriter.LogWrite("Starting SFTA-EXE -> File type " + extension);
-            StreamReader streamReader = new System.IO.StreamReader(stream);
-            String fileContent = streamReader.ReadToEnd();
+            String fileContent;
+            using (StreamReader streamReader = new System.IO.StreamReader(stream))
+            {
+                fileContent = streamReader.ReadToEnd();
+            }
 
             using (PowerShell ps = PowerShell.Create())
             {
@@ -304,7 +310,7 @@ public class SFTA_User
                 else
                 {
                     LogWriter.LogWrite("CheckFirstLogon: creating file " + absolutePath);
-                    File.Create(absolutePath);
+                    File.Create(absolutePath).Dispose();
                     // With the check enabled the call below logs the user off and exits, so the
                     // return after it runs only when the check is disabled.
                     if (enabledCheckFirstLogon)
@@ -319,7 +325,7 @@ public class SFTA_User
                 LogWriter.LogWrite("CheckFirstLogon: creating file and dir " + absolutePath);
                 // CreateDirectory also creates any missing parent folders of the workspace path.
                 Directory.CreateDirectory(path);
-                File.Create(absolutePath);
+                File.Create(absolutePath).Dispose();
                 if (enabledCheckFirstLogon)
                 {
                     currentUserDISCONNECTING(LogWriter, messageFirstLogon, allTime, progressBarLab);
