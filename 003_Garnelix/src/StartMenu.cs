@@ -47,7 +47,7 @@ public class StartMenu
                 // An empty menuPath puts the shortcut straight into pathStartMenu. Path.Combine in
                 // createStartMenuShortcut ignores the empty segment, so the result is
                 // pathStartMenu\Name.lnk.
-                if (app.menuPath.Length == 0 || app.menuPath == "")
+                if (string.IsNullOrEmpty(app.menuPath))
                 {
                     createStartMenuShortcut(LogWriter, util, app, pathStartMenu, productName, currentSession);
                     LogWriter.LogWrite("StartMenu.   created shortcut");
@@ -119,7 +119,7 @@ public class StartMenu
         {
             LogWriter.LogWrite("Create startmenu shortcut. '" + a.Name + "'");
             DirectoryInfo directory = new DirectoryInfo(pathStartMenu);
-            string shortcutLocation = Path.Combine(pathStartMenu, a.menuPath, a.Name + ".lnk");
+            string shortcutLocation = Path.Combine(pathStartMenu, a.menuPath ?? "", a.Name + ".lnk");
 
             WshShell shell = new WshShell();
             IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutLocation);            
