@@ -117,6 +117,7 @@ public class SystemStatusForm : System.Windows.Forms.Form
             {
                 System.Windows.Forms.MessageBox.Show("Check path!");
                 this.Close();
+                return;
             }
 
         }
@@ -124,6 +125,7 @@ public class SystemStatusForm : System.Windows.Forms.Form
         {
             System.Windows.Forms.MessageBox.Show("Error on defining vars, check path!");
             this.Close();
+            return;
         }
 
         //logging
@@ -309,10 +311,22 @@ public class SystemStatusForm : System.Windows.Forms.Form
         // Without a synchronizing object, Elapsed would run on a thread-pool thread and
         // checkServiceStatus would touch labels from outside the UI thread.
         _timer1.SynchronizingObject = this;
-        _timer1.Elapsed += new System.Timers.ElapsedEventHandler((source, e) =>
+        var elapsedHandler = new System.Timers.ElapsedEventHandler((source, e) =>
         {
                 checkServiceStatus();
         });
+        _timer1.Elapsed += elapsedHandler;
+        // Released when the window closes, or when a form that was never shown is disposed.
+        EventHandler releaseTimer = (s, args) =>
+        {
+            _timer1.Elapsed -= elapsedHandler;
+            if(_timer1.SynchronizingObject == this)
+            {
+                _timer1.Stop();
+            }
+        };
+        this.FormClosed += (s, args) => releaseTimer(s, args);
+        this.Disposed += releaseTimer;
         //set miliseconds time
         _timer1.Interval = timerErase_;
         LogWriter.LogWrite(LogType.Info, "CLIENT TIMER START...");
@@ -734,7 +748,7 @@ public class SystemStatusForm : System.Windows.Forms.Form
         // 
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-        this.ClientSize = new System.Drawing.Size(386, 285);
+        this.ClientSize = new System.Drawing.Size(386, 320);
         this.Controls.Add(this.MonitorPanel);
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
         this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
