@@ -17,6 +17,8 @@ public class TcpXmlSyncReceive
         #region Tcp Net Stuff
 
         internal static TcpClient serverCn = new TcpClient();
+        internal static TcpListener serverListener_;
+        internal static volatile bool stopRequested_;
 
         #endregion
 
@@ -62,6 +64,7 @@ public class TcpXmlSyncReceive
         public void startListening()
         {
             logWriter_.LogWrite(LogType.Info, "SERVER RESPONSE: Starting receiver... " + configDirectory_);
+            stopRequested_ = false;
             startListenFileOrDirAsync(configDirectory_, TCPport_);
         }
 
@@ -72,6 +75,7 @@ public class TcpXmlSyncReceive
             {
                 // Listen on 0.0.0.0
                 TcpListener serverSocket = new TcpListener(IPAddress.Any, TCPport);
+                serverListener_ = serverSocket;
                 serverSocket.Start();
                 logWriter_.LogWrite(LogType.Info, "SERVER: Listening on ALL interfaces (0.0.0.0):" + TCPport.ToString());
 
@@ -87,11 +91,20 @@ public class TcpXmlSyncReceive
             }
             catch (Exception e)
             {
+                if (serverListener_ != null)
+                {
+                    serverListener_.Stop();
+                }
+                if (stopRequested_)
+                {
+                    return;
+                }
                 logWriter_.LogWrite(LogType.Error, "SERVER RESPONSE: Listener ERROR: " + e.Message);
                 logWriter_.LogWrite(LogType.Error, "RETRYING LISTEN IN 10 seconds...");
                 // Sleep 10 secs
                 Thread.Sleep(10000); 
-                startListenFileOrDirAsync(directoryPath, TCPport);
+                if (!stopRequested_)
+                    startListenFileOrDirAsync(directoryPath, TCPport);
             }
         }
 
@@ -233,6 +246,11 @@ public class TcpXmlSyncReceive
         {
             try
             {
+                stopRequested_ = true;
+                if (serverListener_ != null)
+                {
+                    serverListener_.Stop();
+                }
                 if (serverCn.Connected)
                 {
                     serverCn.GetStream().Close();
@@ -358,7 +376,7 @@ public class TcpXmlSyncReceive
 
                             // Update FQDN if changed
                             string savedFqdn = (string)existingAgent.Element("AgentFqdnFull");
-                            if (savedFqdn != FqdnAgentFull)
+                            if (savedFqdn != FqdnAgentFull && FqdnAgentFull != "Unknown")
                             {
                                 logWriter_.LogWrite(LogType.Info, "[CheckAgent] FQDN changed for " + ipAddress + ". Old: '" + savedFqdn + "', New: '" + FqdnAgentFull + "'");
                                 UpdateOrCreateElement(existingAgent, "AgentFqdn", splitted);
@@ -567,6 +585,10 @@ public class TcpXmlSyncReceive
         /// </summary>
         public void startSending()
         {
+            bool retrySending = true;
+            while (retrySending)
+            {
+            retrySending = false;
             try
             {
                 if (TCPSync.ServerIsReachable(serverIp_, TCPport_))
@@ -626,7 +648,7 @@ public class TcpXmlSyncReceive
                     logWriter_.LogWrite(LogType.Error, "SERVER IS NOT REACHABLE: " + serverIp_ + " on " + TCPport_.ToString());
                     logWriter_.LogWrite(LogType.Error, "RETRYING SEND-REQ ON 10 seconds...");
                     Thread.Sleep(10000);
-                    startSending();
+                    retrySending = true;
                 }
             }
             catch (Exception e3)
@@ -634,7 +656,8 @@ public class TcpXmlSyncReceive
                 logWriter_.LogWrite(LogType.Error, "EXCEPTION -> SERVER IS NOT REACHABLE: " + e3.Message);
                 logWriter_.LogWrite(LogType.Error, "RETRYING SEND-REQ ON 10 seconds...");
                 Thread.Sleep(10000);
-                startSending();
+                retrySending = true;
+            }
             }
         }
         public bool singleSendForConsole(string singleFileOrDirName, bool isDirectory)
@@ -818,12 +841,13 @@ public class TcpXmlSyncReceive
             connectionToServer(client, ipAddressServer, TCPport);
 
             // If connected, will sync...
-            if (client != null)
+            if (client.Connected)
             {
                 return getFromServer(client, singleFileOrDirPath, isDirectory, sendToServer, HashFileOrDir);
             }
             else
             {
+                client.Close();
                 logWriter_.LogWrite(LogType.Error, "CLIENT RESPONSE: I am NOT connected to SERVER!");
                 return false;
             }
