@@ -168,10 +168,11 @@ public Utility(string productNameString, string productVersion, string configDir
                     p.StartInfo.CreateNoWindow = true;
 
                     p.Start();
-                    p.WaitForExit(2000);
+                    bool exited = p.WaitForExit(2000);
 
-                    if (p.ExitCode != 0)
+                    if (exited && p.ExitCode != 0)
                         _LogWriter.LogWrite(LogType.Error, "Mapping drive '" + letter + "' exit code " + p.ExitCode);
+                    p.Dispose();
 
                 if (UtilityBase.IsDriveMapped(letter))
                 {
@@ -218,8 +219,8 @@ public Utility(string productNameString, string productVersion, string configDir
         proc.StartInfo.CreateNoWindow = true;
 
         proc.Start();
-        proc.WaitForExit();
         string result = proc.StandardOutput.ReadToEnd();
+        proc.WaitForExit();
         proc.Dispose();
         return result;
     }
@@ -581,17 +582,16 @@ public Utility(string productNameString, string productVersion, string configDir
                 {
 
                     GroupPrincipal gObj = GroupPrincipal.FindByIdentity(ctx, srtGroup);
+                    using (PrincipalContext ctxLoc = (gObj == null) ? new PrincipalContext(ContextType.Machine) : null)
+                    {
                     if (gObj == null)
                     {
-                        using (PrincipalContext ctxLoc = new PrincipalContext(ContextType.Machine))
-                        {
-                            gObj = GroupPrincipal.FindByIdentity(ctxLoc, srtGroup);
-                        }
+                        gObj = GroupPrincipal.FindByIdentity(ctxLoc, srtGroup);
                     }
                     if (gObj != null)
                     {
                         var users = gObj.GetMembers(true);
-                        foreach (UserPrincipal u in users)
+                        foreach (Principal u in users)
                         {
                             if (userPrincipal.Sid == u.Sid)
                             {
@@ -621,6 +621,7 @@ public Utility(string productNameString, string productVersion, string configDir
                     }
                     else
                         _LogWriter.LogWrite("Group member check.   group not found" );
+                    }
                 }
             }
             _LogWriter.LogWrite(LogType.Error, "Group member check.  Check <member of> user or group not found!");
@@ -649,15 +650,17 @@ public Utility(string productNameString, string productVersion, string configDir
 
             // first convert default, then try to use encoded
             using (MemoryStream ms = new MemoryStream(bytearray))
+            using (Image img = Image.FromStream(ms))
             {
-                logo = Image.FromStream(ms);
+                logo = new Bitmap(img);
             }
             try
             {
                 bytearray = Convert.FromBase64String(base64);
                 using (MemoryStream ms = new MemoryStream(bytearray))
+                using (Image img = Image.FromStream(ms))
                 {
-                    logo = Image.FromStream(ms);
+                    logo = new Bitmap(img);
                 }
             }
             catch
@@ -1166,18 +1169,15 @@ public Utility(string productNameString, string productVersion, string configDir
                 }
                 catch (IOException ex)
                 {
-                    Directory.Delete(path, true);
                     _LogWriter.LogWrite(LogType.Error, "IO exception delete path " + path+" :"+ex.ToString());
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    Directory.Delete(path, true);
                     _LogWriter.LogWrite(LogType.Error, "Unauthorized exception delete path " + path + " :" + ex.ToString());
                 }
             }
             catch (Exception ex)
             {
-                Directory.Delete(path, true);
                 _LogWriter.LogWrite(LogType.Error, "exception delete path " + path + " :" + ex.ToString());
             }
             try
@@ -1214,7 +1214,8 @@ public Utility(string productNameString, string productVersion, string configDir
             try
             {
                 DirectoryInfo dir = new DirectoryInfo(path);
-                dir.Delete(true);
+                if (dir.Exists)
+                    dir.Delete(true);
             }
             catch (IOException ex)
             {
@@ -1321,7 +1322,6 @@ public Utility(string productNameString, string productVersion, string configDir
             catch (Exception)
             {
                 logname = "Application";
-                return;
             }
             using (EventLog eventLog = new EventLog("Application")) // specify the log
             {
@@ -1417,8 +1417,12 @@ public Utility(string productNameString, string productVersion, string configDir
                 try
                 {
                     _LogWriter.LogWrite("ReplaceEnvVariable: variable: " + match.Value.TrimStart(new char[] { '%' }).TrimEnd(new char[] { '%' }));
-                    result = Regex.Replace(result, Regex.Escape(match.Value), GetUserEnvironmentValue(sid, match.Value.TrimStart(new char[] { '%' }).TrimEnd(new char[] { '%' }), sessionId), RegexOptions.IgnoreCase);
-                    continue;
+                    string envValue = GetUserEnvironmentValue(sid, match.Value.TrimStart(new char[] { '%' }).TrimEnd(new char[] { '%' }), sessionId);
+                    if (envValue != "")
+                    {
+                        result = Regex.Replace(result, Regex.Escape(match.Value), envValue, RegexOptions.IgnoreCase);
+                        continue;
+                    }
                 }
                 catch (Exception)
                 {
@@ -1536,6 +1540,14 @@ public Utility(string productNameString, string productVersion, string configDir
         ds.PropertiesToLoad.Add("userPrincipalName");
         // Nome univoco dell'account
         ds.PropertiesToLoad.Add("distinguishedName");
+        // Altri attributi utente
+        ds.PropertiesToLoad.Add("cn");
+        ds.PropertiesToLoad.Add("title");
+        ds.PropertiesToLoad.Add("company");
+        ds.PropertiesToLoad.Add("st");
+        ds.PropertiesToLoad.Add("co");
+        ds.PropertiesToLoad.Add("postalCode");
+        ds.PropertiesToLoad.Add("telephoneNumber");
 
         return ds;
     }
@@ -1578,7 +1590,7 @@ public Utility(string productNameString, string productVersion, string configDir
         ds = BuildUserSearcher(de);
 
         // get filter for user's parameter
-        ds.Filter = "(&(objectCategory=User)(objectClass=person)(name=" + EscapeLdapFilterValue(Environment.UserName) + "*))";
+        ds.Filter = "(&(objectCategory=User)(objectClass=person)(sAMAccountName=" + EscapeLdapFilterValue(Environment.UserName) + "))";
         src = ds.FindAll();
 
         // Per ciascun risultato, estrarre le proprietà utente
@@ -1863,7 +1875,7 @@ public Utility(string productNameString, string productVersion, string configDir
 
         SearchResult directoryObject = ds.FindOne();
         //check if found
-        if (directoryObject.GetDirectoryEntry().Properties["samaccountname"].Value != null)
+        if (directoryObject != null && directoryObject.GetDirectoryEntry().Properties["samaccountname"].Value != null)
         {
             long ticks = (long)directoryObject.Properties["pwdLastSet"][0];
             return DateTime.FromFileTimeUtc(ticks);
