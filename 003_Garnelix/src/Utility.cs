@@ -264,6 +264,8 @@ public class Utility
             int waitMs = timeOut > 0 ? timeOut : 2000;
             if (!np.WaitForExit(waitMs))
             {
+                try { np.Kill(); } catch (Exception) { }
+                np.Dispose();
                 _LogWriter.LogWrite(LogType.Error, "Mapping drive '" + letter + "' timed out after " + waitMs.ToString() + " ms: net.exe did not finish, the share may be unreachable");
                 return false;
             }
@@ -274,6 +276,7 @@ public class Utility
             {
                 _LogWriter.LogWrite(LogType.Error, "Mapping drive '" + letter + "' exit code " + netExit.ToString() + ": " + ReadProcessError(np));
             }
+            np.Dispose();
 
             // verify the drive actually ended up pointing at the requested share
             string actual = UtilityBase.GetMappedTarget(letter);
@@ -340,8 +343,8 @@ public class Utility
         p.StartInfo.Arguments = " " + argv;
         p.StartInfo.CreateNoWindow = true;
         p.Start();
-        p.WaitForExit();
         string sout = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
         p.Dispose();
         return sout;
     }
@@ -708,10 +711,8 @@ public class Utility
                 if (myUser == null)
                 {
                     // Fallback for Local Users (Local Admins, Local Accounts)
-                    using (PrincipalContext localContext = new PrincipalContext(ContextType.Machine))
-                    {
-                        myUser = UserPrincipal.FindByIdentity(localContext, username);
-                    }
+                    PrincipalContext localContext = new PrincipalContext(ContextType.Machine);
+                    myUser = UserPrincipal.FindByIdentity(localContext, username);
                 }
 
                 if (myUser == null)
@@ -756,10 +757,8 @@ public class Utility
                     // Fallback for Local Groups
                     if (group == null)
                     {
-                        using (PrincipalContext localContext = new PrincipalContext(ContextType.Machine))
-                        {
-                            group = GroupPrincipal.FindByIdentity(localContext, srtGroup);
-                        }
+                        PrincipalContext localContext = new PrincipalContext(ContextType.Machine);
+                        group = GroupPrincipal.FindByIdentity(localContext, srtGroup);
                     }
 
                     if (group != null)
@@ -767,7 +766,7 @@ public class Utility
                         // GetMembers(true) expands nested groups, so a user reached through any
                         // chain of groups is found by SID.
                         PrincipalSearchResult<Principal> myUserGroupFirst = group.GetMembers(true);
-                        foreach (UserPrincipal member in myUserGroupFirst)
+                        foreach (Principal member in myUserGroupFirst)
                         {
                             // check if user if match with searchGroup
                             if (myUser.Sid == member.Sid)
@@ -834,18 +833,12 @@ public class Utility
     {
         Image image;
         byte[] defaultBytes = Convert.FromBase64String(iconDefault);
-        using (MemoryStream ms = new MemoryStream(defaultBytes))
-        {
-            image = Image.FromStream(ms);
-        }
+        image = Image.FromStream(new MemoryStream(defaultBytes));
 
         try
         {
             byte[] bytes = Convert.FromBase64String(base64);
-            using (MemoryStream ms = new MemoryStream(bytes))
-            {
-                image = Image.FromStream(ms);
-            }
+            image = Image.FromStream(new MemoryStream(bytes));
         }
         catch
         {
@@ -980,8 +973,8 @@ public class Utility
     public bool haveDirectoryReadPrmission(string path)
     {
         // Walks the explicit and inherited access rules with identities translated to account
-        // names, and returns true at the first rule granting read or execute bits to an account or
-        // group the current Windows identity belongs to.
+        // names; the first rule with read or execute bits for an account or group the current
+        // Windows identity belongs to decides, true when it allows and false when it denies.
         try {
             DirectoryInfo info = new DirectoryInfo(path);
             DirectorySecurity security = info.GetAccessControl();
@@ -1001,7 +994,7 @@ public class Utility
                         continue;
                     }
                     if (Principal.IsInRole(ntAccount.Value)) {
-                        return true;
+                        return fsRule.AccessControlType == AccessControlType.Allow;
                     }
                 }
             }
@@ -1033,7 +1026,7 @@ public class Utility
                         continue;
                     }
                     if (Principal.IsInRole(ntAccount.Value)) {
-                        return true;
+                        return fsRule.AccessControlType == AccessControlType.Allow;
                     }
                 }
             }
@@ -1249,10 +1242,10 @@ public class Utility
             {
                 if (rule.IdentityReference.Value.Equals(userName, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    // A ReadAndExecute bit in such a rule returns true; every exception, a missing
-                    // folder included, logs and returns false.
+                    // A ReadAndExecute bit in such a rule decides, true when it allows; every
+                    // exception, a missing folder included, logs and returns false.
                     if ((((System.Security.AccessControl.FileSystemAccessRule)rule).FileSystemRights & FileSystemRights.ReadAndExecute) > 0)
-                        return true;
+                        return ((System.Security.AccessControl.FileSystemAccessRule)rule).AccessControlType == AccessControlType.Allow;
                 }
             }
             return false;
@@ -1279,28 +1272,21 @@ public class Utility
 
             try
             {
-                // On IOException or UnauthorizedAccessException the delete is tried once more; if
-                // that throws, the outer handler tries again, and a failure there leaves the
-                // method with the exception.
+                // An IOException or UnauthorizedAccessException is logged, as is any other failure
+                // in the outer handler.
                 Directory.Delete(path, true);
             }
             catch (IOException ioe)
             {
-                Directory.Delete(path, true);
-
                 _LogWriter.LogWrite(LogType.Error, "IO exception delete path " + path + " :" + ioe.ToString());
             }
             catch (UnauthorizedAccessException ioe)
             {
-                Directory.Delete(path, true);
-
                 _LogWriter.LogWrite(LogType.Error, "Unauthorized exception delete path " + path + " :" + ioe.ToString());
             }
         }
         catch (Exception ex)
         {
-            Directory.Delete(path, true);
-
             _LogWriter.LogWrite(LogType.Error, "exception delete path " + path + " :" + ex.ToString());
         }
 
@@ -1346,10 +1332,10 @@ public class Utility
 
         try
         {
-            // After a successful first pass the directory is gone, and DirectoryNotFoundException,
-            // being an IOException, enters the retry handler below.
+            // After a successful first pass the directory is gone, so this pass deletes only when
+            // the directory still exists.
             DirectoryInfo info = new DirectoryInfo(path);
-            info.Delete(true);
+            if (info.Exists) info.Delete(true);
         }
         catch (IOException ioe)
         {
@@ -1754,6 +1740,10 @@ public class Utility
             }
         }
 
+        if (rKey != null) rKey.Close();
+        if (rKeyUserSession != null) rKeyUserSession.Close();
+        if (rKeyUserSessionShell != null) rKeyUserSessionShell.Close();
+
         // A value missing everywhere or made only of whitespace comes back as an empty string.
         return (find && (variableValue.Trim() != "")) ? variableValue : "";
     }
@@ -1850,6 +1840,13 @@ public class Utility
         ds.PropertiesToLoad.Add("sn");
         ds.PropertiesToLoad.Add("userPrincipalName");
         ds.PropertiesToLoad.Add("distinguishedName");
+        ds.PropertiesToLoad.Add("cn");
+        ds.PropertiesToLoad.Add("title");
+        ds.PropertiesToLoad.Add("company");
+        ds.PropertiesToLoad.Add("st");
+        ds.PropertiesToLoad.Add("co");
+        ds.PropertiesToLoad.Add("postalCode");
+        ds.PropertiesToLoad.Add("telephoneNumber");
 
         return ds;
     }
@@ -1890,9 +1887,8 @@ public class Utility
         string login = null;
 
         ds = BuildUserSearcher(de);
-        // The trailing wildcard matches any name beginning with the process's user name, so more
-        // than one account can match.
-        ds.Filter = "(&(objectCategory=User)(objectClass=person)(name=" + EscapeLdapFilterValue(Environment.UserName) + "*))";
+        // The account name of the process's user matches that one account only.
+        ds.Filter = "(&(objectCategory=User)(objectClass=person)(sAMAccountName=" + EscapeLdapFilterValue(Environment.UserName) + "))";
         userCollection = ds.FindAll();
         foreach (SearchResult users in userCollection)
         {
@@ -2132,9 +2128,8 @@ public class Utility
         mySearcher.SearchScope = SearchScope.Subtree;
 
         SearchResult result = mySearcher.FindOne();
-        // FindOne returns null when no account matches, and the resulting exception is not caught
-        // in this method.
-        if (result.GetDirectoryEntry().Properties["samaccountname"].Value != null)
+        // FindOne returns null when no account matches, which gives the default date.
+        if (result != null && result.GetDirectoryEntry().Properties["samaccountname"].Value != null)
         {
             // pwdLastSet counts 100-nanosecond intervals in FILETIME form and is read as UTC; a
             // stored zero converts to the FILETIME epoch instead of failing.
