@@ -91,9 +91,9 @@ public static class UtilityBase {
         /// </summary>
         public static int DisconnectNetworkDrive(string sDriveLetter, bool bForceDisconnect)
         {
-            // This throws when HKCU\Network\<letter> does not exist, so an unremembered mapping
-            // cannot be disconnected through this method.
-            Registry.CurrentUser.DeleteSubKeyTree(@"Network\" + sDriveLetter);
+            // A missing HKCU\Network\<letter> key is ignored, so an unremembered mapping
+            // can still be disconnected through this method.
+            Registry.CurrentUser.DeleteSubKeyTree(@"Network\" + sDriveLetter, false);
 
             try
             {
