@@ -78,7 +78,7 @@ public static class UtilityBase
 
 
     //Use this to find a share that is a mapped drive
-    [DllImport("Mpr.dll")]
+    [DllImport("Mpr.dll", CharSet = CharSet.Unicode)]
     private static extern UInt32 WNetGetConnection(
          [MarshalAs(UnmanagedType.LPTStr)] String lpLocalName,
          [MarshalAs(UnmanagedType.LPTStr)] StringBuilder lpRemoteName,
