@@ -123,13 +123,12 @@ public static class XMLConfigReader
             try
             {
                 // The first match wins, in this order: containerId equal to the resolved ID,
-                // containerId 0, container attribute equal to the resolved name, container
-                // attribute Default. Example: ID 7 with no block for 7 but one for 0 takes the 0
-                // block before any container='Sales' block. When the ID is already 0, the second
-                // query repeats the first.
+                // container attribute equal to the resolved name, containerId 0, container
+                // attribute Default. Example: ID 7 with no block for 7 takes a container='Sales'
+                // block before the 0 block. When the ID is 0, the third query repeats the first.
                 XmlNode settingsNode = xDoc.SelectSingleNode($"/root/Settings[@containerId='{containerId}']") ??
-                                       xDoc.SelectSingleNode($"/root/Settings[@containerId='0']") ??
                                        xDoc.SelectSingleNode($"/root/Settings[@container='{containerNodeName}']") ??
+                                       xDoc.SelectSingleNode($"/root/Settings[@containerId='0']") ??
                                        xDoc.SelectSingleNode($"/root/Settings[@container='Default']");
 
                 // With no block found, the sections are skipped and ConfigSettings keeps its
@@ -1189,10 +1188,10 @@ public static class XMLConfigReader
                     if (File.Exists(containerXmlPath))
                     {
                         XDocument containerDoc = XDocument.Load(containerXmlPath);
-                        // The first Configuration whose ID equals targetId. Each ConfigurationId
-                        // before it is parsed with int.Parse along the way.
+                        // The first Configuration whose ID equals targetId. Entries whose
+                        // ConfigurationId is not an integer are skipped.
                         var configNode = containerDoc.Root?.Elements("Configuration")
-                            .FirstOrDefault(x => x.Element("ConfigurationId") != null && int.Parse(x.Element("ConfigurationId").Value) == targetId);
+                            .FirstOrDefault(x => x.Element("ConfigurationId") != null && int.TryParse(x.Element("ConfigurationId").Value, out int nodeId) && nodeId == targetId);
 
                         if (configNode != null && configNode.Element("ConfigurationName") != null)
                         {
