@@ -138,16 +138,16 @@ public static class XMLConfigReader
             }
 
             // The ?? chain takes the first Settings element under root in this order: containerId
-            // equal to the resolved ID, then containerId 0, then a container attribute equal to
-            // the resolved name, then container Default. Example: name Sales with ID 7, no block
-            // for 7 but one for 0, uses the 0 block even if a container='Sales' block exists. When
-            // the ID is 0, the first two queries are the same.
+            // equal to the resolved ID, then a container attribute equal to the resolved name,
+            // then containerId 0, then container Default. Example: name Sales with ID 7, no block
+            // for 7 but one for 0, uses a container='Sales' block if one exists. When the ID is 0,
+            // the first and third queries are the same.
             try
             {
                 // Cerco il nodo relativo al container:
                 XmlNode settingsNode = xDoc.SelectSingleNode($"/root/Settings[@containerId='{containerId}']") ??
-                                       xDoc.SelectSingleNode($"/root/Settings[@containerId='0']") ??
                                        xDoc.SelectSingleNode($"/root/Settings[@container='{containerNodeName}']") ??
+                                       xDoc.SelectSingleNode($"/root/Settings[@containerId='0']") ??
                                        xDoc.SelectSingleNode($"/root/Settings[@container='Default']");
 
                 // Se settingsNode è null, semplicemente il blocco non viene eseguito e usa quelli di default.
@@ -1230,10 +1230,10 @@ public static class XMLConfigReader
                     if (File.Exists(containerXmlPath))
                     {
                         XDocument containerDoc = XDocument.Parse(File.ReadAllText(containerXmlPath));
-                        // Takes the first Configuration whose ID equals targetId. Each
-                        // ConfigurationId met before it is parsed with int.Parse on the way.
+                        // Takes the first Configuration whose ID equals targetId. A
+                        // ConfigurationId that is not an integer is skipped.
                         var configNode = containerDoc.Root?.Elements("Configuration")
-                            .FirstOrDefault(x => x.Element("ConfigurationId") != null && int.Parse(x.Element("ConfigurationId").Value) == targetId);
+                            .FirstOrDefault(x => x.Element("ConfigurationId") != null && int.TryParse(x.Element("ConfigurationId").Value, out int cfgId) && cfgId == targetId);
 
                         if (configNode != null && configNode.Element("ConfigurationName") != null)
                         {
