@@ -174,6 +174,7 @@ public class LogonSrv : ServiceBase
         utilSESSION = new Utility(productName, productVersion, configDir, logDirectory, logFileNameSESSION, LogWriterSESSION);
 
         InitializeComponent();
+        this.ServiceName = productName + " Service";
 
         try
         {
@@ -579,18 +580,28 @@ public class LogonSrv : ServiceBase
         IntPtr buffer;
         int strLen;
         string username = "NOT FOUND";
-        if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out buffer, out strLen) && strLen > 1)
+        bool lQueried = WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out buffer, out strLen);
+        if (lQueried && strLen > 1)
         {
             username = Marshal.PtrToStringAnsi(buffer);
             WTSFreeMemory(buffer);
             if (prependDomain)
             {
-                if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSDomainName, out buffer, out strLen) && strLen > 1)
+                bool lDomainQueried = WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSDomainName, out buffer, out strLen);
+                if (lDomainQueried && strLen > 1)
                 {
                     username = Marshal.PtrToStringAnsi(buffer) + "\\" + username;
                     WTSFreeMemory(buffer);
                 }
+                else if (lDomainQueried && buffer != IntPtr.Zero)
+                {
+                    WTSFreeMemory(buffer);
+                }
             }
+        }
+        else if (lQueried && buffer != IntPtr.Zero)
+        {
+            WTSFreeMemory(buffer);
         }
         return username;
     }
@@ -657,6 +668,7 @@ public class LogonSrv : ServiceBase
             Process_Vdiplogon.Start();
 
             _LogWriter.LogWrite("Starting LogonProfiler process...OK");
+            Process_Vdiplogon.Dispose();
 
         }
         catch (Exception ex)
