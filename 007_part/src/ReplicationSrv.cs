@@ -45,9 +45,9 @@ public class ReplicationSrv : System.ServiceProcess.ServiceBase {
     /// <summary>
     /// Matches names made only of letters, digits, underscore and hyphen, with one of the listed
     /// extensions at the very end, for example "start_up.ps1". Extension case must match exactly,
-    /// so ".ico" does not match.
+    /// except that icons may use ".ICO" or ".ico".
     /// </summary>
-    public static Regex watcherFilterFILES = new Regex(@"([A-Za-z0-9_-]+)\.(ICO|ps1|cmd|bat|vbs|reg|lic)$", RegexOptions.RightToLeft);
+    public static Regex watcherFilterFILES = new Regex(@"([A-Za-z0-9_-]+)\.(ICO|ico|ps1|cmd|bat|vbs|reg|lic)$", RegexOptions.RightToLeft);
 
     public static LogWriter LogWriterSERVICE = new LogWriter();
     public static LogWriter LogWriterTCP = new LogWriter();
@@ -125,9 +125,10 @@ public class ReplicationSrv : System.ServiceProcess.ServiceBase {
 
         LogWriterTCP.setDebug(debugTcp);
 
-        // InitializeComponent overwrites ServiceName with "ServiceProfiler", replacing the
-        // label-based name set above.
+        // InitializeComponent overwrites ServiceName with "ServiceProfiler", so the label-based
+        // name set above is set again after it.
         InitializeComponent();
+        ServiceName = productName + " Service";
 
         try {
             if (!Directory.Exists(configDir)) {
