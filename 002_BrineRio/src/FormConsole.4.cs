@@ -179,7 +179,8 @@ public partial class FormConsole : Form
             // The condition covers both a null Value and a Value whose text is empty.
             if ((dataGridViewFiletype[e.ColumnIndex, e.RowIndex].Value == null) || (dataGridViewFiletype[e.ColumnIndex, e.RowIndex].Value.ToString() == ""))
             {
-                ColumnFiletypeApplication.Items.Add("Default Value");
+                if (!ColumnFiletypeApplication.Items.Contains("Default Value"))
+                    ColumnFiletypeApplication.Items.Add("Default Value");
                 dataGridViewFiletype[e.ColumnIndex, e.RowIndex].Value = "Default Value";
             }
         }
@@ -254,8 +255,7 @@ public partial class FormConsole : Form
         {
             // Creating a domain PrincipalContext throws when no domain can be reached. Control
             // then goes to the warning below and the search dialog never opens.
-            PrincipalContext principalContextDomain = new PrincipalContext(ContextType.Domain);
-
+            using (PrincipalContext principalContextDomain = new PrincipalContext(ContextType.Domain))
             // The search dialog is built from the form's adArrayList, logger, wl object and
             // current theme, and is disposed when the block ends.
             using (AdSearchForm frmAD = new AdSearchForm(adArrayList, LogWriter, wl, currentCfg.theme))
@@ -272,8 +272,9 @@ public partial class FormConsole : Form
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            LogWriter.LogWrite(LogType.Error, "ODBC group select: " + ex.ToString());
             // DefaultDesktopOnly shows the box on the active desktop. BringToFront then returns
             // the console to the foreground once it is dismissed.
             MessageBox.Show("You are not in Active Directory domain context", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
@@ -1037,7 +1038,8 @@ public static string GetCurrentDomainCONSOLE()
         try
         {
             // Tenta di recuperare il contesto del dominio corrente
-            return System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain().Name;
+            using (System.DirectoryServices.ActiveDirectory.Domain domain = System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain())
+                return domain.Name;
         }
         catch (System.DirectoryServices.ActiveDirectory.ActiveDirectoryOperationException)
         {
