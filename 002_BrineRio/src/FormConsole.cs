@@ -226,17 +226,19 @@ public partial class FormConsole : Form
     }
 
     /// <summary>
-    /// Renames the selected node, which NodeMouseClick sets only on left click. As the double-click
-    /// rename does, Text, Name and the AppModel name change together, and the direct children's
-    /// menuPath follows, since saveMenu writes each application's folder from its menuPath.
+    /// Renames the folder under the context menu, or else the selected node, which NodeMouseClick
+    /// sets only on left click. As the double-click rename does, Text, Name and the AppModel name
+    /// change together, and the direct children's menuPath follows, since saveMenu writes each
+    /// application's folder from its menuPath.
     /// </summary>
     private void renameFolderLabel_Click(object sender, EventArgs e)
     {
         ToolStripItem item = sender as ToolStripItem;
+        TreeNode folderNode = treeViewMenu.HitTest(treeViewMenu.PointToClient(new Point(docMenuFolder.Left, docMenuFolder.Top))).Node ?? treeViewMenu.SelectedNode;
 
         string txt = "";
 
-        if (treeViewMenu.SelectedNode.Text != null) txt = treeViewMenu.SelectedNode.Text;
+        if (folderNode.Text != null) txt = folderNode.Text;
 
         LogWriter.LogWrite("RenameLabel: current text " + txt);
         using (FormTextBox n = new FormTextBox(txt, "Rename", LogWriter, wl, currentCfg.theme))
@@ -245,12 +247,12 @@ public partial class FormConsole : Form
             if (dr == DialogResult.OK)
             {
                 string tn = n.ReturnName;
-                treeViewMenu.SelectedNode.Text = tn;
-                treeViewMenu.SelectedNode.Name = tn;
-                ((AppModel)treeViewMenu.SelectedNode.Tag).Name = tn;
+                folderNode.Text = tn;
+                folderNode.Name = tn;
+                ((AppModel)folderNode.Tag).Name = tn;
                 // The root's applications stay in no folder.
-                if (treeViewMenu.SelectedNode.Parent != null)
-                    foreach (TreeNode child in treeViewMenu.SelectedNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
+                if (folderNode.Parent != null)
+                    foreach (TreeNode child in folderNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
                 setModifiedConsole();
             }
         }
@@ -581,14 +583,15 @@ public partial class FormConsole : Form
 
     /// <summary>
     /// Looks for a non-root folder whose Name equals folder; if several match, the last one in
-    /// enumeration order wins. It then removes tn from its own parent collection and reinserts it
-    /// there at that folder's index. A node without a parent, or at index 0, is not moved. If no
-    /// folder matches, an error is logged.
+    /// enumeration order wins. It then removes tn from its own parent collection and appends it to
+    /// that folder's children. A node without a parent is not moved. If no folder matches, an
+    /// error is logged.
     /// </summary>
     private void moveAppTo(TreeNode tn, string folder)
     {
         bool exist = false;
         int folderindex = 0;
+        TreeNode target = null;
         List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
         foreach (var node in AllNodes)
         {
@@ -600,6 +603,7 @@ public partial class FormConsole : Form
                     {
                         exist = true;
                         folderindex = node.Index;
+                        target = node;
                     }
                 }
             }
@@ -611,10 +615,10 @@ public partial class FormConsole : Form
             if (parentNode != null)
             {
                 int index = parentNode.Nodes.IndexOf(tn);
-                if (index > 0)
+                if (index >= 0)
                 {
                     parentNode.Nodes.RemoveAt(index);
-                    parentNode.Nodes.Insert(folderindex, tn);
+                    target.Nodes.Add(tn);
                 }
             }
         }
@@ -765,20 +769,14 @@ public partial class FormConsole : Form
         Image img;
         // convert base64 string to byte[]
         byte[] imageBytes = Convert.FromBase64String(iconDefault);
-        using (MemoryStream ms = new MemoryStream(imageBytes))
-        {
-            // Convert byte[] to Image
-            img = Image.FromStream(ms);
-        }
+        // Convert byte[] to Image; the image reads its stream for as long as it lives
+        img = Image.FromStream(new MemoryStream(imageBytes));
         try
         {
             // convert base64 string to byte[]
             byte[] imageBytes2 = Convert.FromBase64String(base64);
-            using (MemoryStream ms = new MemoryStream(imageBytes2))
-            {
-                // Convert byte[] to Image
-                img = Image.FromStream(ms);
-            }
+            // Convert byte[] to Image
+            img = Image.FromStream(new MemoryStream(imageBytes2));
         }
         catch
         {
