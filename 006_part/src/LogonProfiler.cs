@@ -986,18 +986,28 @@ public class LogonProfiler
         IntPtr buffer;
         int strLen;
         string username = "SYSTEM";
-        if (LogonProfiler.WTSQuerySessionInformation(IntPtr.Zero, sessionId, LogonProfiler.WtsInfoClass.WTSUserName, out buffer, out strLen) && strLen > 1)
+        bool lQueried = LogonProfiler.WTSQuerySessionInformation(IntPtr.Zero, sessionId, LogonProfiler.WtsInfoClass.WTSUserName, out buffer, out strLen);
+        if (lQueried && strLen > 1)
         {
             username = Marshal.PtrToStringAnsi(buffer);
             WTSFreeMemory(buffer);
             if (prependDomain)
             {
-                if (LogonProfiler.WTSQuerySessionInformation(IntPtr.Zero, sessionId, LogonProfiler.WtsInfoClass.WTSDomainName, out buffer, out strLen) && strLen > 1)
+                bool lDomainQueried = LogonProfiler.WTSQuerySessionInformation(IntPtr.Zero, sessionId, LogonProfiler.WtsInfoClass.WTSDomainName, out buffer, out strLen);
+                if (lDomainQueried && strLen > 1)
                 {
                     username = Marshal.PtrToStringAnsi(buffer) + "\\" + username;
                     WTSFreeMemory(buffer);
                 }
+                else if (lDomainQueried && buffer != IntPtr.Zero)
+                {
+                    WTSFreeMemory(buffer);
+                }
             }
+        }
+        else if (lQueried && buffer != IntPtr.Zero)
+        {
+            WTSFreeMemory(buffer);
         }
         return username;
     }
@@ -2874,7 +2884,7 @@ public class LogonProfiler
                     {
                         try 
                         { 
-                            File.Create(file); 
+                            File.Create(file).Dispose(); 
                         }
                         catch (Exception e) 
                         { 
