@@ -187,8 +187,12 @@ public class TcpSyncSend
         public void startSending()
         {
             // Reachability is checked once before arming the timer. When the check fails or
-            // throws, the method waits 10 s on the calling thread and calls itself again, so it
+            // throws, the method waits 10 s on the calling thread and tries again, so it
             // blocks the caller until the server answers or stopSending is called.
+            bool retrySending = true;
+            while (retrySending)
+            {
+            retrySending = false;
             try
             {
                 if (TCPSync.ServerIsReachable(serverIp_, TCPport_))     //'ping'?
@@ -248,7 +252,7 @@ public class TcpSyncSend
 
                     if (stopRequested_.WaitOne(10000)) return;
 
-                    startSending();
+                    retrySending = true;
                 }
             }
             catch (Exception exTC)
@@ -259,7 +263,8 @@ public class TcpSyncSend
 
                 if (stopRequested_.WaitOne(10000)) return;
 
-                startSending();
+                retrySending = true;
+            }
             }
 
         }
