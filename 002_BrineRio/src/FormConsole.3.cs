@@ -5,7 +5,8 @@
  * lock file, read the server address and port, check the replication service, sync over TCP, check
  * the lock again and take the server lock. That sequence runs on a worker task that the calling
  * thread waits on for at most 15 seconds. Every failure path ends in a close routine, and
- * startupAlreadyDecided_ stops the timeout path from closing a second time. The rest creates the
+ * startupAlreadyDecided_ stops the timeout path from closing a second time, and the task from
+ * going on once a close is decided. The rest creates the
  * config subfolders, aligns grid headers and lets the file-type grid's application combo column
  * accept typed values, recomputing rows through EseguiRicalcoloGlobale.
  */
@@ -289,14 +290,14 @@ public partial class FormConsole : Form {
             backupMenuFile();
 
             // ===== APERTURA FILE .CFG =====
-            OpenFileDialog openFileDialog = new OpenFileDialog() {
+            using (OpenFileDialog openFileDialog = new OpenFileDialog() {
                 FileName = "Select menu file",
                 Filter = "File (*.cfg)|*.cfg",
                 Title = "Open menu file",
                 Multiselect = false
-            };
+            })
 
-            // Load, parse and dialog errors are caught here with a fixed log text. A failure in
+            // Load, parse and dialog errors are logged and shown here. A failure in
             // backupMenuFile reaches the outer catch instead.
             try {
                 // A cancelled file dialog leaves the tree and the list of apps unchanged.
@@ -357,8 +358,9 @@ public partial class FormConsole : Form {
                         }
                     }
                 }
-            } catch (Exception) {
-                LogWriter.LogWrite(LogType.Error, "CfgAdd: menu file copy ");
+            } catch (Exception ex) {
+                LogWriter.LogWrite(LogType.Error, "Error on reading menu file: " + ex.ToString());
+                MessageBox.Show("Menu import failed: " + ex.Message, "Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         } catch (Exception ex) {
             LogWriter.LogWrite(LogType.Error, "Error on import menu.cfg: " + ex.Message);
@@ -382,8 +384,10 @@ public partial class FormConsole : Form {
                 // lock.
                 string machineMyIp = TCPSync.GetLocalIPAddress().Trim();
 
-                // First check, then check again after the sync.
+                // First check, then check again after the sync; a close decided by either stops
+                // the startup.
                 checkConsoleIsAlreadyOpened(machineMyIp);
+                if (startupAlreadyDecided_) return;
 
                 // --- FAST IP PREFETCH ---
                 try {
@@ -460,6 +464,7 @@ public partial class FormConsole : Form {
 
                 // SYNC COMPLETED. Final check to avoid double instances during the sync wait time
                 checkConsoleIsAlreadyOpened(machineMyIp);
+                if (startupAlreadyDecided_) return;
 
                 // final check      
                 if (serverIp.Trim() != "") {
@@ -505,7 +510,9 @@ public partial class FormConsole : Form {
                 "Startup timed out", MessageBoxButtons.OK, MessageBoxIcon.Error,
                 MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
 
-            // Here the close runs directly on the thread that called this method.
+            // Here the close runs directly on the thread that called this method; the task, still
+            // running, then stops before it takes the lock.
+            startupAlreadyDecided_ = true;
             chiudiConsole();
         }
     }
