@@ -903,11 +903,12 @@ public class ManageContainer : Form
         string containerName = selectedRow["ConfigurationName"].ToString();
 
         // 🚨 CONTROLLO LUNGIMIRANTE: Verifica se ci sono agenti assegnati a questo container
-        int agentsInUse = _agentsBindingList.Count(agent => agent.ContainerId == (selectedRow["ConfigurationId"] != DBNull.Value ? Convert.ToInt32(selectedRow["ConfigurationId"]) : -1));
+        int currentId = selectedRow["ConfigurationId"] != DBNull.Value ? Convert.ToInt32(selectedRow["ConfigurationId"]) : -1;
+        int agentsInUse = _agentsBindingList.Count(agent => agent.ContainerId == currentId && (currentId != -1 || string.Equals(agent.ContainerName, containerName, StringComparison.OrdinalIgnoreCase)));
 
         // A row without an ID is matched as -1, the marker buttonAssignContainer_Click gives to
-        // agents assigned by name; otherwise the row's ID is compared with each agent's
-        // ContainerId.
+        // agents assigned by name, and then by that name; otherwise the row's ID is compared
+        // with each agent's ContainerId.
         if (agentsInUse > 0)
         {
             MessageBox.Show($"This configuration is currently assigned to {agentsInUse} agent(s).\n\n" +
