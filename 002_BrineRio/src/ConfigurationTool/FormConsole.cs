@@ -28,8 +28,8 @@ using System.Text.RegularExpressions;
     {
         /// <summary>
         /// Rebuilds and saves the node for the current profile in one pass; nothing is returned.
-        /// labelErrTab is the status target only for the printers section, and every other section
-        /// reports to its own tab label. A failure outside the sections goes only to the log. The
+        /// labelErrTab is the status target for the printers section and for a failure outside the
+        /// sections, and every other section reports to its own tab label. The
         /// file on disk changes only if the final Save is reached.
         /// </summary>
         public void saveAllXml(Label labelErrTab)
@@ -866,7 +866,7 @@ using System.Text.RegularExpressions;
                     doc.Root.Add(targetNode);
                     // Save rewrites the whole file, including the sanitizing and legacy removals
                     // done earlier, so all those changes are persisted only when this line runs. A
-                    // failure here, such as a locked file, is only logged by the outer catch.
+                    // failure here, such as a locked file, is logged and shown by the outer catch.
                     doc.Save(filePath);
                     LogWriter.LogWrite($"Saving CFG file... Done. Profile ID [{currentContainerId}] replaced successfully.");
                 }
@@ -874,9 +874,9 @@ using System.Text.RegularExpressions;
             catch (Exception ex)
             {
                 // Catches everything not handled per section, such as a failed conversion of
-                // ConfigurationId or a failed Save. It writes only to the log and sets no status
-                // label.
+                // ConfigurationId or a failed Save. It writes to the log and sets labelErrTab.
                 LogWriter.LogWrite(LogType.Error, "General error in saveAllXml: " + ex.Message);
+                setStatus("There is a file error on save file CFG", Color.DarkRed, labelErrTab);
             }
         }
     }
