@@ -759,6 +759,13 @@ public class RuleGridsTests
             Combo(form).SelectedIndex = Combo(form).FindStringExact("Sales");
             Assert.Equal(30, Control<NumericUpDown>(form, "numericUpDownLogs").Value);
             Assert.Equal(30, Control<NumericUpDown>(form, "numericUpDownPrintDelay").Value);
+
+            // Nor does a configuration without a block of its own.
+            File.WriteAllText(Path.Combine(configDir, "settings.cfg"), "<root><Settings containerId=\"0\"><LogsHistory><Days>7</Days></LogsHistory></Settings></root>");
+            Combo(form).SelectedIndex = Combo(form).FindStringExact("Default");
+            Assert.Equal(7, Control<NumericUpDown>(form, "numericUpDownLogs").Value);
+            Combo(form).SelectedIndex = Combo(form).FindStringExact("Sales");
+            Assert.Equal(30, Control<NumericUpDown>(form, "numericUpDownLogs").Value);
         });
     }
 

@@ -27,6 +27,9 @@ public class StartMenuJobsTests
             ConsoleHarness.SetStatic("serverPortInt", server.Port);
             form = MenuForm(out configDir);
             File.WriteAllBytes(Path.Combine(configDir, "writer.ico"), Garnelix.Properties.Resources.ico_default_48);
+            // A larger icon left from an earlier application of the same id.
+            Directory.CreateDirectory(Path.Combine(configDir, "Icons"));
+            File.WriteAllBytes(Path.Combine(configDir, "Icons", "ICO_7.ICO"), new byte[1 << 20]);
             Tree(form).SelectedNode = Node(form, "Office");
             Wired(form, "buttonMenuNewApp");
             Wired(form, "buttonSave");
@@ -49,7 +52,7 @@ public class StartMenuJobsTests
         XElement writer = Saved(configDir, 3).Single(a => (string)a.Element("Name") == "Writer");
         Assert.Equal(new[] { "Office", "7", "C:\\Apps\\writer.exe", "C:\\Apps", "-new", "True", "True", "S-1-5-32-545" },
             new[] { "MenuPath", "ID", "CommandLine", "WorkingDir", "Parameters", "DskShortcut", "DskShortcutOnce", "Permission" }.Select(f => (string)writer.Element(f)));
-        Assert.True(File.Exists(Path.Combine(configDir, "Icons", "ICO_7.ICO")));
+        Assert.True(new FileInfo(Path.Combine(configDir, "Icons", "ICO_7.ICO")).Length < 1 << 20);
         // The save's push carries the icon to the server, from which the farm machines take it.
         Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(server.ConfigDir, "Icons", "ICO_7.ICO")), 15000));
         Assert.Single(Saved(configDir, 0));
@@ -68,6 +71,7 @@ public class StartMenuJobsTests
             form = MenuForm(out configDir);
             Wired(form, "buttonMenuNewFolder");
             Wired(form, "buttonMenuNewFolder");
+            Wired(form, "buttonMenuNewFolder");
             folders = ConsoleHarness.Field<TreeNode>(null, "docNode").Nodes.Cast<TreeNode>().Where(n => !((AppModel)n.Tag).isApp).Select(n => n.Text).ToList();
             Tree(form).SelectedNode = Node(form, "Tools");
             Wired(form, "buttonMenuNewApp");
@@ -76,8 +80,8 @@ public class StartMenuJobsTests
         {
             if (dialog is FormTextBox)
             {
-                // The second folder is confirmed with an empty name.
-                Set(dialog, "textBoxName", folderDialogs++ == 0 ? "Tools" : "");
+                // The second folder is confirmed with an empty name, the third with a blank one.
+                Set(dialog, "textBoxName", new[] { "Tools", "", "  " }[folderDialogs++]);
                 Click(dialog, "buttonOk");
             }
             else

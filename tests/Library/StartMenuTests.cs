@@ -48,6 +48,12 @@ public class StartMenuTests
                 Assert.Equal(0, pixels.GetPixel(16, 2).A);
                 Assert.Equal(255, pixels.GetPixel(16, 16).A);
             }
+
+            // A menu entry without MenuPath: its shortcut goes straight into the Start menu.
+            AppModel top = new AppModel(true, null, 8, "Pad", true, false, false, "Notes",
+                @"C:\Apps\pad.exe", @"C:\Apps", "", image, "Domain Users", false);
+            StartMenu.singleCreateStartMenu(log, util, top, startMenu, "App", session);
+            Assert.True(File.Exists(Path.Combine(startMenu, "Pad.lnk")));
         }
         finally
         {

@@ -100,6 +100,22 @@ public class LogonServiceTests : IDisposable
     }
 
     [Fact]
+    public void ContainerWithoutABlockOfItsOwnTakesTheBlockNamedAfterIt()
+    {
+        WriteConfiguration("Sales", "Light", "Dark");
+        Call("StartContainerWatch");
+
+        // The machine's ID 2 follows an ID that is no number; the settings hold a block of ID 0
+        // and one named Support, none of ID 2.
+        WriteConfig("container.cfg", "<root><Configuration><ConfigurationId>x</ConfigurationId><ConfigurationName>Old</ConfigurationName></Configuration>" +
+            "<Configuration><ConfigurationId>2</ConfigurationId><ConfigurationName>Support</ConfigurationName></Configuration></root>");
+        WriteConfig("agents.cfg", Agents("Support").Replace("<ContainerName>Support</ContainerName>", "<ContainerId>2</ContainerId>"));
+        WriteConfig("settings.cfg", Settings("Light", "Dark").Replace("containerId='1' container='Sales'", "containerId='0'").Replace("containerId='2' ", ""));
+        Call("CheckConfigurationChanged");
+        Assert.Equal("Dark", CurrentCfg().theme);
+    }
+
+    [Fact]
     public void SettingsWrittenAgainAreReadAgainAtTheNextCheck()
     {
         WriteConfiguration("Sales", "Light", "Dark");
