@@ -21,8 +21,7 @@ using static System.Environment;
 public class ProfilerServices
 {
     /// <summary>
-    /// Only WM_SETICON is listed; SetConsoleIcon passes the same 0x0080 as a literal rather than
-    /// through this enum.
+    /// Only WM_SETICON is listed, which SetConsoleIcon sends.
     /// </summary>
     public enum WinMessages : uint
     {
@@ -76,23 +75,19 @@ public class ProfilerServices
     /// </summary>
     public string StartTCP()
     {
-        string tcpResult = this.StartService("Vdipreplicationsrv.exe", "Vdipreplicationsrv");
-        return tcpResult;
+        return this.StartService("Vdipreplicationsrv.exe", "Vdipreplicationsrv");
     }
     public string StopTCP()
     {
-        string tcpResult = this.StopService("Vdipreplicationsrv");
-        return tcpResult;
+        return this.StopService("Vdipreplicationsrv");
     }
     public string StartLOGON()
     {
-        string loginResult = this.StartService("Vdiplogonsrv.exe", "Vdiplogonsrv");
-        return loginResult;
+        return this.StartService("Vdiplogonsrv.exe", "Vdiplogonsrv");
     }
     public string StopLOGON()
     {
-        string loginResult = this.StopService("Vdiplogonsrv");
-        return loginResult;
+        return this.StopService("Vdiplogonsrv");
     }
     /// <summary>
     /// Runs service creation and start as one cmd.exe /c command in a hidden window and returns
@@ -126,8 +121,7 @@ public class ProfilerServices
             proc_start.RedirectStandardOutput = true;
             proc.StartInfo = proc_start;
             proc.Start();
-            string result = proc.StandardOutput.ReadToEnd();
-            return result;
+            return proc.StandardOutput.ReadToEnd();
         }
         catch (Exception ex)
         {
@@ -153,8 +147,7 @@ public class ProfilerServices
             proc_start.RedirectStandardOutput = true;
             proc.StartInfo = proc_start;
             proc.Start();
-            string result = proc.StandardOutput.ReadToEnd();
-            return result;
+            return proc.StandardOutput.ReadToEnd();
         }
         catch (Exception ex)
         {
@@ -327,15 +320,15 @@ public class ProfilerServices
                 bool ipIsDns = (Uri.CheckHostName(serverIpValue) == UriHostNameType.Dns);
                 if (ipIsDns)
                 {
-                    IPAddress revolvedDAR = Dns.GetHostEntry(serverIpValue)
+                    IPAddress resolvedAddress = Dns.GetHostEntry(serverIpValue)
                             .AddressList
                             .FirstOrDefault(
                                 ip => ip.AddressFamily == AddressFamily.InterNetwork
                                     && ip.GetAddressBytes().Length == 4
                                     && ip.ToString() != "127.0.0.1");
-                    if (revolvedDAR != null)
+                    if (resolvedAddress != null)
                     {
-                        serverIpValue = revolvedDAR.ToString();
+                        serverIpValue = resolvedAddress.ToString();
                         LogWriterSERVICE.LogWrite(LogType.Warning, "Dns.GetHostEntry.AddressList: FOUND VALID IP ADDRESS -> " + serverIpValue);
                     }
                     else
@@ -384,10 +377,10 @@ public class ProfilerServices
     public static void setProgramIcon(LogWriter LogWriteSetIcon, Whitelabel wl)
     {
         string iconStr = wl.GetIconName;
-        System.IO.Stream iconPath = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyIcoPath(), wl.GetIconName);
-        if (iconPath != null)
+        System.IO.Stream iconStream = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyIcoPath(), wl.GetIconName);
+        if (iconStream != null)
         {
-            ProfilerServices.SetConsoleIcon(iconPath);
+            ProfilerServices.SetConsoleIcon(iconStream);
             LogWriteSetIcon.LogWrite("Set icon... Done.");
         }
         else
@@ -410,8 +403,8 @@ public class ProfilerServices
             {
                 Icon icon = new Icon(iconFileStream);
                 IntPtr mWins = Process.GetCurrentProcess().MainWindowHandle;
-                IntPtr rWins = SendMessage(mWins, 0x0080, 0, icon.Handle);
-                rWins = SendMessage(mWins, 0x0080, 1, icon.Handle);
+                IntPtr rWins = SendMessage(mWins, (int)WinMessages.SETICON, 0, icon.Handle);
+                rWins = SendMessage(mWins, (int)WinMessages.SETICON, 1, icon.Handle);
             }
         }
     }
@@ -423,8 +416,8 @@ public class ProfilerServices
         if (System.Environment.OSVersion.Platform == PlatformID.Win32NT)
         {
             IntPtr mWins = Process.GetCurrentProcess().MainWindowHandle;
-            IntPtr rWins = SendMessage(mWins, 0x0080, 0, icon.Handle);
-            rWins = SendMessage(mWins, 0x0080, 1, icon.Handle);
+            IntPtr rWins = SendMessage(mWins, (int)WinMessages.SETICON, 0, icon.Handle);
+            rWins = SendMessage(mWins, (int)WinMessages.SETICON, 1, icon.Handle);
         }
     }
 
@@ -433,9 +426,9 @@ public class ProfilerServices
     /// logo resource name is the config name plus .logo.png. Failing to load either image is fatal:
     /// Exit shows the reason and ends the process.
     /// </summary>
-    public static void setConsoleAllImages(Whitelabel wl, LogWriter logWriter, Form aaa, PictureBox pictureBoxLogo)
+    public static void setConsoleAllImages(Whitelabel wl, LogWriter logWriter, Form form, PictureBox pictureBoxLogo)
     {
-        aaa.Text = wl.GetProgramName;
+        form.Text = wl.GetProgramName;
 
         if (pictureBoxLogo != null)
         {
@@ -446,16 +439,16 @@ public class ProfilerServices
             }
             catch (Exception)
             {
-                ProfilerServices.Exit("Unable to get image file", logWriter, aaa);
+                ProfilerServices.Exit("Unable to get image file", logWriter, form);
             }
         }
         try{
             System.IO.Stream iconStream = AssemblyPositions.getLibraryResourceStream(AssemblyPositions.getAssemblyIcoPath(), wl.GetIconName);
-            aaa.Icon = new Icon(iconStream);
+            form.Icon = new Icon(iconStream);
         }
         catch(Exception)
         {
-            ProfilerServices.Exit("Unable to get icon file", logWriter, aaa);
+            ProfilerServices.Exit("Unable to get icon file", logWriter, form);
         }
     }
     /// <summary>
@@ -467,19 +460,19 @@ public class ProfilerServices
     /// Shows the reason on the default desktop, logs it as an error, runs the release callback,
     /// then terminates the process with exit code 0 through Environment.Exit.
     /// </summary>
-    public static void Exit(string reason, LogWriter LogWriter, Form aaa)
+    public static void Exit(string reason, LogWriter LogWriter, Form form)
     {
-        MessageBox.Show(reason, aaa.ProductName, MessageBoxButtons.OK,
+        MessageBox.Show(reason, form.ProductName, MessageBoxButtons.OK,
                                    MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1,
                                    MessageBoxOptions.DefaultDesktopOnly);
 
-        aaa.BringToFront();
+        form.BringToFront();
         LogWriter.LogWrite(LogType.Error, reason);
         Release(LogWriter);
         Application.Exit();
         Environment.Exit(0);
-        aaa.Dispose();
-        aaa.Close();
+        form.Dispose();
+        form.Close();
     }
 
     /// <summary>
