@@ -665,7 +665,7 @@ public class TcpXmlSyncReceive
                     else
                     {
                         // EXISTING AGENT: CLEANUP OLD FIELDS
-                        // Remove obsolete fields as requested for a clean, dynamic-only core
+                        // Remove the fields now kept only in the dynamic file
                         if (staticAgent.Element("AgentFqdn") != null) { staticAgent.Element("AgentFqdn").Remove(); isStaticDirty = true; }
                         // Name and time fields are kept only in the dynamic file, so they are
                         // stripped from older static entries, and each removal marks the file for
@@ -773,7 +773,6 @@ public class TcpXmlSyncReceive
     }
 
 
-    // --- NEW ROBUST LOAD METHOD ---
     public static XDocument LoadDynamicAgents(string path, LogWriter log)
     {
         // Returns a usable document in every XML case. A missing or empty file, an unparsable one,
