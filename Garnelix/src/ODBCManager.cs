@@ -171,21 +171,21 @@ public static class ODBCManager
     /// </summary>
     private static ODBCDSN GetDSN(RegistryKey baseKey, string dsnName, string DSN_LOC_IN_REGISTRY, string ODBC_INI_LOC_IN_REGISTRY)
     {
-        int valueReader  = 0;   string complexDsn = null;
+        int valueIndex  = 0;   string driverName = null;
         
         RegistryKey nameKey = null;  RegistryKey dsnRegistryKey = null;
-        string[] attributesNames = null;  string[] valueNames = null;
+        string[] attributesNames = null;  string[] attributeValues = null;
         ODBCDSN odbcConnectionObj = null;
 
         nameKey = OpenComplexSubKey(baseKey, DSN_LOC_IN_REGISTRY, false);//open ODBC Data Sources key
         if (nameKey != null)
         {
             // GetValue returns null when the name is absent, and then no source is returned.
-            complexDsn = nameKey.GetValue(dsnName)?.ToString();
+            driverName = nameKey.GetValue(dsnName)?.ToString();
 
 
             nameKey.Close();
-            if (complexDsn == null) { return null; }
+            if (driverName == null) { return null; }
         }
 
         dsnRegistryKey = OpenComplexSubKey(baseKey, ODBC_INI_LOC_IN_REGISTRY + dsnName, false);//open data source key
@@ -196,21 +196,21 @@ public static class ODBCManager
 
             attributesNames = dsnRegistryKey.GetValueNames();
 
-            // valueNames is filled in the same order as attributesNames, so index i of each array
+            // attributeValues is filled in the same order as attributesNames, so index i of each array
             // belongs to the same attribute.
-            valueNames = new string[attributesNames.Length];
+            attributeValues = new string[attributesNames.Length];
             foreach (string name in attributesNames)
             {
                 // Binary values are read as hex digits and multi-string values are joined with
                 // commas.
                 object value = dsnRegistryKey.GetValue(name);
-                valueNames[valueReader] = value is byte[] bytes ? BitConverter.ToString(bytes).Replace("-", "") : value is string[] lines ? string.Join(",", lines) : value.ToString();
-                valueReader++;
+                attributeValues[valueIndex] = value is byte[] bytes ? BitConverter.ToString(bytes).Replace("-", "") : value is string[] lines ? string.Join(",", lines) : value.ToString();
+                valueIndex++;
             }
 
 
 
-            odbcConnectionObj = ODBCDSN.ParseForODBCDSN(complexDsn, dsnName, complexDsn, attributesNames, valueNames);
+            odbcConnectionObj = ODBCDSN.ParseForODBCDSN(driverName, dsnName, driverName, attributesNames, attributeValues);
             dsnRegistryKey.Close();
         }
 
@@ -452,9 +452,7 @@ public static class ODBCManager
             }
             else 
             {
-                var tempK = userKey.GetValue(dsnName);
-
-                return tempK != null;
+                return userKey.GetValue(dsnName) != null;
 
             }
 

@@ -112,16 +112,16 @@ public class RegistryHelper
         {
             using (RegistryKey registry = Registry.Users.OpenSubKey(sid, true))
             {
-                RegistryKey process = registry.OpenSubKey(path, true);
+                RegistryKey key = registry.OpenSubKey(path, true);
 
-                if (process == null)
+                if (key == null)
                 {
-                    process = registry.CreateSubKey(path);
+                    key = registry.CreateSubKey(path);
                 }
 
-                using (process)
+                using (key)
                 {
-                    process.SetValue(name, value, type);
+                    key.SetValue(name, value, type);
                 }
 
                 return true;
@@ -538,9 +538,9 @@ public class RegistryHelper
 
         try
         {
-            RegistryKey printerKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", false);
+            RegistryKey runKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", false);
             // A missing Run key makes this call throw, so the method logs and returns null.
-            names = printerKey.GetValueNames();
+            names = runKey.GetValueNames();
             return names;
         }
         catch (Exception ex)
@@ -556,12 +556,12 @@ public class RegistryHelper
 
         try
         {
-            RegistryKey printerKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\AutorunsDisabled", false);
+            RegistryKey disabledKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\AutorunsDisabled", false);
             // A missing AutorunsDisabled key returns null without logging, the same result as an
             // error.
-            if (printerKey == null) return null;
+            if (disabledKey == null) return null;
 
-            names = printerKey.GetValueNames();
+            names = disabledKey.GetValueNames();
 
             return names;
         }
@@ -662,17 +662,17 @@ public class RegistryHelper
             // Here "\" is inserted after the SID, so the SID must not already end with a
             // backslash.
             string subKeyPath = sid + @"\Software\Microsoft\Windows\CurrentVersion\Policies\Explorer";
-            using (Microsoft.Win32.RegistryKey printerKey = Microsoft.Win32.Registry.Users.CreateSubKey(subKeyPath, true))
+            using (Microsoft.Win32.RegistryKey policyKey = Microsoft.Win32.Registry.Users.CreateSubKey(subKeyPath, true))
             {
-                if (printerKey == null)
+                if (policyKey == null)
                 {
                     logWriter_.LogWrite(LogType.Error, "Set hide drives error: unable to create or open the registry key.");
                     return false;
                 }
 
                 // The value is stored as a DWORD and read back to confirm the write.
-                printerKey.SetValue("NoDrives", value, Microsoft.Win32.RegistryValueKind.DWord);
-                string rstr = Convert.ToString(printerKey.GetValue("NoDrives"));
+                policyKey.SetValue("NoDrives", value, Microsoft.Win32.RegistryValueKind.DWord);
+                string rstr = Convert.ToString(policyKey.GetValue("NoDrives"));
 
                 if (string.IsNullOrEmpty(rstr))
                 {
@@ -865,7 +865,7 @@ public class RegistryHelper
 
     public RegistryKey createAllUserSubkey(string completeSubkey, string sid)
     {
-        RegistryKey printerKey = null;
+        RegistryKey lastKey = null;
 
         StringBuilder checkPath = new StringBuilder();
 
@@ -899,10 +899,10 @@ public class RegistryHelper
             // The key of the last segment that opened without an exception is returned. A segment
             // that throws leaves the previous key in place, and the starting value is the
             // CurrentUser root.
-            printerKey = parentKey;
+            lastKey = parentKey;
         }
 
-        return printerKey;
+        return lastKey;
     }
 
     public bool isUserKey(string key)
@@ -914,10 +914,10 @@ public class RegistryHelper
 
     public string getKeyPath(string k)
     {
-        string st_chr = "HKEY_CURRENT_USER";
+        string hkcuPrefix = "HKEY_CURRENT_USER";
         // k must start with HKEY_CURRENT_USER, or Substring throws. The remainder keeps its
         // leading separator, so "HKEY_CURRENT_USER\Software\X" gives "\Software\X".
-        return k.Substring(st_chr.Length, k.Length - st_chr.Length);
+        return k.Substring(hkcuPrefix.Length, k.Length - hkcuPrefix.Length);
     }
 
     public bool SetDefPrinter(string value)

@@ -47,13 +47,13 @@ public class SFTA_User
             }
 
             {
-                string extensionSanitizeSourceValue;
-                // Sanitize hands back the value it replaced through the out parameter, and a
-                // non-null value is only logged as a warning before the cleaned extension is used.
-                extension = ConfigText.Sanitize(extension, out extensionSanitizeSourceValue);
-                if (extensionSanitizeSourceValue != null)
+                string extensionSanitizeReport;
+                // Sanitize hands back a report of what it changed through the out parameter, and a
+                // non-null report is only logged as a warning before the cleaned extension is used.
+                extension = ConfigText.Sanitize(extension, out extensionSanitizeReport);
+                if (extensionSanitizeReport != null)
                 {
-                    LogWriter.LogWrite(LogType.Warning, "FTA - extension value sanitized: " + extensionSanitizeSourceValue);
+                    LogWriter.LogWrite(LogType.Warning, "FTA - extension value sanitized: " + extensionSanitizeReport);
                 }
 
                 string extensionValidationReason;
@@ -68,7 +68,7 @@ public class SFTA_User
 
             // Dots are removed for the marker name, so ".pdf" or "pdf" both give
             // "filetype_pdf.once" in the user workspace.
-            String filePathTMP = (workSpacePathUsr + "\\filetype_" + extension.Replace(".", "") + ".once");
+            String onceMarkerPath = (workSpacePathUsr + "\\filetype_" + extension.Replace(".", "") + ".once");
             if (runOnce) {
                 LogWriter.LogWrite(LogType.Info, "I am a FTA RunOnce");
             }
@@ -78,16 +78,16 @@ public class SFTA_User
 
             // The script runs when there is no marker, or on every logon when the entry is not
             // run-once; a run-once entry stops after its first success.
-            if (!File.Exists(filePathTMP) || (File.Exists(filePathTMP) && !runOnce))
+            if (!File.Exists(onceMarkerPath) || (File.Exists(onceMarkerPath) && !runOnce))
             {
                 try
                 {
                     {
-                        string appSanitizeSourceValue;
-                        app = ConfigText.Sanitize(app, out appSanitizeSourceValue);
-                        if (appSanitizeSourceValue != null)
+                        string appSanitizeReport;
+                        app = ConfigText.Sanitize(app, out appSanitizeReport);
+                        if (appSanitizeReport != null)
                         {
-                            LogWriter.LogWrite(LogType.Warning, "FTA " + extension + " - application value sanitized: " + appSanitizeSourceValue);
+                            LogWriter.LogWrite(LogType.Warning, "FTA " + extension + " - application value sanitized: " + appSanitizeReport);
                         }
 
                         // Quotes are removed before validation, and an empty application skips
@@ -180,14 +180,14 @@ public class SFTA_User
                         // The marker is written after every success, run-once or not, and the
                         // using block closes the new file at once; if it cannot be created the
                         // error is logged and the result is still 0.
-                        using(File.Create(filePathTMP))
+                        using(File.Create(onceMarkerPath))
                         {
 
                         }
                     }
                     catch (Exception e)
                     {
-                        LogWriter.LogWrite(LogType.Error, "Error creating file '" + filePathTMP + "': " + e.Message);
+                        LogWriter.LogWrite(LogType.Error, "Error creating file '" + onceMarkerPath + "': " + e.Message);
                     }
 
                     return 0;

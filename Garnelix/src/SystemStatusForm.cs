@@ -347,29 +347,29 @@ public class SystemStatusForm : System.Windows.Forms.Form
         try
         {
             //mycheck install dir
-            ProfilerServicesSetup myFunc = new ProfilerServicesSetup(installDir);
+            ProfilerServicesSetup servicesSetup = new ProfilerServicesSetup(installDir);
             //serivice Replication
-            string tep = myFunc.CheckServiceREPLICATION().Trim();
+            string replicationState = servicesSetup.CheckServiceREPLICATION().Trim();
 
             // Only Running or Starting turn the label green; any other answer, including an empty
             // string, turns it red, and the text is lower-cased, so Stopped is shown as "Service
             // TCP is stopped".
-            if(tep == "Running" || tep == "Starting")
+            if(replicationState == "Running" || replicationState == "Starting")
             {
                 checkBoxTCP.ForeColor = Color.Green;
-                checkBoxTCP.Text = "Service TCP is " + tep.ToLower();
+                checkBoxTCP.Text = "Service TCP is " + replicationState.ToLower();
             }
             else
             {
                 checkBoxTCP.ForeColor = Color.Red;
-                checkBoxTCP.Text = "Service TCP is " + tep.ToLower();
+                checkBoxTCP.Text = "Service TCP is " + replicationState.ToLower();
             }
             //se è un agent mostra se il servizio di logon è attivo
             if(server == false)//is agent
             {
                 // The logon service is queried only on agents; on a datastore its label is hidden
                 // instead.
-                string logon = myFunc.CheckServiceLOGON().Trim();
+                string logon = servicesSetup.CheckServiceLOGON().Trim();
 
                 if(logon == "Running" || logon == "Starting")
                 {

@@ -387,20 +387,20 @@ public Utility(string productNameString, string productVersion, string configDir
     }
 
     // controllo utente su lista gruppi
-    public bool IsInGroupByGroupList(string srtGroup, bool not, string username)
+    public bool IsInGroupByGroupList(string strGroup, bool not, string username)
     {
 
         try
         {
             // if we have BUILTIN\BUILTIN
-            string group = srtGroup;
-            if (srtGroup.Contains("\\"))
+            string group = strGroup;
+            if (strGroup.Contains("\\"))
             {
-                int startindex = srtGroup.IndexOf("\\");
-                group = srtGroup.Substring(startindex + 1);
+                int startindex = strGroup.IndexOf("\\");
+                group = strGroup.Substring(startindex + 1);
             }
 
-            _LogWriter.LogWrite("Group member check. Checking: " + srtGroup);
+            _LogWriter.LogWrite("Group member check. Checking: " + strGroup);
             bool isMember = false;
 
             if (group.StartsWith("S-1-", StringComparison.OrdinalIgnoreCase))
@@ -434,12 +434,12 @@ public Utility(string productNameString, string productVersion, string configDir
 
             if (not)
             {
-                _LogWriter.LogWrite("Group member check. No match found for: " + srtGroup + " (User not in group) - NOT selected: TRUE");
+                _LogWriter.LogWrite("Group member check. No match found for: " + strGroup + " (User not in group) - NOT selected: TRUE");
                 return true; // use not cond
             }
             else
             {
-                _LogWriter.LogWrite("Group member check. No match found for: " + srtGroup + " (User not in group): FALSE");
+                _LogWriter.LogWrite("Group member check. No match found for: " + strGroup + " (User not in group): FALSE");
                 return false;
             }
 
@@ -454,7 +454,7 @@ public Utility(string productNameString, string productVersion, string configDir
 
 
     // controllo utente su qualunque tipo di gruppo tramite LDAP
-    public bool IsInGroupXLogonService(string srtGroup, bool not, string username)
+    public bool IsInGroupXLogonService(string strGroup, bool not, string username)
     {
 
         string[] skipGroupAlwaysTrue = { "Domain Users", "Everyone","Users" };
@@ -463,11 +463,11 @@ public Utility(string productNameString, string productVersion, string configDir
         {
 
             // if we have BUILTIN\BUILTIN
-            int startindex = srtGroup.IndexOf("\\");
-            string group = (startindex != -1) ? srtGroup.Substring(startindex + 1) : srtGroup;
+            int startindex = strGroup.IndexOf("\\");
+            string group = (startindex != -1) ? strGroup.Substring(startindex + 1) : strGroup;
             
            
-            _LogWriter.LogWrite("Group member check. if is member of: " + srtGroup);
+            _LogWriter.LogWrite("Group member check. if is member of: " + strGroup);
 
             // Gestione specifica per Administrators (Locale su Domain Controller)
             if (group.Equals("Administrators", StringComparison.OrdinalIgnoreCase) ||
@@ -512,15 +512,15 @@ public Utility(string productNameString, string productVersion, string configDir
 
             if (skipGroupAlwaysTrue.Contains(group))
             {
-                _LogWriter.LogWrite("Group member check.   User is member of " + srtGroup);
+                _LogWriter.LogWrite("Group member check.   User is member of " + strGroup);
                 if (not)
                 {
-                    _LogWriter.LogWrite("Group member check.   User is member of '" + srtGroup + "' NOT selected, FALSE (1)");
+                    _LogWriter.LogWrite("Group member check.   User is member of '" + strGroup + "' NOT selected, FALSE (1)");
                     return false;
                 }
                 else
                 {
-                    _LogWriter.LogWrite("Group member check.   User is member of '" + srtGroup + "' TRUE (1)");
+                    _LogWriter.LogWrite("Group member check.   User is member of '" + strGroup + "' TRUE (1)");
                     return true;
                 }
             }
@@ -544,7 +544,7 @@ public Utility(string productNameString, string productVersion, string configDir
                 }
 
                 // search principal (user or group: domain/LDAP or local(on client))
-                UserPrincipal mObj = UserPrincipal.FindByIdentity(ctx, srtGroup);
+                UserPrincipal mObj = UserPrincipal.FindByIdentity(ctx, strGroup);
 
                 if (mObj != null)
                 {
@@ -581,12 +581,12 @@ public Utility(string productNameString, string productVersion, string configDir
                 else
                 {
 
-                    GroupPrincipal gObj = GroupPrincipal.FindByIdentity(ctx, srtGroup);
+                    GroupPrincipal gObj = GroupPrincipal.FindByIdentity(ctx, strGroup);
                     using (PrincipalContext ctxLoc = (gObj == null) ? new PrincipalContext(ContextType.Machine) : null)
                     {
                     if (gObj == null)
                     {
-                        gObj = GroupPrincipal.FindByIdentity(ctxLoc, srtGroup);
+                        gObj = GroupPrincipal.FindByIdentity(ctxLoc, strGroup);
                     }
                     if (gObj != null)
                     {
@@ -631,7 +631,7 @@ public Utility(string productNameString, string productVersion, string configDir
         }
         catch (Exception ex)
         {
-            _LogWriter.LogWrite(LogType.Error, "Group member check.  Check <member of>: " + srtGroup + " user or group check error (user or group not found): " + ex.Message);
+            _LogWriter.LogWrite(LogType.Error, "Group member check.  Check <member of>: " + strGroup + " user or group check error (user or group not found): " + ex.Message);
             return false;
         }
 

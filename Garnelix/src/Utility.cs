@@ -544,27 +544,27 @@ public class Utility
     /// transitiva (nested groups) sfruttando la lista di gruppi e SID popolata da GetAllUserGroup()
     /// tramite GetAuthorizationGroups() (il token di Windows espande già i nested group).
     /// </summary>
-    /// <param name="srtGroup">Nome del gruppo o SID.</param>
+    /// <param name="strGroup">Nome del gruppo o SID.</param>
     /// <param name="not">Se true, restituisce TRUE se l'utente NON fa parte del gruppo specificato.</param>
     /// <param name="username">Username dell'utente.</param>
-    public bool IsInGroupByGroupList(string srtGroup, bool not, string username)
+    public bool IsInGroupByGroupList(string strGroup, bool not, string username)
     {
         // No directory query happens here: the answer depends only on the lists from the last
-        // GetAllUserGroup call, and an exception such as a null srtGroup returns false whatever
+        // GetAllUserGroup call, and an exception such as a null strGroup returns false whatever
         // not says.
         try
         {
             // Rimuovi eventuale dominio dal gruppo (se l'operatore passa DOMINIO\Gruppo)
-            string searchGroup = srtGroup;
+            string searchGroup = strGroup;
             // Everything up to the first backslash is dropped, so "DOMAIN\Sales" is looked up as
             // "Sales" and a prefixed SID is still recognised.
-            if (srtGroup.Contains(@"\"))
+            if (strGroup.Contains(@"\"))
             {
-                int pos = srtGroup.IndexOf(@"\");
-                searchGroup = srtGroup.Substring(pos + 1);
+                int pos = strGroup.IndexOf(@"\");
+                searchGroup = strGroup.Substring(pos + 1);
             }
 
-            _LogWriter.LogWrite("Group member check. Checking: " + srtGroup);
+            _LogWriter.LogWrite("Group member check. Checking: " + strGroup);
 
             bool isInGroup = false;
 
@@ -605,10 +605,10 @@ public class Utility
             {
                 if (not)
                 {
-                    _LogWriter.LogWrite("Group member check. No match found for: " + srtGroup + " (User not in group) - NOT selected: TRUE");
+                    _LogWriter.LogWrite("Group member check. No match found for: " + strGroup + " (User not in group) - NOT selected: TRUE");
                     return true;
                 }
-                _LogWriter.LogWrite("Group member check. No match found for: " + srtGroup + " (User not in group): FALSE");
+                _LogWriter.LogWrite("Group member check. No match found for: " + strGroup + " (User not in group): FALSE");
                 return false;
             }
         }
@@ -621,11 +621,11 @@ public class Utility
 
     /// <summary>
     /// Answers live rather than from the lists, trying in order the local Administrators group,
-    /// names that count for everyone, srtGroup as a user account, then a domain or local group with
+    /// names that count for everyone, strGroup as a user account, then a domain or local group with
     /// nested members; not inverts only decided answers, while unresolved users or groups and
     /// errors return false.
     /// </summary>
-    public bool IsInGroupXLogonService(string srtGroup, bool not, string username)
+    public bool IsInGroupXLogonService(string strGroup, bool not, string username)
     {
         // Names that count as membership for every user with no lookup, compared exactly and
         // case-sensitively after the domain prefix is removed.
@@ -634,12 +634,12 @@ public class Utility
         try
         {
             // Only the part after the first backslash is used for the name tests, while the
-            // directory lookups below receive the full srtGroup.
-            int pos = srtGroup.IndexOf(@"\");
+            // directory lookups below receive the full strGroup.
+            int pos = strGroup.IndexOf(@"\");
 
-            string searchGroup = (pos != -1) ? srtGroup.Substring(pos + 1) : srtGroup;
+            string searchGroup = (pos != -1) ? strGroup.Substring(pos + 1) : strGroup;
 
-            _LogWriter.LogWrite("Group member check. if is member of: " + srtGroup);
+            _LogWriter.LogWrite("Group member check. if is member of: " + strGroup);
             
             // SPECIAL FIX: Check in the local machine Administrators group first for the built-in Administrator account or BUILTIN\Administrators
             if (searchGroup.Equals("Administrators", StringComparison.OrdinalIgnoreCase) || 
@@ -690,13 +690,13 @@ public class Utility
             // "DOMAIN\Domain Users" reduces to "Domain Users" and succeeds here with no lookup.
             if (strGroupEveryone.Contains(searchGroup))
             {
-                _LogWriter.LogWrite("Group member check.   User is member of " + srtGroup);
+                _LogWriter.LogWrite("Group member check.   User is member of " + strGroup);
                 if (not)
                 {
-                    _LogWriter.LogWrite("Group member check.   User is member of '" + srtGroup + "' NOT selected, FALSE (1)");
+                    _LogWriter.LogWrite("Group member check.   User is member of '" + strGroup + "' NOT selected, FALSE (1)");
                     return false;
                 }
-                _LogWriter.LogWrite("Group member check.   User is member of '" + srtGroup + "' TRUE (1)");
+                _LogWriter.LogWrite("Group member check.   User is member of '" + strGroup + "' TRUE (1)");
                 return true;
             }
             
@@ -721,9 +721,9 @@ public class Utility
                     return false; // user not found
                 }
 
-                // srtGroup is first tried as a user account; when it names one, membership means
+                // strGroup is first tried as a user account; when it names one, membership means
                 // being that same account, compared by SID.
-                UserPrincipal myUserGroup = UserPrincipal.FindByIdentity(AD_context, srtGroup);
+                UserPrincipal myUserGroup = UserPrincipal.FindByIdentity(AD_context, strGroup);
                 if (myUserGroup != null)
                 {
                     // check if user if match with searchGroup
@@ -750,15 +750,15 @@ public class Utility
                 }
                 else
                 {
-                    // Only when srtGroup is not a user is it resolved as a group, in the domain
+                    // Only when strGroup is not a user is it resolved as a group, in the domain
                     // first and then among local groups.
-                    GroupPrincipal group = GroupPrincipal.FindByIdentity(AD_context, srtGroup);
+                    GroupPrincipal group = GroupPrincipal.FindByIdentity(AD_context, strGroup);
                     
                     // Fallback for Local Groups
                     if (group == null)
                     {
                         PrincipalContext localContext = new PrincipalContext(ContextType.Machine);
-                        group = GroupPrincipal.FindByIdentity(localContext, srtGroup);
+                        group = GroupPrincipal.FindByIdentity(localContext, strGroup);
                     }
 
                     if (group != null)
@@ -799,13 +799,13 @@ public class Utility
 
             // group not found
             _LogWriter.LogWrite(LogType.Error, "Group member check.  Check <member of> user or group not found!");
-            // Reached only when neither a user nor a group matched srtGroup; it returns false even
+            // Reached only when neither a user nor a group matched strGroup; it returns false even
             // when not is set.
             return false;
         }
         catch (Exception ex)
         {
-            _LogWriter.LogWrite(LogType.Error, "Group member check.  Check <member of>: " + srtGroup + " user or group check error (user or group not found): " + ex.Message);
+            _LogWriter.LogWrite(LogType.Error, "Group member check.  Check <member of>: " + strGroup + " user or group check error (user or group not found): " + ex.Message);
             return false;
         }
     } 
@@ -1553,7 +1553,7 @@ public class Utility
     {
         try
         {
-            string tempone = s;
+            string result = s;
             // A token is a run of letters, digits and parentheses between percent signs, so
             // %ProgramFiles(x86)% is one token while a name with an underscore is not matched.
             Regex rgx = new Regex("%[A-Za-z0-9\\(\\)]*%");
@@ -1571,7 +1571,7 @@ public class Utility
                 {
                     _LogWriter.LogWrite("ReplaceEnvVariable: variable: " + match.Value.TrimStart('%').TrimEnd('%'));
 
-                    tempone = Regex.Replace(tempone, Regex.Escape(match.Value), Environment.GetEnvironmentVariable(match.Value.TrimStart('%').TrimEnd('%')), RegexOptions.IgnoreCase);
+                    result = Regex.Replace(result, Regex.Escape(match.Value), Environment.GetEnvironmentVariable(match.Value.TrimStart('%').TrimEnd('%')), RegexOptions.IgnoreCase);
                     continue;
                 }
                 catch
@@ -1584,7 +1584,7 @@ public class Utility
                     // Second chance through getPropertyValue for attributes of the process's user
                     // such as %mail%; if that also gives null the token stays as written and is
                     // logged.
-                    tempone = Regex.Replace(tempone, Regex.Escape(match.Value), getPropertyValue(match.Value.TrimStart('%').TrimEnd('%')), RegexOptions.IgnoreCase);
+                    result = Regex.Replace(result, Regex.Escape(match.Value), getPropertyValue(match.Value.TrimStart('%').TrimEnd('%')), RegexOptions.IgnoreCase);
                 }
                 catch
                 {
@@ -1593,7 +1593,7 @@ public class Utility
                 
             }
             
-            return tempone;
+            return result;
         }
         catch (Exception ex)
         {
@@ -1609,11 +1609,11 @@ public class Utility
         // user's directory object.
         try
         {
-            string tempone = s;
+            string result = s;
 
             // Step 1 — Expand %VAR% tokens from the user's environment
             Regex rgx = new Regex("%[A-Za-z0-9\\(\\)]*%");
-            MatchCollection matches = rgx.Matches(tempone);
+            MatchCollection matches = rgx.Matches(result);
 
             foreach (Match match in matches)
             {
@@ -1623,7 +1623,7 @@ public class Utility
                     // GetUserEnvironmentValue returns an empty string, never null, for a missing
                     // variable, so the token is removed here and the fallback below runs only if
                     // this call throws.
-                    tempone = Regex.Replace(tempone, Regex.Escape(match.Value), GetUserEnvironmentValue(sid, match.Value.TrimStart('%').TrimEnd('%'), sessionId), RegexOptions.IgnoreCase);
+                    result = Regex.Replace(result, Regex.Escape(match.Value), GetUserEnvironmentValue(sid, match.Value.TrimStart('%').TrimEnd('%'), sessionId), RegexOptions.IgnoreCase);
                     continue;
                 }
                 catch
@@ -1635,7 +1635,7 @@ public class Utility
                 {
                     // The fallback finds the user through getPropertyValue by
                     // Environment.UserName, the process's user, not by sid.
-                    tempone = Regex.Replace(tempone, Regex.Escape(match.Value), getPropertyValue(match.Value.TrimStart('%').TrimEnd('%')), RegexOptions.IgnoreCase);
+                    result = Regex.Replace(result, Regex.Escape(match.Value), getPropertyValue(match.Value.TrimStart('%').TrimEnd('%')), RegexOptions.IgnoreCase);
                 }
                 catch
                 {
@@ -1648,7 +1648,7 @@ public class Utility
             // Group 1 holds the token kind and group 2 the text up to the closing bracket:
             // [ADAttribute:department] gives "ADAttribute" and "department"; kind is matched
             // ignoring case.
-            MatchCollection dynMatches = rgxDynamic.Matches(tempone);
+            MatchCollection dynMatches = rgxDynamic.Matches(result);
 
             if (dynMatches.Count > 0)
             {
@@ -1678,11 +1678,11 @@ public class Utility
                     _LogWriter.LogWrite("Dynamic Token " + dynMatch.Value + " expanded to -> '" + resolvedValue + "'");
                     // string.Replace swaps every occurrence of the exact, case-sensitive matched
                     // text at once.
-                    tempone = tempone.Replace(dynMatch.Value, resolvedValue);
+                    result = result.Replace(dynMatch.Value, resolvedValue);
                 }
             }
 
-            return tempone;
+            return result;
         }
         catch (Exception ex)
         {

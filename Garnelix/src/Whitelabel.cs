@@ -116,8 +116,8 @@ public class Whitelabel
 
             using (StreamReader reader = new StreamReader(stream))
             {
-                XmlDocument xmlCongfig = new XmlDocument();
-                xmlCongfig.LoadXml(reader.ReadToEnd());
+                XmlDocument xmlConfig = new XmlDocument();
+                xmlConfig.LoadXml(reader.ReadToEnd());
 
 
 
@@ -127,7 +127,7 @@ public class Whitelabel
                     // With several Program elements the last one wins, since each pass overwrites
                     // the field. A Program without Name makes child["Name"] null, and the
                     // resulting exception sets ERROR.
-                    XmlNodeList programProperties = xmlCongfig.GetElementsByTagName("Program");
+                    XmlNodeList programProperties = xmlConfig.GetElementsByTagName("Program");
                     foreach (XmlNode child in programProperties)
                     {
                         _programname = child["Name"].InnerText.Trim();
@@ -144,7 +144,7 @@ public class Whitelabel
                 // from being read.
                 try
                 {
-                    XmlNodeList programProperties = xmlCongfig.GetElementsByTagName("Program");
+                    XmlNodeList programProperties = xmlConfig.GetElementsByTagName("Program");
                     foreach (XmlNode child in programProperties)
                     {
                         _version = child["Version"].InnerText.Trim();
@@ -160,7 +160,7 @@ public class Whitelabel
 
                 try
                 {
-                    XmlNodeList programProperties = xmlCongfig.GetElementsByTagName("Program");
+                    XmlNodeList programProperties = xmlConfig.GetElementsByTagName("Program");
                     foreach (XmlNode child in programProperties)
                     {
                         _copyright = child["Copyright"].InnerText.Trim();
@@ -176,7 +176,7 @@ public class Whitelabel
 
                 try
                 {
-                    XmlNodeList programProperties = xmlCongfig.GetElementsByTagName("Program");
+                    XmlNodeList programProperties = xmlConfig.GetElementsByTagName("Program");
                     foreach (XmlNode child in programProperties)
                     {
                         _icon = child["Icon"].InnerText.Trim();

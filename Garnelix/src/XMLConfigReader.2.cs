@@ -99,22 +99,22 @@ public static class XMLConfigReader
 
             // A missing file, or XML that LoadXml rejects, throws to the outer catch, which
             // returns false.
-            string MyXML = configDirectory + @"\" + configFileName;
-            LogWriter.LogWrite("Read .config from file name: " + MyXML + " for Container ID: " + containerId);
+            string configFilePath = configDirectory + @"\" + configFileName;
+            LogWriter.LogWrite("Read .config from file name: " + configFilePath + " for Container ID: " + containerId);
 
-            string rawXmlContent = File.ReadAllText(MyXML);
+            string rawXmlContent = File.ReadAllText(configFilePath);
             XmlDocument xDoc = new XmlDocument();
             xDoc.LoadXml(rawXmlContent);
 
             // The document passes through ConfigText.SanitizeXmlText before any value is read.
             // Each reported detail becomes a warning, and a count above zero adds a summary line.
             int sanitizedValues = ConfigText.SanitizeXmlText(xDoc, (string detail) =>
-                LogWriter.LogWrite(LogType.Warning, "CFG Read - tampered value in " + MyXML + " " + detail));
+                LogWriter.LogWrite(LogType.Warning, "CFG Read - tampered value in " + configFilePath + " " + detail));
             if (sanitizedValues > 0)
             {
                 LogWriter.LogWrite(LogType.Warning, string.Format(
                     "CFG Read - {0} value(s) in '{1}' contained invalid characters and were sanitized before use.",
-                    sanitizedValues, MyXML));
+                    sanitizedValues, configFilePath));
             }
 
             // Exceptions raised while reading sections are caught at the end of this block.
@@ -771,10 +771,10 @@ public static class XMLConfigReader
 
         try
         {
-            string MyXML = configDirectory + @"\" + configFileName;
-            LogWriter.LogWrite("Reading CFG debug param from file name: " + MyXML);
+            string configFilePath = configDirectory + @"\" + configFileName;
+            LogWriter.LogWrite("Reading CFG debug param from file name: " + configFilePath);
 
-            string text = File.ReadAllText(MyXML);
+            string text = File.ReadAllText(configFilePath);
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(text);
 

@@ -118,10 +118,10 @@ public static class XMLConfigReader
 
             // The file is read as text and then parsed with LoadXml. A missing file or malformed
             // XML throws out to the outer catch, and the method returns false.
-            string MyXML = Path.Combine(configDirectory, configFileName);
-            LogWriter.LogWrite("Read .config from file name: " + MyXML + " for Container ID: " + containerId);
+            string configFilePath = Path.Combine(configDirectory, configFileName);
+            LogWriter.LogWrite("Read .config from file name: " + configFilePath + " for Container ID: " + containerId);
 
-            string rawXmlContent = File.ReadAllText(MyXML);
+            string rawXmlContent = File.ReadAllText(configFilePath);
             XmlDocument xDoc = new XmlDocument();
             xDoc.LoadXml(rawXmlContent);
 
@@ -129,12 +129,12 @@ public static class XMLConfigReader
             // The callback turns each reported detail into a warning, and a returned count above
             // zero adds one summary line.
             int sanitizedValues = ConfigText.SanitizeXmlText(xDoc, (string detail) =>
-                LogWriter.LogWrite(LogType.Warning, "CFG Read - tampered value in " + MyXML + " " + detail));
+                LogWriter.LogWrite(LogType.Warning, "CFG Read - tampered value in " + configFilePath + " " + detail));
             if (sanitizedValues > 0)
             {
                 LogWriter.LogWrite(LogType.Warning, string.Format(
                     "CFG Read - {0} value(s) in '{1}' contained invalid characters and were sanitized before use.",
-                    sanitizedValues, MyXML));
+                    sanitizedValues, configFilePath));
             }
 
             // The ?? chain takes the first Settings element under root in this order: containerId
@@ -811,10 +811,10 @@ public static class XMLConfigReader
 
         try
         {
-            string MyXML = Path.Combine(configDirectory, configFileName);
-            LogWriter.LogWrite("Reading CFG debug param from file name: " + MyXML);
+            string configFilePath = Path.Combine(configDirectory, configFileName);
+            LogWriter.LogWrite("Reading CFG debug param from file name: " + configFilePath);
 
-            string text = File.ReadAllText(MyXML);
+            string text = File.ReadAllText(configFilePath);
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(text);
 
