@@ -29,7 +29,7 @@ public class LogonProfiler
 {
     public static System.Timers.Timer timer;
 
-    private static string seecretKey = "REPLACE_WITH_32_CHARACTER_SECRET";
+    private static string secretKey = "REPLACE_WITH_32_CHARACTER_SECRET";
 
     private static string productName = "";
     private static string productVersion = "";
@@ -260,7 +260,7 @@ public class LogonProfiler
             {
                 // GET PARAMETERS FROM LOGON
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(DecryptString(seecretKey, args[0]));
+                doc.LoadXml(DecryptString(secretKey, args[0]));
                 LogWriter.LogWrite("LogonProfiler - read session data: " + doc.OuterXml);
 
                 XmlNodeList nodes = doc.GetElementsByTagName("root");
@@ -664,8 +664,8 @@ public class LogonProfiler
 			TimeSpan configFileTime = configFileT.Elapsed;
 			LogWriter.LogWrite("  Read file in:             " + Math.Round(configFileTime.TotalSeconds, 0) + " sec, " + configFileTime.Milliseconds + " ms");
 
-			TimeSpan licensereadTimeSend = sessionReadConfigTime.Elapsed;
-			LogWriter.LogWrite("  Read session info in:     " + Math.Round(licensereadTimeSend.TotalSeconds, 0) + " sec, " + licensereadTimeSend.Milliseconds + " ms");
+			TimeSpan sessionReadTime = sessionReadConfigTime.Elapsed;
+			LogWriter.LogWrite("  Read session info in:     " + Math.Round(sessionReadTime.TotalSeconds, 0) + " sec, " + sessionReadTime.Milliseconds + " ms");
 
 			TimeSpan readlicenseT = licenseReadTime.Elapsed;
 			LogWriter.LogWrite("  Read license info in:     " + Math.Round(readlicenseT.TotalSeconds, 0) + " sec, " + readlicenseT.Milliseconds + " ms");
@@ -698,7 +698,7 @@ public class LogonProfiler
 	}
 
 
-	private static bool createDekstopShortcut()
+	private static bool createDesktopShortcut()
     {
         try
         {
@@ -1066,7 +1066,7 @@ public class LogonProfiler
             LogWriter.LogWrite("Session file name: " + currentSession.TmpPath + currentSession.FileName);
             LogWriter.LogWrite("Splash file name: " + currentSession.TmpPath + currentSession.PercFileNAme);
 
-            string selectedLogonString = EncryptStringUserprofiler(seecretKey, getProductName,
+            string selectedLogonString = EncryptStringUserprofiler(secretKey, getProductName,
                 currentSession.TmpPath, currentSession.FileName, license.customerName, license.dueDate, license.copyright, percentageLoading, currentCfg.firtLogonMessage.Trim(), currentSession.PercFileNAme);
             try
             {
@@ -1118,7 +1118,7 @@ public class LogonProfiler
             currentSession.TmpPath = currentSession.TmpPath + "\\";
             LogWriter.LogWrite("Session file name: " + currentSession.TmpPath + currentSession.FileName);
 
-            string selectedLogonString = EncryptStringContextprofiler(seecretKey, sessionUserName, "", "", currentSession.TmpPath);
+            string selectedLogonString = EncryptStringContextprofiler(secretKey, sessionUserName, "", "", currentSession.TmpPath);
             try
             {
                 File.WriteAllText(currentSession.TmpPath + "\\" + currentSession.FileName, selectedLogonString);
@@ -1291,7 +1291,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//DebugLogon");
-						string abc = string.Empty;
 
 						foreach (XmlNode nd1 in nodes)
 						{
@@ -1312,7 +1311,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Print");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["PrintName"] != null)
@@ -1336,7 +1334,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Mapp");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Letter"] != null && nd1["Name"] != null && nd1["Path"] != null)
@@ -1360,7 +1357,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//DrvSettings");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Letter"] != null && nd1["Visible"] != null && nd1["Access"] != null)
@@ -1384,7 +1380,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Substitute");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Letter"] != null && nd1["Path"] != null)
@@ -1408,7 +1403,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Registry");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Enable"] != null && nd1["RunOnce"] != null && nd1["File"] != null)
@@ -1434,7 +1428,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Script");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Enable"] != null && nd1["RunOnce"] != null && nd1["File"] != null && nd1["RunAsAdmin"] != null)
@@ -1461,7 +1454,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Filetype");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Extension"] != null && nd1["Application"] != null
@@ -1486,7 +1478,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//DefBrowser");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["NotUserGroup"] != null && nd1["Group"] != null && nd1["Application"] != null && nd1["RunOnce"] != null)
@@ -1532,7 +1523,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//StartMenu");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Path"] != null)
@@ -1553,7 +1543,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//LogsHistory");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Days"] != null)
@@ -1574,7 +1563,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//PrintSettings");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Delay"] != null && nd1["Enable"] != null)
@@ -1595,7 +1583,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//DiscMapDrvLogon");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Enable"] != null)
@@ -1615,7 +1602,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//FirstLogonDetection");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Enable"] != null && nd1["Message"] != null)
@@ -1636,7 +1622,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//RunForAdministrators");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Enable"] != null)
@@ -1656,7 +1641,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//PathStartMenu");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Value"] != null)
@@ -1676,7 +1660,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//DaysBeforeExpiration");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["MessageWarning"] != null && nd1["DaysWarning"] != null)
@@ -1697,7 +1680,6 @@ public class LogonProfiler
 					try
 					{
 						XmlNodeList nodes = nd.SelectNodes(".//Theme");
-						string abc = string.Empty;
 						foreach (XmlNode nd1 in nodes)
 						{
 							if (nd1["Value"] != null)
@@ -1977,9 +1959,9 @@ public class LogonProfiler
             XmlElement enabled4 = docu.CreateElement("Enable");
             enabled4.InnerText = userCfg.firtLogonDetection.ToString();
             node6.AppendChild(enabled4);
-            XmlElement messager = docu.CreateElement("Message");
-            messager.InnerText = userCfg.firtLogonMessage.ToString();
-            node6.AppendChild(messager);
+            XmlElement message = docu.CreateElement("Message");
+            message.InnerText = userCfg.firtLogonMessage.ToString();
+            node6.AppendChild(message);
             newElementSettings.AppendChild(node6);
 
             // RunForAdministrators
@@ -2588,21 +2570,21 @@ public class LogonProfiler
             {
                 try
                 {
-                    string keyKey = k.Key;
+                    string keyPath = k.Key;
 
-                    if (keyKey.StartsWith("-"))
+                    if (keyPath.StartsWith("-"))
                     {
                         // Remove leading "-"
-                        keyKey = keyKey.Substring(1);
+                        keyPath = keyPath.Substring(1);
                     }
 
-                    if (!regHelper.isUserKey(keyKey))
+                    if (!regHelper.isUserKey(keyPath))
                     {
-                        LogWriter.LogWrite(LogType.Error, "Load registry file: The key is not a CURRENT_USER key: " + keyKey);
+                        LogWriter.LogWrite(LogType.Error, "Load registry file: The key is not a CURRENT_USER key: " + keyPath);
                         return false;
                     }
 
-                    string userKey = util.replaceCurrentUser(keyKey, currentSession.Sid);
+                    string userKey = util.replaceCurrentUser(keyPath, currentSession.Sid);
 
                     if (userKey != null)
                     {
@@ -2639,17 +2621,17 @@ public class LogonProfiler
                                 numValueRead++;
 
                                 // Replacing value placeholders
-                                string newPlaceHolderName = Property.Value.Value;
+                                string valueData = Property.Value.Value;
 
                                 // Placeholders on registry values
                                 if (!string.IsNullOrEmpty(Property.Value.Value))
                                 {
-                                    newPlaceHolderName = util.replaceEnvUserVariableFull(Property.Value.Value, currentSession.Sid, currentSession.SessionID.ToString());
+                                    valueData = util.replaceEnvUserVariableFull(Property.Value.Value, currentSession.Sid, currentSession.SessionID.ToString());
                                 }
 
                                 // Delete value
 
-                                if (newPlaceHolderName.Trim() == "-")
+                                if (valueData.Trim() == "-")
                                 {
                                     string name = userKey.Replace(@"HKEY_USERS\", "");
 
@@ -2693,7 +2675,7 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            Microsoft.Win32.Registry.SetValue(userKey, "", newPlaceHolderName);
+                                            Microsoft.Win32.Registry.SetValue(userKey, "", valueData);
                                             continue;
                                         }
                                         catch (Exception e)
@@ -2708,7 +2690,7 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, newPlaceHolderName, Microsoft.Win32.RegistryValueKind.String);
+                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, valueData, Microsoft.Win32.RegistryValueKind.String);
                                             continue;
                                         }
                                         catch (Exception e)
@@ -2720,7 +2702,7 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, newPlaceHolderName, Microsoft.Win32.RegistryValueKind.DWord);
+                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, valueData, Microsoft.Win32.RegistryValueKind.DWord);
                                             continue;
                                         }
                                         catch (Exception e)
@@ -2732,7 +2714,7 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, HexToLong(newPlaceHolderName), Microsoft.Win32.RegistryValueKind.QWord);
+                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, HexToLong(valueData), Microsoft.Win32.RegistryValueKind.QWord);
                                             continue;
                                         }
                                         catch (Exception e)
@@ -2744,12 +2726,12 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            string[] sts = newPlaceHolderName.Split('\n');
+                                            string[] lines = valueData.Split('\n');
 
                                             List<String> newList = new List<String>();
-                                            foreach (string st in sts)
-                                                if (st.Length >= 1)
-                                                    newList.Add(st.Remove(st.Length - 1));
+                                            foreach (string line in lines)
+                                                if (line.Length >= 1)
+                                                    newList.Add(line.Remove(line.Length - 1));
 
                                             string[] val1 = newList.ToArray();
 
@@ -2765,7 +2747,7 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, newPlaceHolderName, Microsoft.Win32.RegistryValueKind.ExpandString);
+                                            Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, valueData, Microsoft.Win32.RegistryValueKind.ExpandString);
                                             continue;
                                         }
                                         catch (Exception e)
@@ -2777,7 +2759,7 @@ public class LogonProfiler
                                     {
                                         try
                                         {
-                                            byte[] val = newPlaceHolderName.Split(',').Select(x => Convert.ToByte(x, 16)).ToArray();
+                                            byte[] val = valueData.Split(',').Select(x => Convert.ToByte(x, 16)).ToArray();
                                             Microsoft.Win32.Registry.SetValue(userKey, Property.Value.Entry, val, Microsoft.Win32.RegistryValueKind.Binary);
                                             continue;
                                         }
@@ -2821,15 +2803,15 @@ public class LogonProfiler
                     hexString = hexString.Replace(r, String.Empty);
                 }
 
-                string[] ss = hexString.Split(',');
+                string[] hexBytes = hexString.Split(',');
 
-                string c = "";
-                foreach (string sss in ss)
+                string bigEndianHex = "";
+                foreach (string hexByte in hexBytes)
                 {
-                    c = c.Insert(0, sss);
+                    bigEndianHex = bigEndianHex.Insert(0, hexByte);
                 }
 
-                return Convert.ToInt64(c, 16);
+                return Convert.ToInt64(bigEndianHex, 16);
             }
             return 0;
         }

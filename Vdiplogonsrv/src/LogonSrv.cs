@@ -260,7 +260,6 @@ public class LogonSrv : ServiceBase
                     lUsername = "";
                     try
                     {
-                        lUsername =
                         // Attempt to retrieve the username via GetUsernameBySessionId.
                         lUsername = GetUsernameBySessionId(changeDescription.SessionId, false);
                     }

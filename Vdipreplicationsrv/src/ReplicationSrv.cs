@@ -238,11 +238,11 @@ public class ReplicationSrv : System.ServiceProcess.ServiceBase {
 
     public void startloopReceive() {
         LogWriterTCP.LogWrite("Service - Sync Server initializing...");
-        TcpXmlSyncReceive receiVer = new TcpXmlSyncReceive(configDir, LogWriterTCP, serverPortInt);
+        TcpXmlSyncReceive receiver = new TcpXmlSyncReceive(configDir, LogWriterTCP, serverPortInt);
 
         // The listener thread holds no reference here; it is stopped through the static
         // TcpXmlSyncReceive.stop().
-        new Thread(new ThreadStart(receiVer.startListening)).Start();
+        new Thread(new ThreadStart(receiver.startListening)).Start();
         LogWriterTCP.LogWrite("Service - Sync Server initialized succesfully");
     }
 

@@ -15,8 +15,9 @@ using Microsoft.Win32;
 using Xunit;
 
 // The configurations, the edit lock and the update check of the console, behind its licence check
-// (ConsoleHarness). The replication server is the 007 service run by mono-service in a folder of
-// the test's own, on a free port: the console reaches it on loopback as it reaches its server.
+// (ConsoleHarness). The replication server is the replication service (Vdipreplicationsrv) run by
+// mono-service in a folder of the test's own, on a free port: the console reaches it on loopback as
+// it reaches its server.
 [Collection("Console")]
 public class ConfigurationsLockTests
 {
@@ -322,7 +323,7 @@ public class ConfigurationsLockTests
         }
     }
 
-    // The replication service (007) as the server, in a folder of its own: mono-service runs it there,
+    // The replication service (Vdipreplicationsrv) as the server, in a folder of its own: mono-service runs it there,
     // and it is stopped by the process id it records.
     internal sealed class ReplicationServer : IDisposable
     {

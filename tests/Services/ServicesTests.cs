@@ -132,7 +132,7 @@ public class LogonServiceTests : IDisposable
     {
         string argument = (string)typeof(LogonSrv).GetMethod("EncryptString", Any).Invoke(null,
             new object[] { GetStatic("secretKey"), "alice", 3u, GetStatic("LogWriterSERVICE") });
-        string agentKey = (string)typeof(LogonProfiler).GetField("seecretKey", Any).GetValue(null);
+        string agentKey = (string)typeof(LogonProfiler).GetField("secretKey", Any).GetValue(null);
         Assert.Equal("<root><username>alice</username><sessionid>3</sessionid></root>",
             typeof(LogonProfiler).GetMethod("DecryptString", Any).Invoke(null, new object[] { agentKey, argument }));
     }
