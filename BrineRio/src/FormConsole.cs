@@ -1,1231 +1,609 @@
 /*
- * Implements the start-menu tree and file-type grid handlers of the console form, plus static
- * helpers that convert, save and log icon images. Each tree node carries an AppModel in Tag, and
- * its isApp flag separates application entries from folders. Context menus, double-click and
- * toolbar buttons send edits through FormTextBox or FormApp dialogs and then mostly to
- * setModifiedConsole. Most lookups walk the whole tree through EnumerateAllTreeNodes and match
- * folders by node Name or Text. Images reach nodes through imageList keys of the form APP_<appID>,
- * and StringToImage, ImageToString and convertToIco move images between base64, GDI+ images and
- * .ico files.
+ * Builds the administrator console window and loads everything it shows, all inside the
+ * constructor. It reads the branding values and derives the config and log folders, then loads the
+ * XML setup; if that load fails it stops and closes. Otherwise it checks that the config folder is
+ * writable and shows a wait window while it reads directory entries, handles the lock file,
+ * creates the controls and loads the menu tree and grid data. It then wires each grid's select-all
+ * header checkbox, drag-and-drop row moving and formatting handlers. The order matters: controls
+ * exist only after InitializeComponent, and header checkboxes must be created before their events
+ * are hooked.
  */
+using Microsoft.Win32;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.DirectoryServices;
+using System.DirectoryServices.AccountManagement;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
-using Garnelix;
 
 
-public partial class FormConsole : Form
-{
-    /// <summary>
-    /// Sets every row's select cell to the header checkbox state and then moves the checked-row
-    /// counter straight to all or zero, so FiletypeRowCheckBoxClick starts counting from a
-    /// consistent total.
-    /// </summary>
-    private void FiletypeHeaderCheckBoxClick(CheckBox HCheckBox)
+    public partial class FormConsole : Form
     {
-        // The flag is true only while the header pushes its value into the rows, so anything that
-        // reads it during that span can tell bulk changes from single clicks.
-        FiletypeIsHeaderCheckBoxClicked = true;
-        foreach (DataGridViewRow Row in dataGridViewFiletype.Rows) ((DataGridViewCheckBoxCell)Row.Cells["ColumnFiletypeSelect"]).Value = HCheckBox.Checked;
-        // RefreshEdit makes a cell that is being edited show the new value instead of its pending
-        // edit.
-        dataGridViewFiletype.RefreshEdit();
-        FiletypeTotalCheckedCheckBoxes = HCheckBox.Checked ? FiletypeTotalCheckBoxes : 0;
-        FiletypeIsHeaderCheckBoxClicked = false;
-    }
+        bool firtLogonDetection = true;
+        bool runForAdministrators = false; // flag for run for all users or administrators
+        /// <summary>
+        /// Only the initial capacity is MAPSIZE; the builder itself starts with no text.
+        /// </summary>
+        System.Text.StringBuilder NewNodeMap = new System.Text.StringBuilder(MAPSIZE);
+        private string configPathDirectory = "";
 
-    /// <summary>
-    /// Keeps FiletypeTotalCheckedCheckBoxes in step with one row toggle and syncs the header. With
-    /// 3 rows and 2 checked, checking the third raises the count to 3, which equals the total, so
-    /// the header becomes checked. Unchecking any row then lowers it to 2 and clears the header.
-    /// </summary>
-    private void FiletypeRowCheckBoxClick(DataGridViewCheckBoxCell RCheckBox)
-    {
-        if (RCheckBox != null)
+        public ArrayList adArrayList = new ArrayList(); // contain users and group
+        /// <summary>
+        /// The constructor fills this with exactly two strings, so index 0 is the positive choice
+        /// and index 1 is the negated one.
+        /// </summary>
+        public ArrayList comboboxUserGroup = new ArrayList(); // contain the "in group / NOT in group" words
+
+        // Printer -------------------
+        int PrtTotalCheckBoxes = 0;
+        /// <summary>
+        /// Each grid keeps four pieces of state: a total checkbox count, a checked count, a header
+        /// CheckBox and a header-clicked flag. These fields share a prefix with that grid's handler
+        /// methods.
+        /// </summary>
+        int ODBCTotalCheckBoxes = 0;
+        int MapTotalCheckBoxes = 0;
+        int DrvSetTotalCheckBoxes = 0;
+        int DrvSubstTotalCheckBoxes = 0;
+        int RegTotalCheckBoxes = 0;
+        int ScriptTotalCheckBoxes = 0;
+        int PrtTotalCheckedCheckBoxes = 0;
+        int ODBCTotalCheckedCheckBoxes = 0;
+        int MapTotalCheckedCheckBoxes = 0;
+        int DrvSetTotalCheckedCheckBoxes = 0;
+        int DrvSubstTotalCheckedCheckBoxes = 0;
+        int RegTotalCheckedCheckBoxes = 0;
+        int ScriptTotalCheckedCheckBoxes = 0;
+
+        int FiletypeTotalCheckBoxes = 0;
+        int FiletypeTotalCheckedCheckBoxes = 0;
+
+        int DefBrowserTotalCheckBoxes = 0;
+        int DefBrowserTotalCheckedCheckBoxes = 0;
+
+        /// <summary>
+        /// Header checkboxes stay null until the matching AddHeaderCheckBox call in the
+        /// constructor. Their KeyUp and MouseClick events are hooked on the very next lines, so
+        /// those calls must assign these fields.
+        /// </summary>
+        CheckBox PrtHeaderCheckBox = null;
+        CheckBox ODBCHeaderCheckBox = null;
+        CheckBox MapHeaderCheckBox = null;
+        CheckBox DrvSetHeaderCheckBox = null;
+        CheckBox DrvSubstHeaderCheckBox = null;
+        CheckBox RegHeaderCheckBox = null;
+        CheckBox ScriptHeaderCheckBox = null;
+
+        CheckBox FiletypeHeaderCheckBox = null;
+        CheckBox DefBrowserHeaderCheckBox = null;
+
+        bool PrtIsHeaderCheckBoxClicked = false;
+        bool ODBCIsHeaderCheckBoxClicked = false;
+        bool MapIsHeaderCheckBoxClicked = false;
+        bool DrvSetIsHeaderCheckBoxClicked = false;
+        bool DrvSubstIsHeaderCheckBoxClicked = false;
+        bool RegIsHeaderCheckBoxClicked = false;
+        bool ScriptIsHeaderCheckBoxClicked = false;
+
+        bool FiletypeIsHeaderCheckBoxClicked = false;
+        bool DefBrowserIsHeaderCheckBoxClicked = false;
+
+        int _currentTargetIdOfCurrentAgent = 0;
+
+        /// <summary>
+        /// Set to true by the ResizeBegin lambda and back to false by the ResizeEnd lambda at the
+        /// end of the constructor, so it is true only while the user drags the window edge.
+        /// </summary>
+        bool isResizing = false;
+
+        /// <summary>
+        /// Keys are compared without regard to letter case, so two SID or name strings that differ
+        /// only in case share one entry.
+        /// </summary>
+        Dictionary<string, string> sidLookup = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        bool ISCONTAINER = true; // is container console
+
+        bool findLogHistory = false;
+        bool findPrintDelay = false;
+
+        /// <summary>
+        /// Holds the configuration combo's SelectedValue as captured at the end of construction; it
+        /// is typed object because SelectedValue is object.
+        /// </summary>
+        object vecchioIdValido; // la configurazione valida precedente
+
+        /// <summary>
+        /// A value of -1 means no row, because real DataGridView row indices start at 0.
+        /// </summary>
+        int rowIndexFromMouseDown = -1;
+
+        int _previewDropRowIndex = -1;
+
+
+        Button btnSwitch = null;
+        ListView lv = null;
+        TreeView targetTV = null;
+        bool isPopulating = false;
+
+        bool allCheckedState = false;
+
+        FormApp formDecodificatoreTemporaneo = null;
+        TextBox txtEditFlottante = null;
+
+        ListViewItem itemInModifica = null;
+
+        /// <summary>
+        /// DateTime.MinValue comes before any real timestamp, so it serves as "no lock time
+        /// recorded yet".
+        /// </summary>
+        DateTime lockTakenUtc_ = DateTime.MinValue;
+        string lockOwnerAddress_ = "";
+
+        /// <summary>
+        /// A Windows Forms timer raises Tick on the UI thread, so its handler can touch controls
+        /// directly; this field stays null until something assigns it.
+        /// </summary>
+        System.Windows.Forms.Timer lockTimer_ = null;
+
+        bool syncMarkerHeld_ = false;
+        string syncMarkerOwner_ = "";
+        /// <summary>
+        /// Starts true, unlike the other sync-marker fields, so a renewal counts as successful
+        /// until something sets it to false.
+        /// </summary>
+        bool syncMarkerRenewedOk_ = true;
+
+        string lockFailureMessage_ = "";
+
+        private volatile bool startupAlreadyDecided_ = false;
+
+        /// <summary>
+        /// Case-insensitive like sidLookup, so lookups by SID ignore letter case.
+        /// </summary>
+        Dictionary<string, string> nomiPerSid_ = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Performs every setup step in sequence; on the failure path nothing after the config read
+        /// runs, so InitializeComponent is never called there.
+        /// </summary>
+        public FormConsole()
         {
-            // The guards keep the counter within 0..FiletypeTotalCheckBoxes even if toggles arrive
-            // after the header has already set it to a bound.
-            if ((bool)RCheckBox.Value && FiletypeTotalCheckedCheckBoxes < FiletypeTotalCheckBoxes) FiletypeTotalCheckedCheckBoxes++;
-            else if (FiletypeTotalCheckedCheckBoxes > 0) FiletypeTotalCheckedCheckBoxes--;
-            if (FiletypeTotalCheckedCheckBoxes < FiletypeTotalCheckBoxes) FiletypeHeaderCheckBox.Checked = false;
-            else if (FiletypeTotalCheckedCheckBoxes == FiletypeTotalCheckBoxes) FiletypeHeaderCheckBox.Checked = true;
-        }
-    }
+            // Branding values come first because the product name builds every folder path below.
+            // For example, a program name of P gives C:\ProgramData\P\Config and
+            // C:\ProgramData\P\Logs.
+            wl = new Whitelabel(); // read custom values
+            productName = wl.GetProgramName;
+            productVersion = wl.GetVersion;
+            configDir = "C:\\ProgramData\\" + productName + "\\Config";
+            logDirectory = "C:\\ProgramData\\" + productName + "\\Logs";
 
-    private void buttonFiletypeSave_Click(object sender, EventArgs e)
-    {
-        ExecuteSaveAll(labelStatusFiletype);
-    }
-
-    /// <summary>
-    /// Removes every row whose select cell is checked, repeating passes until a full scan finds
-    /// none left; any exception stops the removal and is only logged.
-    /// </summary>
-    private void buttonFiletypeRemove_Click(object sender, EventArgs e)
-    {
-        try
-        {
-            bool finished = false;
-            while (!finished)
+            // installDir is assigned only when profiler.path exists in the config folder. Trim
+            // removes a trailing newline or spaces from the file text; when the file is missing,
+            // installDir keeps whatever value it already had.
+            string probePathFile = Path.Combine(configDir, "profiler.path");
+            if (System.IO.File.Exists(probePathFile))
             {
-                finished = true;
-                foreach (DataGridViewRow Row in dataGridViewFiletype.Rows.Cast<DataGridViewRow>().ToList())
-                {
-                    if ((bool)((DataGridViewCheckBoxCell)Row.Cells["ColumnFiletypeSelect"]).Value)
-                    {
-                        dataGridViewFiletype.Rows.Remove(Row);
-                        finished = false;
-                    }
-                }
-                // The second scan decides whether another pass is needed, so rows still checked
-                // after the first loop are picked up on the next iteration.
-                foreach (DataGridViewRow Row in dataGridViewFiletype.Rows)
-                {
-                    if ((bool)((DataGridViewCheckBoxCell)Row.Cells["ColumnFiletypeSelect"]).Value) finished = false;
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            string x = ex.Message;
-            LogWriter.LogWrite(
-                        LogType.Error,
-                        " Remove row error: "
-                    );
-        }
-    }
-
-
-    /// <summary>
-    /// Recurses into children before disabling the container itself, so the whole subtree ends up
-    /// disabled.
-    /// </summary>
-    private void DisableControls(Control con)
-    {
-        foreach (Control c in con.Controls)
-        {
-            DisableControls(c);
-        }
-        con.Enabled = false;
-
-    }
-
-
-    /// <summary>
-    /// Same recursion as DisableControls but enables the subtree; a null control is ignored.
-    /// </summary>
-    private void EnableControls(Control con)
-    {
-        if (con != null)
-        {
-            foreach (Control c in con.Controls)
-            {
-                EnableControls(c);
-            }
-            con.Enabled = true;
-        }
-
-
-    }
-
-    /// <summary>
-    /// Lazy pre-order walk: each node is yielded before its descendants, recursing one iterator per
-    /// level.
-    /// </summary>
-    private IEnumerable<TreeNode> Collect(TreeNodeCollection nodes)
-    {
-        foreach (TreeNode node in nodes)
-        {
-            yield return node;
-            foreach (var child in Collect(node.Nodes)) yield return child;
-        }
-    }
-
-
-
-    private void treeViewMenu_AfterSelect(object sender, TreeViewEventArgs e)
-    {
-
-    }
-
-    /// <summary>
-    /// Returns every node below parentNode, or below the tree's top level when parentNode is null.
-    /// Each level is added in full before recursing, so for a tree A → (B → D, C) the result is A,
-    /// B, C, D. Cast&lt;T&gt; throws if a node is not a T.
-    /// </summary>
-    List<T> EnumerateAllTreeNodes<T>(TreeView tree, T parentNode = null) where T : TreeNode
-    {
-        // A leaf parent ends the recursion with an empty list.
-        if (parentNode != null && parentNode.Nodes.Count == 0) return new List<T>();
-        TreeNodeCollection coll = (parentNode != null) ? parentNode.Nodes : tree.Nodes;
-        List<T> children = coll.Cast<T>().ToList();
-        List<T> result = new List<T>(1024); // Heuristic
-        result.AddRange(children);
-        children.ForEach(n => result.AddRange(EnumerateAllTreeNodes(tree, n)));
-        return result;
-    }
-
-    /// <summary>
-    /// Finds the control a context menu was opened on: for a menu item it climbs OwnerItem to the
-    /// top-level item and reads its owning ContextMenuStrip's SourceControl, returning null when
-    /// that owner is not a ContextMenuStrip.
-    /// </summary>
-    private object GetSourceControl(object Sender)
-    {
-        if (Sender is ContextMenuStrip)
-        {
-            // For a ContextMenuStrip sender this reads the form's own ContextMenuStrip, not the
-            // sender.
-            return this.ContextMenuStrip.SourceControl;
-        }
-
-        var item = (Sender as ToolStripItem);
-        while (item.OwnerItem != null)
-        {
-            item = item.OwnerItem;
-        }
-
-        var ownerMenu = (item.Owner as ContextMenuStrip);
-        if (ownerMenu != null)
-        {
-            return ownerMenu.SourceControl;
-        }
-
-        return null;
-    }
-
-
-    private void editAppLabel_Click(object sender, EventArgs e)
-    {
-        // Hit-tests the tree at the context menu's top-left screen corner, converted to tree
-        // client coordinates, to find the node the application menu was opened over.
-        TreeViewHitTestInfo info = treeViewMenu.HitTest(
-            treeViewMenu.PointToClient(
-                new Point(
-                    docMenuApplication.Left,
-                    docMenuApplication.Top
-                )
-            )
-        );
-
-        TreeNode tn = info.Node;
-        LogWriter.LogWrite("EditClick: Node name: " + tn.Name);
-        // Only application nodes are edited; a folder under the menu is ignored.
-        if (((AppModel)tn.Tag).isApp)
-        {
-            LogWriter.LogWrite("EditClick:  Name: '" + tn.Name + "' isApp: '" + ((AppModel)tn.Tag).isApp.ToString() + "' index: " + tn.Index.ToString());
-            editApplication(tn);
-            setModifiedConsole();
-        }
-
-    }
-
-    /// <summary>
-    /// Renames the folder under the context menu, or else the selected node, which NodeMouseClick
-    /// sets only on left click. As the double-click rename does, Text, Name and the AppModel name
-    /// change together, and the direct children's menuPath follows, since saveMenu writes each
-    /// application's folder from its menuPath.
-    /// </summary>
-    private void renameFolderLabel_Click(object sender, EventArgs e)
-    {
-        ToolStripItem item = sender as ToolStripItem;
-        TreeNode folderNode = treeViewMenu.HitTest(treeViewMenu.PointToClient(new Point(docMenuFolder.Left, docMenuFolder.Top))).Node ?? treeViewMenu.SelectedNode;
-
-        string txt = "";
-
-        if (folderNode.Text != null) txt = folderNode.Text;
-
-        LogWriter.LogWrite("RenameLabel: current text " + txt);
-        using (FormTextBox n = new FormTextBox(txt, "Rename", LogWriter, wl, currentCfg.theme))
-        {
-            DialogResult dr = n.ShowDialog();
-            if (dr == DialogResult.OK)
-            {
-                string tn = n.ReturnName;
-                folderNode.Text = tn;
-                folderNode.Name = tn;
-                ((AppModel)folderNode.Tag).Name = tn;
-                // The root's applications stay in no folder.
-                if (folderNode.Parent != null)
-                    foreach (TreeNode child in folderNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
-                setModifiedConsole();
-            }
-        }
-
-    }
-
-    private void deleteAppLabel_Click(object sender, EventArgs e)
-    {
-
-        // Same hit-test as editAppLabel_Click to find the node under the application context menu.
-        TreeViewHitTestInfo info = treeViewMenu.HitTest(
-            treeViewMenu.PointToClient(
-                new Point(
-                    docMenuApplication.Left,
-                    docMenuApplication.Top
-                )
-            )
-        );
-
-        TreeNode tn = info.Node;
-
-        LogWriter.LogWrite("DeleteApp: name: " + tn.Text + " tag: " + tn.Tag + " level: " + tn.Level);
-        try
-        {
-            DialogResult dr = DialogResult.None;
-            dr = MsgBox.Show("Confirm delete '" + tn.Text + "' ?", "Warning", MsgBox.Buttons.OKCancel, MsgBox.Icon.Stop);
-            if (dr == DialogResult.OK)
-            {
-                try
-                {
-                    // TreeNode.Remove detaches the node together with its whole subtree.
-                    tn.Remove();
-                }
-                catch (Exception ex)
-                {
-                    LogWriter.LogWrite(LogType.Error, "DeleteApp remove: " + ex.ToString());
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(LogType.Error, "DeleteApp: " + ex.ToString());
-        }
-        // Runs whether the delete was confirmed, cancelled or failed.
-        setModifiedConsole();
-    }
-
-    /// <summary>
-    /// Deletes the selected folder after two confirmations; removing the node removes every
-    /// application under it as well.
-    /// </summary>
-    private void deleteFolderLabel_Click(object sender, EventArgs e)
-    {
-        TreeViewHitTestInfo info = treeViewMenu.HitTest(
-           treeViewMenu.PointToClient(
-               new Point(
-                   docMenuApplication.Left,
-                   docMenuApplication.Top
-               )
-           )
-       );
-
-        TreeNode tn = info.Node;
-
-
-        LogWriter.LogWrite("DeleteFolder: name: " + treeViewMenu.SelectedNode.Text + " tag: " + treeViewMenu.SelectedNode.Tag + " level: " + treeViewMenu.SelectedNode.Level);
-        try
-        {
-            DialogResult dr = DialogResult.None;
-            dr = MsgBox.Show("Confirm delete '" + treeViewMenu.SelectedNode.Text + "' ?", "Warning", MsgBox.Buttons.OKCancel, MsgBox.Icon.Stop);
-            if (dr == DialogResult.OK)
-            {
-
-                DialogResult dr1 = DialogResult.None;
-                dr1 = MsgBox.Show("This also delete all contained applications, are you sure?", "Warning", MsgBox.Buttons.OKCancel, MsgBox.Icon.Stop);
-                if (dr1 == DialogResult.OK)
-                {
-                    LogWriter.LogWrite("DeleteFolder: deleting folder " + treeViewMenu.SelectedNode.Text);
-                    // Only this line changes the tree; the warnings above only gate it.
-                    treeViewMenu.SelectedNode.Remove();
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(LogType.Error, "DeleteFolder: " + ex.ToString());
-        }
-        setModifiedConsole();
-    }
-
-    /// <summary>
-    /// Asks for a name and adds a new folder node directly under docNode, whatever node the menu
-    /// was opened on. The folder gets image index 0 and a Name equal to its text, so keyed lookups
-    /// such as docNode.Nodes[name] can find it.
-    /// </summary>
-    private void addFolderLabel_Click(object sender, EventArgs e)
-    {
-        TreeViewHitTestInfo info = treeViewMenu.HitTest(
-               treeViewMenu.PointToClient(
-                   new Point(
-                       docMenuApplication.Left,
-                       docMenuApplication.Top
-                   )
-               )
-           );
-
-        TreeNode tn = info.Node;
-        string newFolder = "No name";
-        using (FormTextBox form = new FormTextBox("", "New folder", LogWriter, wl, currentCfg.theme))
-        {
-
-            DialogResult resultFolder = form.ShowDialog();
-            if (resultFolder == DialogResult.OK)
-            {
-                newFolder = form.ReturnName;
-                LogWriter.LogWrite("AddFolder: added folder name: " + newFolder);
-                TreeNode newChild = new TreeNode(newFolder);
-                AppModel newApp = new AppModel(newFolder);
-                newApp.isApp = false;
-                newChild.ImageIndex = 0;
-                newChild.Name = newFolder;
-                newChild.Tag = newApp;
-
-
-
-                docNode.Nodes.Add(newChild);
-            }
-        }
-        // Logs the resulting node list; this handler does not call setModifiedConsole.
-        printMenuList();
-    }
-
-    /// <summary>
-    /// Assigns the context menu on right-click according to the node kind: the root gets none,
-    /// applications get docMenuApplication and folders docMenuFolder. Left click selects the node;
-    /// right click leaves SelectedNode unchanged.
-    /// </summary>
-    private void treeViewMenu_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
-    {
-        if (e.Button == MouseButtons.Right)
-        {
-            if (e.Node.Parent == null)
-            {
-                LogWriter.LogWrite("NodeMouseClick: root");
-                e.Node.ContextMenuStrip = null;
-            }
-            else
-            {
-                // Casting Tag to AppModel assumes every non-root node carries one.
-                LogWriter.LogWrite("NodeMouseClick: Name: '" + e.Node.Name + "' isApp: '" + ((AppModel)e.Node.Tag).isApp.ToString() + "' index: " + e.Node.Index.ToString());
-                if (((AppModel)e.Node.Tag).isApp)
-                {
-
-                    LogWriter.LogWrite("NodeMouseClick: app");
-                    e.Node.ContextMenuStrip = docMenuApplication;
-                }
-                else
-                {
-                    LogWriter.LogWrite("NodeMouseClick: folder");
-                    e.Node.ContextMenuStrip = docMenuFolder;
-                }
-            }
-        }
-        if (e.Button == MouseButtons.Left)
-        {
-            treeViewMenu.SelectedNode = e.Node;
-            LogWriter.LogWrite("Selected:  " + treeViewMenu.SelectedNode.FullPath);
-        }
-
-
-    }
-
-    /// <summary>
-    /// Double-click opens the application editor for apps; for folders it renames the node,
-    /// updating Text, Name and the AppModel name together.
-    /// </summary>
-    private void treeViewMenu_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
-    {
-        LogWriter.LogWrite("Doubleclick");
-
-        if (e.Button == MouseButtons.Left)
-        {
-            treeViewMenu.SelectedNode = e.Node;
-            LogWriter.LogWrite("Doubleclick: Node path: " + e.Node.FullPath);
-            if (((AppModel)treeViewMenu.SelectedNode.Tag).isApp)
-            {
-                editApplication(treeViewMenu.SelectedNode);
-            }
-            else
-            {
-                LogWriter.LogWrite("Doubleclick: folder");
-                string txt = "";
-                if (treeViewMenu.SelectedNode.Text != null) txt = treeViewMenu.SelectedNode.Text;
-                using (FormTextBox n = new FormTextBox(txt, "Rename", LogWriter, wl, currentCfg.theme))
-                {
-                    DialogResult dr = n.ShowDialog();
-                    if (dr == DialogResult.OK)
-                    {
-                        string tn = n.ReturnName;
-                        treeViewMenu.SelectedNode.Text = tn;
-                        treeViewMenu.SelectedNode.Name = tn;
-                        ((AppModel)treeViewMenu.SelectedNode.Tag).Name = tn;
-                    }
-                    else { return; }
-
-                    // After a rename, each direct child's menuPath is set to the new folder name
-                    // so it matches the folder list built in editApplication. Cancel returns
-                    // before this point, so children keep their paths.
-                    foreach (TreeNode child in treeViewMenu.SelectedNode.Nodes)
-                    {
-                        ((AppModel)child.Tag).menuPath = n.ReturnName;
-                    }
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// Returns one more than the largest appID among application nodes, or 0 when there are none.
-    /// For IDs 3, 7, 5 the running value becomes 4, then 8, and 5 &lt; 8 is skipped, giving 8. A
-    /// node whose Tag cast fails is logged and skipped; an outer failure returns 99999.
-    /// </summary>
-    private int getNewAppID()
-    {   //return max appID+1
-        try
-        {
-            int id = 0;
-            List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
-            foreach (var node in AllNodes)
-            {
-                try
-                {
-                    if (((AppModel)node.Tag).isApp)
-                    {
-                        if (((AppModel)node.Tag).appID >= id)
-                        {
-                            id = ((AppModel)node.Tag).appID;
-                            id++;
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    LogWriter.LogWrite(
-                        LogType.Error,
-                        "GetNewAppID: list menuelements: " + ex.ToString()
-                    );
-                }
-            }
-            return id;
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(
-                        LogType.Error,
-                        "GetNewAppID: " + ex.ToString()
-                    );
-            return 99999;
-        }
-    }
-
-    /// <summary>
-    /// Opens FormApp on the node's AppModel with the list of folder names. On OK it stores the
-    /// returned model in Tag, updates the text, resizes the image into the node's imageList slot
-    /// and moves the node when menuPath changed. Cancel leaves the node as it was.
-    /// </summary>
-    private void editApplication(TreeNode tn)
-    {
-        AppModel HiddenApp = new AppModel(); //dummy
-        AppModel editApp = (AppModel)tn.Tag;
-        // Captured before the dialog so the later comparison is against the path the node had on
-        // entry.
-        string parentName = editApp.menuPath;
-
-        if (editApp.Name.Length == 0) LogWriter.LogWrite("Edit application. New application");
-        else LogWriter.LogWrite("Edit application. name: " + editApp.Name + " in: '" + editApp.menuPath + "' id: "  + editApp.appID);
-
-
-        ArrayList arrayNames = new ArrayList();
-        // "Start Menu" stands for the root and heads the list, followed by the Text of every
-        // non-root folder in tree order.
-        arrayNames.Add("Start Menu");
-        List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
-        foreach (var node in AllNodes)
-        {
-            if (node.Parent != null)
-            {
-                if (!((AppModel)node.Tag).isApp)
-                {
-
-                    arrayNames.Add(node.Text);
-                }
+                installDir = System.IO.File.ReadAllText(probePathFile).Trim();
             }
 
+            // The log writer is created with debug off so that the config load can already log.
+            // The debug setting read from the config is applied only after a successful load.
+            LogWriter = new LogWriter("", logDirectory, logFileName, exeDebugName);
+            LogWriter.setDebug(false);
 
-        }
-        LogWriter.LogWrite("Edit application. Menulist count: " + arrayNames.Count);
-        using (FormApp formApp = new FormApp((AppModel)tn.Tag, arrayNames, adArrayList, LogWriter, wl, util, currentCfg.theme))
-        {
-
-            DialogResult dr = formApp.ShowDialog();
-            if (dr == DialogResult.OK)
+            // On success, currentCfg and debugEnabled are filled through out; a false return
+            // selects the failure branch below.
+            if (!XMLConfigReader.ReadXmlComplete(productName, productVersion, logDirectory, logFileName, LogWriter, configDir,
+                settingsFileName, exeDebugName, agentsFileName, containerFileName, out currentCfg, out debugEnabled))
             {
-                int ind = tn.ImageIndex;
-                LogWriter.LogWrite("ImageIndex ---> " + ind);
-                HiddenApp = formApp.ReturnName;
-                // The returned image is scaled to 16x16 and written over the slot at the node's
-                // current ImageIndex, so every node that uses that index shows the new image.
-                Bitmap imageTest = new Bitmap(HiddenApp.Img, new Size(16, 16));
-
-                imageList.Images[ind] = imageTest;
-
-                tn.Tag = HiddenApp;
-                tn.Text = HiddenApp.Name;
-                if (parentName != HiddenApp.menuPath)
-                {
-                    LogWriter.LogWrite("Edit application. Moving application " + HiddenApp.Name + " from " + parentName + " to " + HiddenApp.menuPath);
-                    moveAppTo(tn, HiddenApp.menuPath);
-                }
-                LogWriter.LogWrite("Edit application. Image: " + ImageToString_Short(HiddenApp.Img));
-                LogWriter.LogWrite("Edit application. Return app: " + HiddenApp.Name + " ID: " + HiddenApp.appID);
-                datagridChanges(this.labelStatus);
-
-            }
-            else { return; }
-        }
-    }
-
-    /// <summary>
-    /// Looks for a non-root folder whose Name equals folder; if several match, the last one in
-    /// enumeration order wins. It then removes tn from its own parent collection and appends it to
-    /// that folder's children. A node without a parent is not moved. If no folder matches, an
-    /// error is logged.
-    /// </summary>
-    private void moveAppTo(TreeNode tn, string folder)
-    {
-        bool exist = false;
-        int folderindex = 0;
-        TreeNode target = null;
-        List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
-        foreach (var node in AllNodes)
-        {
-            if (node.Parent != null)
-            {
-                if (!((AppModel)node.Tag).isApp)
-                {
-                    if (node.Name == folder)
-                    {
-                        exist = true;
-                        folderindex = node.Index;
-                        target = node;
-                    }
-                }
-            }
-        }
-        if (exist)
-        {
-            LogWriter.LogWrite("MoveApplicationToFolder: folder exist " + folder + " index: " + folderindex);
-            TreeNode parentNode = tn.Parent;
-            if (parentNode != null)
-            {
-                int index = parentNode.Nodes.IndexOf(tn);
-                if (index >= 0)
-                {
-                    parentNode.Nodes.RemoveAt(index);
-                    target.Nodes.Add(tn);
-                }
-            }
-        }
-        else LogWriter.LogWrite(LogType.Error, "MoveApplicationToFolder: destination folder not exist: " + folder);
-
-    }
-
-    /// <summary>
-    /// Reports the tree as changed by calling Universal_TreeViewChanged as if the tree had raised
-    /// it.
-    /// </summary>
-    private void setModifiedConsole()
-    {
-        Universal_TreeViewChanged(this.treeViewMenu, new EventArgs());
-    }
-
-    // This will Create an .ico file from an Icon Object
-    public static void SaveIcon(Icon SourceIcon, string IconFilename)
-    {
-        // Writes the icon in .ico format to the given path, creating or overwriting the file; any
-        // failure is logged and not rethrown.
-        try
-        {
-            FileStream fs = new FileStream(IconFilename, FileMode.Create);
-            // Save the icon to the File Stream
-            SourceIcon.Save(fs);
-            fs.Close();
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(
-                                    LogType.Error,
-                                    "Create ico file: " + ex.ToString()
-                                );
-        }
-    }
-
-    /// <summary>
-    /// Swaps the node with its previous or next sibling inside the same collection, using the
-    /// tree's top level when it has no parent. For a node at index 2 moving up, it is removed and
-    /// reinserted at 1. Nothing happens at either end of the list.
-    /// </summary>
-    public void MoveNode(TreeNode node, bool up)
-    {
-        if (node.PrevNode == null & up)
-        {
-            // Can't move up, no higher node than this one
-        }
-        else if (node.NextNode == null & !up)
-        {
-            // Can't move down, no lower node than this one
-        }
-        else
-        {
-            // Move the node
-            var newIndex = up ? (node.Index - 1) : (node.Index + 1);
-            TreeNodeCollection nodes = treeViewMenu.Nodes;
-            if (node.Parent != null)
-            {
-                nodes = node.Parent.Nodes;
-            }
-            nodes.Remove(node);
-            nodes.Insert(newIndex, node);
-        }
-    }
-
-    /// <summary>
-    /// Parses a debug level: only 1 and 2 pass through, and anything else, including larger
-    /// numbers, negative or non-numeric text and overflow, yields 0. Null text converts to 0 as
-    /// well.
-    /// </summary>
-    public static uint ToDebug(string value)
-    {
-        uint cast;
-
-        try
-        {
-
-            // cast to int
-            cast = System.Convert.ToUInt32(value);
-
-            if (cast == 1)
-            {
-                return 1;
-            }
-            else if (cast == 2)
-            {
-                return 2;
-            }
-            else
-            {
-                return 0;
-            }
-
-
-        }
-        catch (Exception ex)
-        {
-            // return default Int value
-            return 0;
-
-        }
-
-    }
-
-    /// <summary>
-    /// Parses a log-history count and caps it at 10000: "25000" gives 10000 and "abc" gives 100.
-    /// Negative values pass through unchanged. A null string converts to 0.
-    /// </summary>
-    public static int ToInt(string value)
-    {
-        // return safe int value
-
-        try
-        {
-
-            // cast to int
-            int cast = System.Convert.ToInt32(value);
-
-            // Check if value is too high
-            if (cast > 10000)
-            {
-                LogWriter.LogWrite(LogType.Error, "Logs history value highly, changed to 10000");
-                return 10000;
-            }
-            else
-            {
-                return cast;
-            }
-
-        }
-        catch
-        {
-            LogWriter.LogWrite(LogType.Error, "Logs history value not valid, changed to 100");
-            // Return default Int value
-            return 100;
-
-        }
-    }
-
-    /// <summary>
-    /// Decodes a base64 image, starting from iconDefault as a fallback. If the argument fails to
-    /// decode or load, the fallback image is returned instead, so a non-null image comes back
-    /// whenever iconDefault itself decodes.
-    /// </summary>
-    public static Image StringToImage(string base64)
-    {
-        Image img;
-        // convert base64 string to byte[]
-        byte[] imageBytes = Convert.FromBase64String(iconDefault);
-        // Convert byte[] to Image; the image reads its stream for as long as it lives
-        img = Image.FromStream(new MemoryStream(imageBytes));
-        try
-        {
-            // convert base64 string to byte[]
-            byte[] imageBytes2 = Convert.FromBase64String(base64);
-            // Convert byte[] to Image
-            img = Image.FromStream(new MemoryStream(imageBytes2));
-        }
-        catch
-        {
-            LogWriter.LogWrite(LogType.Error, "Logs history value not valid, changed to 100");
-            return img;
-        }
-        return img;
-    }
-
-    /// <summary>
-    /// Wraps the image as a PNG inside a single-entry .ico built in memory, loads that as an Icon
-    /// and saves it to file. Failures are logged, not thrown.
-    /// </summary>
-    public void convertToIco(System.Drawing.Image img, string file, int size)
-    {
-
-        try
-        {
-            System.Drawing.Icon icon;
-
-            using (MemoryStream inputStream = new MemoryStream())
-            {
-                using (MemoryStream outputStream = new MemoryStream())
-                {
-
-                    img.Save(inputStream, System.Drawing.Imaging.ImageFormat.Png);
-
-                    using (BinaryWriter iconWriter = new BinaryWriter(outputStream))
-                    {
-                        // The header is the 6-byte icon directory (reserved, type, count) followed
-                        // by one 16-byte directory entry, so the PNG data starts at byte 22, which
-                        // is the offset written below.
-                        iconWriter.Write((short)0); // Reserved
-                        iconWriter.Write((short)1); // Type (1 = Ico)
-                        iconWriter.Write((short)1); // Count
-
-                        // Width and height are single bytes: a size of 256 wraps to 0 through the
-                        // byte cast, and the icon format reads 0 as 256. Sizes above 256 also
-                        // wrap, so a size of 300 would be stored as 44.
-                        iconWriter.Write((byte)size); // Width, 0 is actually 256 but why?
-                        iconWriter.Write((byte)size); // Height, 0 is actually 256 but why?
-                        iconWriter.Write((byte)0); // Color Count
-                        iconWriter.Write((byte)0); // Reserved
-                        iconWriter.Write((short)0); // Planes
-                        iconWriter.Write((short)32); // Bits per pixel
-                        iconWriter.Write((int)inputStream.Length); // Image data length
-                        iconWriter.Write(22); // Offset
-                        iconWriter.Write(inputStream.ToArray());
-                        iconWriter.Flush();
-                        // Rewinds the stream so the Icon constructor reads the header from the
-                        // start.
-                        iconWriter.Seek(0, SeekOrigin.Begin);
-
-                        icon = new System.Drawing.Icon(outputStream);
-                    }
-                }
-            }
-
-            using (FileStream fileStream = new FileStream(file, FileMode.Create, FileAccess.Write))
-            {
-                icon.Save(fileStream);
-            }
-
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(
-                                    LogType.Error,
-                                    "Create icon file: " + ex.ToString()
-                                );
-        }
-    }
-
-    /// <summary>
-    /// Encodes the image as base64 in its own format when ImageFormatGuidToString recognises it,
-    /// otherwise as PNG. In-memory bitmaps report MemoryBmp, which is not in that list, so they are
-    /// saved as PNG. Returns null on failure.
-    /// </summary>
-    private static string ImageToString(Image img)
-    {
-        MemoryStream ms = new MemoryStream();
-
-        try
-        {
-            if (ImageFormatGuidToString(img.RawFormat) == null)
-            {
-
-                img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                // This branch logs a warning, then disposes and closes the form; the whole else
+                // branch is skipped.
+                LogWriter.LogWrite(LogType.Warning, "Config file not loaded");
+                Dispose();
+                Close();
 
             }
             else
             {
-                img.Save(ms, img.RawFormat);
-            }
-            byte[] imageBytes = new byte[ms.Length];
-            ms.Position = 0;
-            ms.Read(imageBytes, 0, (int)ms.Length);
+                LogWriter.setDebug(debugEnabled);
+                // util needs the paths and logger above and is built only after the config has
+                // loaded.
+                util = new Utility(productName, productVersion, configDir, logDirectory, logFileName, LogWriter);
 
-            return Convert.ToBase64String(imageBytes);
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(
-                LogType.Error,
-                "Convert Image to base64 string: " + ex.ToString()
-            );
-            return null;
-        }
-        finally
-        {
-            ms.Close();
-        }
-    }
-
-    /// <summary>
-    /// Same encoding as ImageToString, shortened for log lines: the result of Truncate for 20
-    /// characters, then "...", then the last 20 characters of the base64 text.
-    /// </summary>
-    private static string ImageToString_Short(Image img)
-    {
-        MemoryStream ms = new MemoryStream();
-
-        try
-        {
-            if (ImageFormatGuidToString(img.RawFormat) == null)
-            {
-                img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-            }
-            else
-            {
-                img.Save(ms, img.RawFormat);
-
-            }
-            byte[] imageBytes = new byte[ms.Length];
-            ms.Position = 0;
-            ms.Read(imageBytes, 0, (int)ms.Length);
-
-            string base64 = Convert.ToBase64String(imageBytes);
-            // A base64 string shorter than 20 characters makes Substring throw, so the method
-            // returns null through the catch.
-            return UtilityBase.Truncate(base64, 20) + "..." + base64.Substring(base64.Length - 20, 20);
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(
-                LogType.Error,
-                "Convert Image to base64 string: " + ex.ToString()
-            );
-            return null;
-        }
-        finally
-        {
-            ms.Close();
-        }
-    }
-
-    // Extracts an icon from a file
-    public static Icon Extract(string file, int number, bool largeIcon)
-    {
-        // Asks ExtractIconEx for one large and one small icon handle at position number in the
-        // file and wraps the chosen handle. If FromHandle throws, null is returned.
-        IntPtr large;
-        IntPtr small;
-
-        ExtractIconEx(file, number, out large, out small, 1);
-        try
-        {
-            return Icon.FromHandle(largeIcon ? large : small);
-        }
-        catch
-        {
-            return null;
-        }
-    }
-
-
-    /// <summary>
-    /// Logs every image key, then each image's index, Tag and shortened base64.
-    /// </summary>
-    private static void printImageList(ImageList il)
-    {
-        foreach (string imagename in il.Images.Keys)
-        {
-            LogWriter.LogWrite("Imagelist " + imagename);
-        }
-        for (int i = 0; i < il.Images.Count; i++)
-        {
-            LogWriter.LogWrite("Imagelist " + i + " " + il.Images[i].Tag + " " + ImageToString_Short(il.Images[i]));
-        }
-    }
-
-    /// <summary>
-    /// Logs the text of every node except the root, in EnumerateAllTreeNodes order.
-    /// </summary>
-    private void printMenuList()
-    {
-
-
-
-        List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
-        AllNodes.Remove(docNode); //remove root
-        foreach (var node in AllNodes)
-        {
-            LogWriter.LogWrite("MenuList: " + node.Text);
-        }
-
-    }
-
-    /// <summary>
-    /// Maps a raw format to a short extension by comparing Guids; unknown formats, including
-    /// MemoryBmp, return null, which callers take as a cue to save as PNG.
-    /// </summary>
-    private static string ImageFormatGuidToString(ImageFormat _format)
-    {
-        // Bitmap = MemoryBmp
-        if (_format.Guid == ImageFormat.Bmp.Guid)
-        {
-            return "bmp";
-        }
-        // Gif
-        else if (_format.Guid == ImageFormat.Gif.Guid)
-        {
-            return "gif";
-        }
-        // JPEG
-        else if (_format.Guid == ImageFormat.Jpeg.Guid)
-        {
-            return "jpg";
-        }
-        // PNG
-        else if (_format.Guid == ImageFormat.Png.Guid)
-        {
-            return "png";
-        }
-        // Icon = Windows Icon
-        else if (_format.Guid == ImageFormat.Icon.Guid)
-        {
-            return "ico";
-        }
-        // EMF = Enhanced Metafile
-        else if (_format.Guid == ImageFormat.Emf.Guid)
-        {
-            return "emf";
-        }
-        // Exif
-        else if (_format.Guid == ImageFormat.Exif.Guid)
-        {
-            return "exif";
-        }
-        // TIFF = Tagged Image File Format
-        else if (_format.Guid == ImageFormat.Tiff.Guid)
-        {
-            return "tiff";
-        }
-        // WMF = Windows Metafile
-        else if (_format.Guid == ImageFormat.Wmf.Guid)
-        {
-            return "wmf";
-        }
-        else
-        {
-            return null;
-        }
-    }
-
-
-    /// <summary>
-    /// Creates an application node, defaulting its menu path to the selected node's text or the
-    /// root's. Its appID comes from getNewAppID and its image is stored under imageList key
-    /// APP_&lt;appID&gt;.
-    /// </summary>
-    private void buttonMenuNewApp_Click(object sender, EventArgs e)
-    {
-
-        try
-        {
-            string selectedNode = docNode.Text;
-            if (treeViewMenu.SelectedNode != null)
-            {
-                selectedNode = treeViewMenu.SelectedNode.Text;
-            }
-            LogWriter.LogWrite("New application. " + selectedNode);
-
-
-            defaultIcon = StringToImage(iconDefault);
-            // The default icon is added under APP_DEFAULT on every call; ImageList allows
-            // duplicate keys, and IndexOfKey returns the first match.
-            imageList.Images.Add("APP_DEFAULT", defaultIcon);
-            int a = imageList.Images.IndexOfKey("APP_DEFAULT");
-            AppModel HiddenApp = new AppModel(true, selectedNode, getNewAppID(), "", true, false, false, "", "", "", "", defaultIcon, GetCurrentDomainCONSOLE() + "\\Domain Users", false);
-            AppModel EditApp = new AppModel(); //dummy
-
-            ArrayList arrayNames = new ArrayList();
-            arrayNames.Add("Start Menu");
-            List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
-            foreach (var node in AllNodes)
-            {
-                if (node.Parent != null)
+                // The message box uses DefaultDesktopOnly, so it appears on the active desktop
+                // even though the form has not been shown yet.
+                if (!util.IsDirectoryWritable(configDir))
                 {
-                    if (!((AppModel)node.Tag).isApp)
-                    {
-
-                        arrayNames.Add(node.Text);
-                    }
+                    MessageBox.Show("You don't have write access to folder " + configDir + ", application exiting",
+                        "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                    this.BringToFront();
+                    chiudiConsole();
                 }
 
+                LogWriter.LogWrite("Read AD entries...");
+                LogWriter.LogWrite("Loading Users and Groups...");
+                // The wait window opens before the slow directory read. It stays up through the
+                // lock-file step, control creation, the menu load and ReadXmlFile, and is closed
+                // right after ReadXmlFile.
+                WaitWndFun wwf = new WaitWndFun(LogWriter, wl);
+                wwf.Show("Loading...");
+
+                // Replaces the empty list created by the field initializer with the entries
+                // returned by getADentries.
+                adArrayList = getADentries();
+                comboboxUserGroup.Add("in group/is user");
+                comboboxUserGroup.Add("NOT in group/NOT user");
+
+                // Both calls run before InitializeComponent, so no designer control exists while
+                // they execute.
+                readWriteLockFile();
+
+                checkConfigVars();
+
+                // Creates every designer control. Every control reference after this line depends
+                // on it having run.
+                InitializeComponent();
+
+                // Icon, images and theme are applied after the controls exist; the theme name
+                // comes from currentCfg, which the config load filled.
+                ProfilerServices.setProgramIcon(LogWriter, wl);
+                ProfilerServices.setConsoleAllImages(wl, LogWriter, this, pictureBoxLogo);
+                ThemeModeWinForms.LoadThemeToWinForm(LogWriter, currentCfg.theme, comboBoxTheme, this);
+
+                this.Text = productName + " console";
+                configPathDirectory = configDir;
+
+                LogWriter.LogWrite("Read console custom value - Product name: " + productName + " Version: " + wl.GetVersion + " Copyright: " + wl.GetCopyright);
+
+                // The tab visibility and header alignment steps run before the menu tab is
+                // selected and the status label is reset.
+                setVisibleOfTabPages();
+                setAlignHeaderCheckBoxColumnsCenter();
+                resetStatus(labelStatus);
+
+                tabConsole.SelectedTab = tabMenu;
+
+                labelStatus.BringToFront();
+                resetStatus(labelStatus);
+
+                // Set while the form is still being built, so centring applies when the form is
+                // first shown.
+                StartPosition = FormStartPosition.CenterScreen;
+                this.Focus();
+
+
+                LogWriter.LogWrite("----- start treeview");
+                // Runs before LoadMenu, so it acts on the menu file before this session loads it
+                // into the tree.
+                backupMenuFile();
+                // The "Folder" image is added and the list attached before LoadMenu, so nodes
+                // created during the load can use that key. ImageConverter turns the resource into
+                // a Bitmap.
+                imageList.Images.Add("Folder", (Bitmap)new ImageConverter().ConvertFrom(Garnelix.Properties.Resources.OpenFolder));
+                treeViewMenu.ImageList = imageList;
+                LoadMenu();
+
+                docMenuFolder = new ContextMenuStrip();
+                ToolStripMenuItem renameFolderLabel = new ToolStripMenuItem();
+                renameFolderLabel.Text = "Rename";
+                renameFolderLabel.Click += new EventHandler(renameFolderLabel_Click);
+                docMenuFolder.Items.AddRange(new ToolStripMenuItem[] { renameFolderLabel });
+
+                // Application context menu with Edit and Delete. In this constructor it is built
+                // but only docMenuFolder is assigned to a node.
+                docMenuApplication = new ContextMenuStrip();
+                ToolStripMenuItem editAppLabel = new ToolStripMenuItem();
+                editAppLabel.Text = "Edit";
+                editAppLabel.Click += new EventHandler(editAppLabel_Click);
+                ToolStripMenuItem deleteAppLabel = new ToolStripMenuItem();
+                deleteAppLabel.Text = "Delete";
+                deleteAppLabel.Click += new EventHandler(deleteAppLabel_Click);
+                docMenuApplication.Items.AddRange(new ToolStripMenuItem[] { editAppLabel, deleteAppLabel });
+
+                docNode.ContextMenuStrip = docMenuFolder;
+                // Runs after LoadMenu so every loaded folder opens expanded.
+                treeViewMenu.ExpandAll();
+
+                LogWriter.LogWrite("----- end treeview");
+
+                LicenseCheckConsole();
+                // These nine grids receive the user-or-group column link, the enable column and
+                // the cell-formatting handler below.
+                DataGridView[] myArray = {
+            dataGridViewDrvSet,
+            dataGridViewDrvSubst,
+            dataGridViewFiles,
+            dataGridViewFiletype,
+            dataGridViewMapping,
+            dataGridViewODBC,
+            dataGridViewPrinters,
+            dataGridViewReg,
+            dataGridViewScript,
+        };
+                InitContainer();
+                CollegaColonneUtenteOGruppo(myArray);
+                AddEnableColumnToGrids(myArray);
+                // Controls.OfType returns only the form's direct child grids, not grids nested
+                // inside tab pages or other containers.
+                AddEnableColumnToGrids(this.Controls.OfType<DataGridView>());
+
+                LogWriter.LogWrite("Read XML file...");
+
+                // Grid data is read after the column setup above. The wait window closes
+                // immediately afterwards.
+                ReadXmlFile();
+                wwf.Close();
+
+                // Each listed column takes Fill mode, so it absorbs the width the other columns
+                // leave over when the grid resizes.
+                ColumnPrtPrinter.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                ColumnMapPath.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                columnDrvSetGroup.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                columnDrvSubstPath.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                columnRegFile.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                columnScriptFile.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                ColumnFiletypeCommand.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+
+
+
+                // Every grid follows the same pattern: create the header checkbox, hook its key
+                // and mouse events, then hook the grid's value-changed, dirty-state and painting
+                // events, and finally bind the grid. Swapping the first two steps would subscribe
+                // to a null field.
+                PrtAddHeaderCheckBox();
+                PrtHeaderCheckBox.KeyUp += new KeyEventHandler(PrtHeaderCheckBox_KeyUp);
+                PrtHeaderCheckBox.MouseClick += new MouseEventHandler(PrtHeaderCheckBox_MouseClick);
+                dataGridViewPrinters.CellValueChanged += new DataGridViewCellEventHandler(PrtSelectAll_CellValueChanged);
+                dataGridViewPrinters.CurrentCellDirtyStateChanged += new EventHandler(PrtSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewPrinters.CellPainting += new DataGridViewCellPaintingEventHandler(PrtSelectAll_CellPainting);
+
+                PrtBindGridView();
+
+                ODBCAddHeaderCheckBox();
+                ODBCHeaderCheckBox.KeyUp += new KeyEventHandler(ODBCHeaderCheckBox_KeyUp);
+                ODBCHeaderCheckBox.MouseClick += new MouseEventHandler(ODBCHeaderCheckBox_MouseClick);
+                dataGridViewODBC.CellValueChanged += new DataGridViewCellEventHandler(ODBCSelectAll_CellValueChanged);
+                dataGridViewODBC.CurrentCellDirtyStateChanged += new EventHandler(ODBCSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewODBC.CellPainting += new DataGridViewCellPaintingEventHandler(ODBCSelectAll_CellPainting);
+
+                ODBCBindGridView();
+
+                MapAddHeaderCheckBox();
+                MapHeaderCheckBox.KeyUp += new KeyEventHandler(MapHeaderCheckBox_KeyUp);
+                MapHeaderCheckBox.MouseClick += new MouseEventHandler(MapHeaderCheckBox_MouseClick);
+                dataGridViewMapping.CellValueChanged += new DataGridViewCellEventHandler(MapSelectAll_CellValueChanged);
+                dataGridViewMapping.CurrentCellDirtyStateChanged += new EventHandler(MapSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewMapping.CellPainting += new DataGridViewCellPaintingEventHandler(MapSelectAll_CellPainting);
+
+                MapBindGridView();
+
+                DrvSetAddHeaderCheckBox();
+                DrvSetHeaderCheckBox.KeyUp += new KeyEventHandler(DrvSetHeaderCheckBox_KeyUp);
+                DrvSetHeaderCheckBox.MouseClick += new MouseEventHandler(DrvSetHeaderCheckBox_MouseClick);
+                dataGridViewDrvSet.CellValueChanged += new DataGridViewCellEventHandler(DrvSetSelectAll_CellValueChanged);
+                dataGridViewDrvSet.CurrentCellDirtyStateChanged += new EventHandler(DrvSetSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewDrvSet.CellPainting += new DataGridViewCellPaintingEventHandler(DrvSetSelectAll_CellPainting);
+
+                DrvSetBindGridView();
+
+                DrvSubstAddHeaderCheckBox();
+                DrvSubstHeaderCheckBox.KeyUp += new KeyEventHandler(DrvSubstHeaderCheckBox_KeyUp);
+                DrvSubstHeaderCheckBox.MouseClick += new MouseEventHandler(DrvSubstHeaderCheckBox_MouseClick);
+                dataGridViewDrvSubst.CellValueChanged += new DataGridViewCellEventHandler(DrvSubstSelectAll_CellValueChanged);
+                dataGridViewDrvSubst.CurrentCellDirtyStateChanged += new EventHandler(DrvSubstSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewDrvSubst.CellPainting += new DataGridViewCellPaintingEventHandler(DrvSubstSelectAll_CellPainting);
+
+                DrvSubstBindGridView();
+
+                RegAddHeaderCheckBox();
+                RegHeaderCheckBox.KeyUp += new KeyEventHandler(RegHeaderCheckBox_KeyUp);
+                RegHeaderCheckBox.MouseClick += new MouseEventHandler(RegHeaderCheckBox_MouseClick);
+                dataGridViewReg.CellValueChanged += new DataGridViewCellEventHandler(RegSelectAll_CellValueChanged);
+                dataGridViewReg.CurrentCellDirtyStateChanged += new EventHandler(RegSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewReg.CellPainting += new DataGridViewCellPaintingEventHandler(RegSelectAll_CellPainting);
+                RegBindGridView();
+
+                // The register-defaults grid has its header checkbox created but uses differently
+                // named handlers from the other grids.
+                RegDefAddHeaderCheckBox();
+
+                // Removing a handler that is not attached does nothing, and delegates for the same
+                // method on the same instance compare equal. Each remove-then-add pair therefore
+                // leaves exactly one subscription, even if the designer had already attached the
+                // handler.
+                dataGridViewRegDefaults.CellPainting -= new DataGridViewCellPaintingEventHandler(dataGridViewRegDefaults_CellPainting);
+                dataGridViewRegDefaults.CellPainting += new DataGridViewCellPaintingEventHandler(dataGridViewRegDefaults_CellPainting);
+
+                dataGridViewRegDefaults.CellContentClick -= new DataGridViewCellEventHandler(dataGridViewRegDefaults_CellContentClick);
+                dataGridViewRegDefaults.CellContentClick += new DataGridViewCellEventHandler(dataGridViewRegDefaults_CellContentClick);
+
+                dataGridViewRegDefaults.CurrentCellDirtyStateChanged -= new EventHandler(dataGridViewRegDefaults_CurrentCellDirtyStateChanged);
+                dataGridViewRegDefaults.CurrentCellDirtyStateChanged += new EventHandler(dataGridViewRegDefaults_CurrentCellDirtyStateChanged);
+
+                dataGridViewRegDefaults.CellValueChanged -= new DataGridViewCellEventHandler(dataGridViewRegDefaults_CellValueChanged);
+                dataGridViewRegDefaults.CellValueChanged += new DataGridViewCellEventHandler(dataGridViewRegDefaults_CellValueChanged);
+
+                buttonRegDefSave.Click -= new EventHandler(buttonRegDefSave_Click);
+                buttonRegDefSave.Click += new EventHandler(buttonRegDefSave_Click);
+
+                ScriptAddHeaderCheckBox();
+                ScriptHeaderCheckBox.KeyUp += new KeyEventHandler(ScriptHeaderCheckBox_KeyUp);
+                ScriptHeaderCheckBox.MouseClick += new MouseEventHandler(ScriptHeaderCheckBox_MouseClick);
+                dataGridViewScript.CellValueChanged += new DataGridViewCellEventHandler(ScriptSelectAll_CellValueChanged);
+                dataGridViewScript.CurrentCellDirtyStateChanged += new EventHandler(ScriptSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewScript.CellPainting += new DataGridViewCellPaintingEventHandler(ScriptSelectAll_CellPainting);
+
+                ScriptBindGridView();
+
+
+                FiletypeAddHeaderCheckBox();
+                FiletypeHeaderCheckBox.KeyUp += new KeyEventHandler(FiletypeHeaderCheckBox_KeyUp);
+                FiletypeHeaderCheckBox.MouseClick += new MouseEventHandler(FiletypeHeaderCheckBox_MouseClick);
+                dataGridViewFiletype.CellValueChanged += new DataGridViewCellEventHandler(FiletypeSelectAll_CellValueChanged);
+                dataGridViewFiletype.CurrentCellDirtyStateChanged += new EventHandler(FiletypeSelectAll_CurrentCellDirtyStateChanged);
+                dataGridViewFiletype.CellPainting += new DataGridViewCellPaintingEventHandler(FiletypeSelectAll_CellPainting);
+
+                FiletypeBindGridView();
+
+                // Fixed at 24 pixels, after the theme and images have been applied.
+                buttonHelp.Height = 24;
+                ShowToFront(this);
+
+                // EditOnEnter puts a cell into edit mode as soon as it becomes current, so a
+                // checkbox or combo cell responds to the first click instead of needing a second
+                // one.
+                dataGridViewPrinters.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewODBC.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewMapping.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewDrvSet.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewDrvSubst.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewReg.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewScript.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewFiletype.EditMode = DataGridViewEditMode.EditOnEnter;
+                dataGridViewFiles.EditMode = DataGridViewEditMode.EditOnEnter;
+
+                // ---- PrepareSidDictionary
+                PrepareSidDictionary();
+
+                // One lambda per grid forwards formatting to the shared
+                // dataGridView_CellFormatting; anonymous lambdas like these cannot later be
+                // detached by name.
+                foreach (var dgv in myArray)
+                    dgv.CellFormatting += (s, e) => dataGridView_CellFormatting(s, e);
+
+
+                // The configuration combo is filled here, before its SelectedValue is read below.
+                // The change-tracking call comes after all grids are loaded and bound.
+                RiempiGroupConfigurations();
+                GestisciEventiModifiche(this, true);
+
+                resetStatus(null);
+
+                // The same value is stored twice: once in a field and once in the combo's own Tag.
+                vecchioIdValido = comboBoxConfiguration.SelectedValue;
+                comboBoxConfiguration.Tag = comboBoxConfiguration.SelectedValue;
+                // CellEndEdit for the Script, Files and Reg grids uses the same shared handler;
+                // any existing subscription is removed here and it is attached once below.
+                dataGridViewScript.CellEndEdit -= dataGridView_CellEndEdit;
+                dataGridViewFiles.CellEndEdit -= dataGridView_CellEndEdit;
+                dataGridViewReg.CellEndEdit -= dataGridView_CellEndEdit;
+
+                // --- setup config dati drop 
+
+                ConfiguraColonneSpostamento(dataGridViewScript);
+                // The Script, Files and Reg grids get column setup for row moving, AllowDrop and
+                // the full set of mouse, drag and row-painting handlers, plus CellContentClick.
+                ConfiguraColonneSpostamento(dataGridViewFiles);
+                ConfiguraColonneSpostamento(dataGridViewReg);
+                // DragOver and DragDrop fire on a control only when AllowDrop is true, so the drag
+                // handlers below depend on these lines.
+                dataGridViewScript.AllowDrop = true;
+                dataGridViewFiles.AllowDrop = true;
+                dataGridViewReg.AllowDrop = true;
+                dataGridViewScript.CellEndEdit += dataGridView_CellEndEdit;
+                dataGridViewFiles.CellEndEdit += dataGridView_CellEndEdit;
+                dataGridViewReg.CellEndEdit += dataGridView_CellEndEdit;
+                // Of all the grids, only Script, Files and Reg have the shared CellContentClick
+                // handler attached here.
+                dataGridViewScript.CellContentClick += DataGridView_CellContentClick;
+                dataGridViewFiles.CellContentClick += DataGridView_CellContentClick;
+                dataGridViewReg.CellContentClick += DataGridView_CellContentClick;
+                dataGridViewScript.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewFiles.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewReg.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewScript.DragOver += DataGridView_DragOver;
+                dataGridViewFiles.DragOver += DataGridView_DragOver;
+                dataGridViewReg.DragOver += DataGridView_DragOver;
+                dataGridViewScript.DragDrop += DataGridView_DragDrop;
+                dataGridViewFiles.DragDrop += DataGridView_DragDrop;
+                dataGridViewReg.DragDrop += DataGridView_DragDrop;
+                dataGridViewScript.DragLeave += DataGridView_DragLeave;
+                dataGridViewFiles.DragLeave += DataGridView_DragLeave;
+                dataGridViewReg.DragLeave += DataGridView_DragLeave;
+                dataGridViewScript.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewFiles.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewReg.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewScript.MouseMove += DataGridView_MouseMove;
+                dataGridViewFiles.MouseMove += DataGridView_MouseMove;
+                dataGridViewReg.MouseMove += DataGridView_MouseMove;
+                // The command-bar setup comes after the drag handlers for each of these three
+                // grids.
+                InizializzaBarraComandiAutomatica(dataGridViewScript);
+                InizializzaBarraComandiAutomatica(dataGridViewFiles);
+                InizializzaBarraComandiAutomatica(dataGridViewReg);
+
+                // The second group (Mapping, DrvSet, DrvSubst, Filetype, Printers) gets the same
+                // column setup and drag handlers, but no CellContentClick.
+                ConfiguraColonneSpostamento(dataGridViewMapping);
+                ConfiguraColonneSpostamento(dataGridViewDrvSet);
+                ConfiguraColonneSpostamento(dataGridViewDrvSubst);
+                ConfiguraColonneSpostamento(dataGridViewFiletype);
+                ConfiguraColonneSpostamento(dataGridViewPrinters);
+                dataGridViewMapping.AllowDrop = true;
+                dataGridViewDrvSet.AllowDrop = true;
+                dataGridViewDrvSubst.AllowDrop = true;
+                dataGridViewFiletype.AllowDrop = true;
+                dataGridViewPrinters.AllowDrop = true;
+                // ODBC receives AllowDrop and the drag handlers here, but no call to
+                // ConfiguraColonneSpostamento or InizializzaBarraComandiAutomatica appears for it
+                // in this constructor.
+                dataGridViewODBC.AllowDrop = true;
+                dataGridViewMapping.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewMapping.DragOver += DataGridView_DragOver;
+                dataGridViewMapping.DragDrop += DataGridView_DragDrop;
+                dataGridViewMapping.DragLeave += DataGridView_DragLeave;
+                dataGridViewMapping.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewMapping.MouseMove += DataGridView_MouseMove;
+                dataGridViewDrvSet.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewDrvSet.DragOver += DataGridView_DragOver;
+                dataGridViewDrvSet.DragDrop += DataGridView_DragDrop;
+                dataGridViewDrvSet.DragLeave += DataGridView_DragLeave;
+                dataGridViewDrvSet.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewDrvSet.MouseMove += DataGridView_MouseMove;
+                dataGridViewDrvSubst.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewDrvSubst.DragOver += DataGridView_DragOver;
+                dataGridViewDrvSubst.DragDrop += DataGridView_DragDrop;
+                dataGridViewDrvSubst.DragLeave += DataGridView_DragLeave;
+                dataGridViewDrvSubst.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewDrvSubst.MouseMove += DataGridView_MouseMove;
+                dataGridViewFiletype.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewFiletype.DragOver += DataGridView_DragOver;
+                dataGridViewFiletype.DragDrop += DataGridView_DragDrop;
+                dataGridViewFiletype.DragLeave += DataGridView_DragLeave;
+                dataGridViewFiletype.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewFiletype.MouseMove += DataGridView_MouseMove;
+                dataGridViewPrinters.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewPrinters.DragOver += DataGridView_DragOver;
+                dataGridViewPrinters.DragDrop += DataGridView_DragDrop;
+                dataGridViewPrinters.DragLeave += DataGridView_DragLeave;
+                dataGridViewPrinters.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewPrinters.MouseMove += DataGridView_MouseMove;
+                dataGridViewODBC.CellMouseDown += DataGridView_CellMouseDown;
+                dataGridViewODBC.DragOver += DataGridView_DragOver;
+                dataGridViewODBC.DragDrop += DataGridView_DragDrop;
+                dataGridViewODBC.DragLeave += DataGridView_DragLeave;
+                dataGridViewODBC.RowPostPaint += DataGridView_RowPostPaint;
+                dataGridViewODBC.MouseMove += DataGridView_MouseMove;
+                // Command bars for the second group; ODBC is not in this list.
+                InizializzaBarraComandiAutomatica(dataGridViewMapping);
+                InizializzaBarraComandiAutomatica(dataGridViewDrvSet);
+                InizializzaBarraComandiAutomatica(dataGridViewDrvSubst);
+                InizializzaBarraComandiAutomatica(dataGridViewFiletype);
+                InizializzaBarraComandiAutomatica(dataGridViewPrinters);
+
+                // These lambdas keep isResizing true only between the start and end of a user
+                // resize.
+                this.ResizeBegin += (_, __) => isResizing = true;
+                this.ResizeEnd += (_, __) => isResizing = false;
+
+                // Runs last, after LoadMenu has filled treeViewMenu and every grid is wired.
+                ConfiguraEConvertiVista(treeViewMenu);
+
 
             }
-            LogWriter.LogWrite("Edit application. Menulist count: " + arrayNames.Count);
-
-            using (FormApp formApp = new FormApp(HiddenApp, arrayNames, adArrayList, LogWriter, wl, util, currentCfg.theme))
-            {
-                DialogResult dr = formApp.ShowDialog();
-                if (dr == DialogResult.OK)
-                {
-                    EditApp = formApp.ReturnName;
-
-                    // Both ImageIndex and SelectedImageIndex point at the newly added key, so the
-                    // icon does not change when the node is selected.
-                    imageList.Images.Add("APP_" + EditApp.appID.ToString(), EditApp.Img);
-                    TreeNode newChild = new TreeNode();
-                    newChild.Tag = EditApp;
-                    newChild.Text = EditApp.Name;
-                    newChild.ImageIndex = imageList.Images.IndexOfKey("APP_" + EditApp.appID.ToString());
-                    newChild.SelectedImageIndex = imageList.Images.IndexOfKey("APP_" + EditApp.appID.ToString());
-
-                    LogWriter.LogWrite("AppAfter.menuPath: " + EditApp.menuPath);
-                    // Logs each existing top-level child as a warning, whether or not its name
-                    // matches the new entry.
-                    foreach (TreeNode Child in docNode.Nodes)
-                    {
-                        LogWriter.LogWrite(LogType.Warning, "Node already exists with Name: '" + Child.Name + "' and Text: '" + Child.Text + "'");
-                    }
-
-                    try
-                    {
-                        // Placement reads HiddenApp.menuPath, the model handed to the dialog, not
-                        // the returned EditApp. Only direct children of docNode are searched by
-                        // Name; when none matches, the entry goes under the root.
-                        if (HiddenApp.menuPath == "Start Menu" || HiddenApp.menuPath == "")
-                        {
-                            docNode.Nodes.Add(newChild);
-                        }
-                        else
-                        {
-                            TreeNode foundNode = docNode.Nodes[HiddenApp.menuPath.Trim()];
-
-                            if (foundNode != null)
-                            {
-                                foundNode.Nodes.Add(newChild);
-                            }
-                            else
-                            {
-                                LogWriter.LogWrite(LogType.Error, "ERROR: Node '" + selectedNode + "' not found among the children of " + docNode.Text + ". Adding it to the root.");
-                                docNode.Nodes.Add(newChild);
-                            }
-
-
-
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        LogWriter.LogWrite(LogType.Error, "Setting application menu. ERROR: " + ex.Message);
-                    }
-                    LogWriter.LogWrite("Edit application. Image: " + ImageToString_Short(EditApp.Img));
-                    LogWriter.LogWrite("Edit application. Return app: " + EditApp.Name + " ID: " + EditApp.appID);
-
-
-                }
-                // Runs after the dialog closes, whether it returned OK or not.
-                setModifiedConsole();
-            }
-        }
-        catch (Exception ex)
-        {
-            LogWriter.LogWrite(LogType.Error, "Edit application. ERROR: " + ex.Message);
         }
     }
-
-    /// <summary>
-    /// Same folder creation as addFolderLabel_Click, but it refreshes and expands the whole tree
-    /// afterwards and does not call setModifiedConsole.
-    /// </summary>
-    private void buttonMenuNewFolder_Click(object sender, EventArgs e)
-    {
-        string newFolder = "No name";
-        using (FormTextBox form = new FormTextBox("", "Create new folder", LogWriter, wl, currentCfg.theme))
-        {
-
-            DialogResult resultFolder = form.ShowDialog();
-            if (resultFolder == DialogResult.OK)
-            {
-                newFolder = form.ReturnName;
-                LogWriter.LogWrite("AddFolder: added folder name: " + newFolder);
-                TreeNode newChild = new TreeNode(newFolder);
-                AppModel newApp = new AppModel(newFolder);
-                newApp.isApp = false;
-                newChild.ImageIndex = 0;
-                newChild.Name = newFolder;
-                newChild.Tag = newApp;
-                docNode.Nodes.Add(newChild);
-
-            }
-        }
-        treeViewMenu.Refresh();
-        treeViewMenu.ExpandAll();
-    }
-
-    /// <summary>
-    /// Edits the selected node: nothing happens when nothing is selected or the root is selected.
-    /// An app opens editApplication, and a folder is renamed as by renameFolderLabel_Click.
-    /// </summary>
-    private void buttonMenuEdit_Click(object sender, EventArgs e)
-    {
-        TreeNode LeftMenuSelectedNode = null;
-        if (treeViewMenu.SelectedNode != null)
-        {
-            LeftMenuSelectedNode = treeViewMenu.SelectedNode;
-        }
-        else
-        {
-            return;
-        }
-        if (LeftMenuSelectedNode == docNode) return;
-        if (((AppModel)LeftMenuSelectedNode.Tag).isApp)
-        {
-            editApplication(LeftMenuSelectedNode);
-            setModifiedConsole();
-        }
-        else
-        {
-            string txt = "";
-            if (LeftMenuSelectedNode.Text != null) txt = LeftMenuSelectedNode.Text;
-            LogWriter.LogWrite("RenameLabel: current text " + txt);
-            using (FormTextBox form = new FormTextBox(txt, "Rename", LogWriter, wl, currentCfg.theme))
-            {
-                DialogResult dr = form.ShowDialog();
-                if (dr == DialogResult.OK)
-                {
-                    string tn = form.ReturnName;
-                    LeftMenuSelectedNode.Text = tn;
-                    LeftMenuSelectedNode.Name = tn;
-                    ((AppModel)LeftMenuSelectedNode.Tag).Name = tn;
-                    foreach (TreeNode child in LeftMenuSelectedNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
-                    setModifiedConsole();
-                }
-            }
-
-        }
-    }
-}
