@@ -785,7 +785,7 @@ public partial class FormConsole : Form
         lockTimer_.Tick += lockTimer_Tick;
         lockTimer_.Start();
         LogWriter.LogWrite("[LOCK] expiry check every "
-            + LockCheckSeconds + "s, warning " + 3 + " minutes before");
+            + LockCheckSeconds + "s, warning " + SyncLock.WarnBeforeMinutes + " minutes before");
     }
 
     private void startLockTimerWhenWindowIsReady(object sender, EventArgs e)
@@ -818,7 +818,7 @@ public partial class FormConsole : Form
         syncMarkerRenewedOk_ = esito;
         if (esito) LogWriter.LogWrite("[SYNC] marker renewed again");
         else LogWriter.LogWrite(LogType.Warning,
-            "[SYNC] cannot renew " + syncFileName + ": within " + 2
+            "[SYNC] cannot renew " + syncFileName + ": within " + SyncMarker.StaleMinutes
             + " minutes this machine will start replicating again while the console is open");
     }
 
@@ -832,7 +832,7 @@ public partial class FormConsole : Form
         LogWriter.LogWrite(LogType.Error,
             "[SYNC] this console was given up for dead and replication resumed underneath it: "
             + syncFileName + " is now " + attuale.Describe(DateTime.UtcNow));
-        string sMessage = "This console stopped responding for longer than " + 2
+        string sMessage = "This console stopped responding for longer than " + SyncMarker.StaleMinutes
                 + " minutes, so this machine resumed downloading its configuration.\r\n\r\n"
                 + "What you see may no longer match what is on disk. The console will close: reopen it and check your changes before saving.";
         MessageBox.Show(sMessage,
@@ -864,10 +864,10 @@ public partial class FormConsole : Form
             DateTime adesso = DateTime.UtcNow;
             // For a lock taken at 10:00, the deadline is 10:15; at 10:12:30 minutiRimasti is 2.5,
             // which passes the three-minute threshold and triggers the server check.
-            DateTime scadenza = lockTakenUtc_.AddMinutes(15);
+            DateTime scadenza = lockTakenUtc_.AddMinutes(SyncLock.LifetimeMinutes);
             double minutiRimasti = (scadenza - adesso).TotalMinutes;
 
-            if (minutiRimasti > 3) return;                       // not yet time to warn
+            if (minutiRimasti > SyncLock.WarnBeforeMinutes) return;                       // not yet time to warn
             // The return value is not checked; the local file is read either way.
             refreshLockFromServer(serverIp);                     // may have been taken away
 
