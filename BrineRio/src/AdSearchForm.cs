@@ -195,17 +195,17 @@ public class AdSearchForm : Form
                         // search the user
                         foreach (Principal result in ps.FindAll())
                         {
-                            DirectoryEntry x = result.GetUnderlyingObject() as DirectoryEntry;
+                            DirectoryEntry directoryEntry = result.GetUnderlyingObject() as DirectoryEntry;
 
                             // objectSid is expected as a byte array; ObjectToByteArray yields null
                             // for anything else, and such a user is left out of the list rather
                             // than added without a SID.
-                            byte[] bytes = ObjectToByteArray(x.Properties["objectSid"].Value);
+                            byte[] bytes = ObjectToByteArray(directoryEntry.Properties["objectSid"].Value);
 
                             if (bytes != null)
                             {
                                 string sid = new SecurityIdentifier(bytes, 0).ToString();
-                                arrayList.Add(new MyObject(x.Properties["samAccountName"].Value.ToString(), "User", sid));
+                                arrayList.Add(new MyObject(directoryEntry.Properties["samAccountName"].Value.ToString(), "User", sid));
                             }
                             i++;
                         }
@@ -297,14 +297,14 @@ public class AdSearchForm : Form
             {
                 foreach (Principal result in ps.FindAll())
                 {
-                    var x = result.GetUnderlyingObject() as DirectoryEntry;
+                    var directoryEntry = result.GetUnderlyingObject() as DirectoryEntry;
                     // Same rule as the first constructor: a user whose objectSid is not a byte
                     // array is left out.
-                    byte[] bytes = ObjectToByteArray(x.Properties["objectSid"].Value);
+                    byte[] bytes = ObjectToByteArray(directoryEntry.Properties["objectSid"].Value);
                     if (bytes != null)
                     {
                         string sid = new SecurityIdentifier(bytes, 0).ToString();
-                        nuovi.Add(new MyObject(x.Properties["samAccountName"].Value.ToString(), "User", sid));
+                        nuovi.Add(new MyObject(directoryEntry.Properties["samAccountName"].Value.ToString(), "User", sid));
                     }
                     i++;
                 }

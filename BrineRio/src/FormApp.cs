@@ -478,8 +478,7 @@ public class FormApp : Form
         ms.Position = 0;
         ms.Read(byteImage, 0, (int)ms.Length);
         ms.Close();
-        string sB64 = Convert.ToBase64String(byteImage);
-        return sB64;
+        return Convert.ToBase64String(byteImage);
     }
 
     #region buttonAppPermissionBrowse_Click

@@ -665,12 +665,12 @@ public partial class FormConsole : System.Windows.Forms.Form
 
                     foreach (Control ctrl in grid.Controls)
                     {
-                        CheckBox themeCheck = ctrl as CheckBox;
-                        if (themeCheck != null)
+                        CheckBox headerCheckBox = ctrl as CheckBox;
+                        if (headerCheckBox != null)
                         {
                             // Setting Checked raises that box's CheckedChanged handlers whenever
                             // the value actually changes.
-                            themeCheck.Checked = checkedValue;
+                            headerCheckBox.Checked = checkedValue;
                         }
                     }
                 }
@@ -1025,8 +1025,7 @@ public partial class FormConsole : System.Windows.Forms.Form
             // redrawMenu runs before the root is added to the tree.
             treeViewMenu.Nodes.Clear();
             docNode = new TreeNode("Menu");
-            AppModel model = new AppModel("Start Menu");
-            docNode.Tag = model;
+            docNode.Tag = new AppModel("Start Menu");
             
             redrawMenu();
             treeViewMenu.Nodes.Add(docNode);

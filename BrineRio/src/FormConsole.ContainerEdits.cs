@@ -524,7 +524,7 @@ public partial class FormConsole : Form
                     // Holds the trimmed, non-empty AgentIp values of the static agents. A static
                     // file with no root yields an empty list, which removes every dynamic agent
                     // that has an IP.
-                    List<string> macAddressesInStatic = staticDoc.Root?
+                    List<string> staticAgentIps = staticDoc.Root?
                         .Elements("Agent")
                         .Select(x => x.Element("AgentIp")?.Value?.Trim()).Where(ip => !string.IsNullOrEmpty(ip)).ToList() ?? new List<string>();
 
@@ -533,7 +533,7 @@ public partial class FormConsole : Form
                     foreach (var dAgent in dynamicDoc.Root.Elements("Agent").ToList())
                     {
                         string ipDynamic = dAgent.Element("AgentIp")?.Value?.Trim() ?? "";
-                        if (!string.IsNullOrEmpty(ipDynamic) && !macAddressesInStatic.Contains(ipDynamic))
+                        if (!string.IsNullOrEmpty(ipDynamic) && !staticAgentIps.Contains(ipDynamic))
                         {
                             dAgent.Remove(); modifiedDynamic = true;
                         }
@@ -554,8 +554,7 @@ public partial class FormConsole : Form
     {
         try
         {
-            bool pushed = pushToServer(serverIp, containerFileName, false);
-            return pushed;
+            return pushToServer(serverIp, containerFileName, false);
         }
         catch (Exception ex) { LogWriter.LogWrite(LogType.Error, "SYNC CONTAINER FILE ERROR: " + ex.Message); }
         return false;
@@ -569,8 +568,7 @@ public partial class FormConsole : Form
     {
         try
         {
-            bool pushed = pushToServer(serverIp, agentsFileName, false);
-            return pushed;
+            return pushToServer(serverIp, agentsFileName, false);
         }
         catch (Exception ex) { LogWriter.LogWrite(LogType.Error, "SYNC AGENTS FILE ERROR: " + ex.Message); }
         return false;
@@ -584,8 +582,7 @@ public partial class FormConsole : Form
     {
         try
         {
-            bool pushed = pushToServer(serverIp, settingsFileName, false);
-            return pushed;
+            return pushToServer(serverIp, settingsFileName, false);
         }
         catch (Exception ex) { LogWriter.LogWrite(LogType.Error, "SYNC SETTINGS FILE ERROR: " + ex.Message); }
         return false;

@@ -266,9 +266,9 @@ public partial class FormConsole : Form
                 {
                     // GruppoScelto reads the choice from the closed dialog. A null result leaves
                     // the row's group cell as it was.
-                    string out_obj = GruppoScelto(frmAD);
-                    if (out_obj != null)
-                        dataGridViewODBC.Rows[e.RowIndex].Cells["dataGridViewColGroupUserODBC"].Value = out_obj;
+                    string gruppo = GruppoScelto(frmAD);
+                    if (gruppo != null)
+                        dataGridViewODBC.Rows[e.RowIndex].Cells["dataGridViewColGroupUserODBC"].Value = gruppo;
                 }
             }
         }

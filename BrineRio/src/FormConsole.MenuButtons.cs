@@ -145,7 +145,7 @@ public partial class FormConsole : Form
             {
                 if (form.ShowDialog() != DialogResult.OK) return;
 
-                List<AppModel> picked = (List<AppModel>)form.ReturnName;
+                List<AppModel> picked = form.ReturnName;
                 foreach (AppModel app in picked)
                 {
                     imageList.Images.Add("APP_" + app.appID.ToString(), app.Img);

@@ -615,8 +615,7 @@ public partial class FormConsole : Form
     {
         try
         {
-            AppModel docApps      = new AppModel("Start Menu");
-            docNode.Tag           = docApps;
+            docNode.Tag           = new AppModel("Start Menu");
             // When the tree is still empty this redraw runs before docNode is attached, so the
             // top-level loop in redrawMenuDinamico has no nodes to visit.
             redrawMenu();

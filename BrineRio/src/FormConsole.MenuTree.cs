@@ -246,13 +246,13 @@ public partial class FormConsole : Form
             DialogResult dr = n.ShowDialog();
             if (dr == DialogResult.OK)
             {
-                string tn = n.ReturnName;
-                folderNode.Text = tn;
-                folderNode.Name = tn;
-                ((AppModel)folderNode.Tag).Name = tn;
+                string newName = n.ReturnName;
+                folderNode.Text = newName;
+                folderNode.Name = newName;
+                ((AppModel)folderNode.Tag).Name = newName;
                 // The root's applications stay in no folder.
                 if (folderNode.Parent != null)
-                    foreach (TreeNode child in folderNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
+                    foreach (TreeNode child in folderNode.Nodes) ((AppModel)child.Tag).menuPath = newName;
                 setModifiedConsole();
             }
         }
@@ -451,10 +451,10 @@ public partial class FormConsole : Form
                     DialogResult dr = n.ShowDialog();
                     if (dr == DialogResult.OK)
                     {
-                        string tn = n.ReturnName;
-                        treeViewMenu.SelectedNode.Text = tn;
-                        treeViewMenu.SelectedNode.Name = tn;
-                        ((AppModel)treeViewMenu.SelectedNode.Tag).Name = tn;
+                        string newName = n.ReturnName;
+                        treeViewMenu.SelectedNode.Text = newName;
+                        treeViewMenu.SelectedNode.Name = newName;
+                        ((AppModel)treeViewMenu.SelectedNode.Tag).Name = newName;
                     }
                     else { return; }
 
@@ -561,9 +561,7 @@ public partial class FormConsole : Form
                 HiddenApp = formApp.ReturnName;
                 // The returned image is scaled to 16x16 and written over the slot at the node's
                 // current ImageIndex, so every node that uses that index shows the new image.
-                Bitmap imageTest = new Bitmap(HiddenApp.Img, new Size(16, 16));
-
-                imageList.Images[ind] = imageTest;
+                imageList.Images[ind] = new Bitmap(HiddenApp.Img, new Size(16, 16));
 
                 tn.Tag = HiddenApp;
                 tn.Text = HiddenApp.Name;
@@ -1217,11 +1215,11 @@ public partial class FormConsole : Form
                 DialogResult dr = form.ShowDialog();
                 if (dr == DialogResult.OK)
                 {
-                    string tn = form.ReturnName;
-                    LeftMenuSelectedNode.Text = tn;
-                    LeftMenuSelectedNode.Name = tn;
-                    ((AppModel)LeftMenuSelectedNode.Tag).Name = tn;
-                    foreach (TreeNode child in LeftMenuSelectedNode.Nodes) ((AppModel)child.Tag).menuPath = tn;
+                    string newName = form.ReturnName;
+                    LeftMenuSelectedNode.Text = newName;
+                    LeftMenuSelectedNode.Name = newName;
+                    ((AppModel)LeftMenuSelectedNode.Tag).Name = newName;
+                    foreach (TreeNode child in LeftMenuSelectedNode.Nodes) ((AppModel)child.Tag).menuPath = newName;
                     setModifiedConsole();
                 }
             }

@@ -22,7 +22,7 @@ using System.Xml.Linq;
 using System.Drawing;
 using System.Text.RegularExpressions;
 
-#region NAMESPACE ConfigurationTool
+#region saveAllXml
 
     public partial class FormConsole : Form
     {

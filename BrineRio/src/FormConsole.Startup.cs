@@ -286,7 +286,6 @@ public partial class FormConsole : Form {
     /// </summary>
     private void buttonImportMenuCfg_Click(object sender, EventArgs e) {
         try {
-            // PER NUOVA FUNZIONE registry_migration_folder
             backupMenuFile();
 
             // ===== APERTURA FILE .CFG =====
@@ -332,7 +331,7 @@ public partial class FormConsole : Form {
                         if (form.DialogResult == DialogResult.OK) {
                             // ReturnName is cast to a list of AppModel. Another type would throw
                             // and land in the inner catch.
-                            List<AppModel> returnName = (List<AppModel>)form.ReturnName;
+                            List<AppModel> returnName = form.ReturnName;
                             // The message reports how many apps the dialog returned, before any
                             // node is added.
                             MessageBox.Show("Applications imported: " + returnName.Count.ToString(), "Import");
@@ -500,7 +499,7 @@ public partial class FormConsole : Form {
         });
 
         // Aspetta max 15 secondi. Se i server hanno problemi di risposta, chiude la finestra da sola.
-        if (!task.Wait(15000) && !startupAlreadyDecided_) {
+        if (!task.Wait(LockCheckSeconds * 1000) && !startupAlreadyDecided_) {
 
             // Reached when the task has not finished within 15,000 ms and no failure path has
             // already taken over the close. Wait does not stop the task, which keeps running in
@@ -533,7 +532,7 @@ public partial class FormConsole : Form {
                 var holder = SyncLock.Read(File.ReadAllText(lockFileFullPath));
                 // One UTC timestamp is used for the expiry test, the description and the remaining
                 // time, so all three agree.
-                DateTime serverNowTmp = DateTime.UtcNow;
+                DateTime nowUtc = DateTime.UtcNow;
 
                 if (holder.IsFree)
                     return;
@@ -542,19 +541,19 @@ public partial class FormConsole : Form {
                 // quella di un agent sulla stessa macchina coincidono per nome.
                 if (holder.IsHeldBy(machineMyIp)) {
                     // A lock held by this IP is logged as a warning only, and startup continues.
-                    LogWriter.LogWrite(LogType.Warning, "Locked by me: " + holder.Describe(serverNowTmp) + ". File locked by this machine (crash for example)");
-                } else if (holder.IsExpired(serverNowTmp)) {
+                    LogWriter.LogWrite(LogType.Warning, "Locked by me: " + holder.Describe(nowUtc) + ". File locked by this machine (crash for example)");
+                } else if (holder.IsExpired(nowUtc)) {
                     // Console with a crashed or forgotten lock, no expiration is applied
                     // if there is no dead man's switch.
-                    LogWriter.LogWrite(LogType.Warning, "The lock held by " + holder.Describe(serverNowTmp) + " has expired and can be taken over");
+                    LogWriter.LogWrite(LogType.Warning, "The lock held by " + holder.Describe(nowUtc) + " has expired and can be taken over");
                 } else {
                     // Held by another address and still valid: the console is closed with a
                     // message.
-                    LogWriter.LogWrite(LogType.Warning, "Locked by agent: " + holder.Describe(serverNowTmp));
+                    LogWriter.LogWrite(LogType.Warning, "Locked by agent: " + holder.Describe(nowUtc));
 
                     // Indication only: tells whoever sees the message when the lock
                     // will be released if the owner crashes. See EventProcessor.checkTimerIfIsVDISessionCached.
-                    int minutesLeft = (int)Math.Ceiling(holder.Remaining(serverNowTmp).TotalMinutes);
+                    int minutesLeft = (int)Math.Ceiling(holder.Remaining(nowUtc).TotalMinutes);
                     // The remaining time is rounded up to whole minutes. For example, 90 seconds
                     // left gives 1.5, rounded to 2 and shown as "2 minutes"; 40 seconds gives 1
                     // and the singular "1 minute".
@@ -582,8 +581,7 @@ public partial class FormConsole : Form {
             TcpSyncSend tcpSyncSend = new TcpSyncSend(configDir, LogWriter, serverPortInt, serverIp, 0);
             // The same configDir, port and address are passed again together with the file and
             // directory lists to sync.
-            bool SyncConsoleFileSuccess = tcpSyncSend.startSyncFileOrDirForConsole(configDir, serverPortInt, serverIp, false, listSYNCFileOnSPLASH, listSYNCDirsOnSPLASH);
-            return SyncConsoleFileSuccess;
+            return tcpSyncSend.startSyncFileOrDirForConsole(configDir, serverPortInt, serverIp, false, listSYNCFileOnSPLASH, listSYNCDirsOnSPLASH);
         } catch (Exception exStSync) {
             // A sync exception is logged and reported to the caller as not synced.
             LogWriter.LogWrite("SYNC RECEIVE EXCEPTION: " + exStSync.Message);

@@ -126,18 +126,18 @@ using GARNELIX.TcpSyncFile;
         {
             // Keeps one backup of the menu file as ".BAK" next to it. The old backup is deleted
             // first because File.Copy without overwrite throws when the target already exists.
-            string iniPath = Path.Combine(configDir, menuFileName);
-            if (System.IO.File.Exists(iniPath + ".BAK"))
+            string menuFilePath = Path.Combine(configDir, menuFileName);
+            if (System.IO.File.Exists(menuFilePath + ".BAK"))
             {
                 try
                 {
-                    System.IO.File.Delete(iniPath + ".BAK");
+                    System.IO.File.Delete(menuFilePath + ".BAK");
                     LogWriter.LogWrite("Save menu: create BAK file");
                 }
                 catch (Exception ex)
                 {
-                    LogWriter.LogWrite(LogType.Error, "unable to delete BAK menu file: " + iniPath.ToString() + ".BAK " + ex.Message);
-                    setStatus("Unable to delete BAK menu file: " + iniPath.ToString() + ".BAK " + ex.Message, Color.DarkRed, labelStatus);
+                    LogWriter.LogWrite(LogType.Error, "unable to delete BAK menu file: " + menuFilePath.ToString() + ".BAK " + ex.Message);
+                    setStatus("Unable to delete BAK menu file: " + menuFilePath.ToString() + ".BAK " + ex.Message, Color.DarkRed, labelStatus);
                 }
             }
             try
@@ -145,12 +145,12 @@ using GARNELIX.TcpSyncFile;
                 // If the delete above failed, this copy throws and is only logged and shown in the
                 // status bar. The method never throws, so its caller carries on without a fresh
                 // backup.
-                System.IO.File.Copy(iniPath, iniPath + ".BAK");
+                System.IO.File.Copy(menuFilePath, menuFilePath + ".BAK");
             }
             catch (Exception ex)
             {
-                LogWriter.LogWrite(LogType.Error, "unable to rename menu file: " + iniPath + " " + ex.Message);
-                setStatus("Unable to rename menu file: " + iniPath + " " + ex.Message, Color.DarkRed, labelStatus);
+                LogWriter.LogWrite(LogType.Error, "unable to rename menu file: " + menuFilePath + " " + ex.Message);
+                setStatus("Unable to rename menu file: " + menuFilePath + " " + ex.Message, Color.DarkRed, labelStatus);
             }
         }
 
@@ -1058,8 +1058,7 @@ using GARNELIX.TcpSyncFile;
         {
             try
             {
-                bool retvalue = ReachServer.ServerIsReachable(serverIp, serverPortInt);
-                return retvalue;
+                return ReachServer.ServerIsReachable(serverIp, serverPortInt);
             }
             catch (Exception) { return false; }
         }

@@ -258,8 +258,8 @@ using System.Windows.Forms;
 
             // Returns a copy of the shared static list.
             ReturnName = new List<AppModel>(importFolderAppListChecked);
-            foreach (AppModel i in importFolderAppListChecked)
-                LogWriter.LogWrite("App: " + i.Name);
+            foreach (AppModel app in importFolderAppListChecked)
+                LogWriter.LogWrite("App: " + app.Name);
             DialogResult = DialogResult.OK;
             Dispose();
             Close();
