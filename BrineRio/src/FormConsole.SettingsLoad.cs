@@ -900,8 +900,8 @@ public partial class FormConsole : Form
                     bool runOnce = false;
                     bool.TryParse(node["RunOnce"]?.InnerText, out runOnce);
 
+                    // An empty group is given the domain's Domain Users by the loop below the grid.
                     string group = node["Group"]?.InnerText.Trim() ?? "";
-                    if (string.IsNullOrEmpty(group)) group = GetCurrentDomainCONSOLE() + "\\Domain Users";
 
                     bool notUserGroup = false;
                     bool.TryParse(node["NotUserGroup"]?.InnerText, out notUserGroup);
