@@ -587,8 +587,6 @@ public partial class FormConsole : Form
     /// </summary>
     private void moveAppTo(TreeNode tn, string folder)
     {
-        bool exist = false;
-        int folderindex = 0;
         TreeNode target = null;
         List<TreeNode> AllNodes = EnumerateAllTreeNodes<TreeNode>(treeViewMenu);
         foreach (var node in AllNodes)
@@ -599,16 +597,14 @@ public partial class FormConsole : Form
                 {
                     if (node.Name == folder)
                     {
-                        exist = true;
-                        folderindex = node.Index;
                         target = node;
                     }
                 }
             }
         }
-        if (exist)
+        if (target != null)
         {
-            LogWriter.LogWrite("MoveApplicationToFolder: folder exist " + folder + " index: " + folderindex);
+            LogWriter.LogWrite("MoveApplicationToFolder: folder exist " + folder + " index: " + target.Index);
             TreeNode parentNode = tn.Parent;
             if (parentNode != null)
             {
