@@ -310,8 +310,8 @@ public static class ODBCManager
 
     public static void createCurrentUserDSN32(string dsnName, string driverName, List<(string Key, string Value)> attributes) 
     {
-
-        CreateDSNCurrentUser(dsnName, driverName, attributes, ODBC_INI_LOC_IN_REGISTRY32);
+        // The user hive keeps 32- and 64-bit user DSNs at one path, the one the user getters read.
+        CreateDSNCurrentUser(dsnName, driverName, attributes, ODBC_INI_LOC_IN_REGISTRY64);
     }
 
     public static void createCurrentUserDSN64(string dsnName, string driverName, List<(string Key, string Value)> attributes) 

@@ -191,7 +191,7 @@ public class ProfilerServices
                         // Blank content still reaches validation. It fails the IPv4 shape check
                         // and the DNS host-name check and comes back empty, which cannot equal the
                         // local address because that address has just parsed.
-                        clientByServerValue = ValidateIPAddress(LogWriterSERVICE, clientByServerValue);
+                        clientByServerValue = ValidateIPAddress(LogWriterSERVICE, clientByServerValue.Trim());
                         if (ipV4Client == clientByServerValue)
                         {
                             LogWriterSERVICE.LogWrite(LogType.Warning, "This machine IS the Sync server");
@@ -222,9 +222,9 @@ public class ProfilerServices
 
     /// <summary>
     /// Fills the three outputs from two files in configDir. server is true only when the server
-    /// file's text, resolved by ValidateIPAddress, equals the local IPv4 address string exactly. A
-    /// missing file or any exception leaves an empty address and false. The port stays 3003 when
-    /// its file is missing, blank or not an integer.
+    /// file's trimmed text, resolved by ValidateIPAddress, equals the local IPv4 address string
+    /// exactly. A missing file or any exception leaves an empty address and false. The port stays
+    /// 3003 when its file is missing, blank or not an integer.
     /// </summary>
     public static void getServerAndPortValues(LogWriter LogWriterSERVICE, string configDir, string serverFileName, string portFileName, out String serverIpValue, out bool server, out int portValue)
     {
@@ -243,7 +243,7 @@ public class ProfilerServices
                 {
                     LogWriterSERVICE.LogWrite(LogType.Warning, "Not found ip on " + serverFileName + ": " + serverIpValue);
                 }
-                serverIpValue = ValidateIPAddress(LogWriterSERVICE, serverIpValue);
+                serverIpValue = ValidateIPAddress(LogWriterSERVICE, serverIpValue.Trim());
                 // This is a string comparison, not an address comparison: it matches only when
                 // both sides are in the same dotted form. For host names, ValidateIPAddress
                 // returns the resolved address's ToString.

@@ -287,10 +287,10 @@ public class SFTA_User
     }
 
     /// <summary>
-    /// Returns true only on the logon that creates the first_logon.sett marker in path, and false
-    /// when the marker exists or any error occurs. When enabledCheckFirstLogon is set, that first
-    /// logon shows the message and ends the process, so true is returned only when the check is
-    /// disabled.
+    /// Returns true only on the logon that creates the first_logon.sett marker in path while
+    /// enabledCheckFirstLogon is set, and false otherwise. With the check set, that first logon
+    /// shows the message and ends the process; with it off, the marker is written and the
+    /// associations go ahead.
     /// </summary>
     public static Boolean isFirstLogon(String path, LogWriter LogWriter, String messageFirstLogon, Stopwatch allTime, ProgressBar progressBarLab, Boolean enabledCheckFirstLogon)
     {
@@ -317,7 +317,7 @@ public class SFTA_User
                     {
                         currentUserDISCONNECTING(LogWriter, messageFirstLogon, allTime, progressBarLab);
                     }
-                    return true;
+                    return enabledCheckFirstLogon;
                 }
             }
             else
@@ -330,7 +330,7 @@ public class SFTA_User
                 {
                     currentUserDISCONNECTING(LogWriter, messageFirstLogon, allTime, progressBarLab);
                 }
-                return true;
+                return enabledCheckFirstLogon;
             }
         }
         catch (Exception e)

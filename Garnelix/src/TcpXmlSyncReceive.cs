@@ -586,7 +586,7 @@ public class TcpXmlSyncReceive
         // Local time, not UTC, in a fixed sortable format.
         string timeStamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         // "false" both when nothing is cached yet and when the lookup failed, since both give
-        // "Unknown". It is written only when an agent is first added.
+        // "Unknown".
         string dnsStatus = (finalFqdn != "Unknown") ? "true" : "false";
         // A substring test anywhere in the name: "host.corp.lan" and "box.local" both give
         // DomainHost.
@@ -650,7 +650,8 @@ public class TcpXmlSyncReceive
                         isStaticDirty = true;
 
                         // A new entry carries the hardware address and the name-derived fields
-                        // captured above; later connections do not update them in this file.
+                        // captured above; a later connection updates the latter once a lookup has
+                        // answered.
                         staticDoc.Root.Add(
                             new XElement("Agent",
                                 new XElement("AgentIp", ipAddress),
@@ -672,6 +673,14 @@ public class TcpXmlSyncReceive
                         // saving.
                         if (staticAgent.Element("AgentFqdnFull") != null) { staticAgent.Element("AgentFqdnFull").Remove(); isStaticDirty = true; }
                         if (staticAgent.Element("LastSyncRequest") != null) { staticAgent.Element("LastSyncRequest").Remove(); isStaticDirty = true; }
+
+                        // Once a lookup has answered, the name-derived fields follow it
+                        if (fullFqdn != null && ((string)staticAgent.Element("IsOnline") != dnsStatus || (string)staticAgent.Element("HostType") != typeLabel))
+                        {
+                            UpdateOrCreateElement(staticAgent, "IsOnline", dnsStatus);
+                            UpdateOrCreateElement(staticAgent, "HostType", typeLabel);
+                            isStaticDirty = true;
+                        }
 
                         // Ensure the new field exists
                         if (staticAgent.Element("ContainerId") == null)

@@ -103,6 +103,9 @@ public class ReplicationTests
             Assert.Equal("<Menu/>", File.ReadAllText(Path.Combine(serverDir, "menu.cfg")));
 
             Assert.Contains("<AgentIp>127.0.0.1</AgentIp>", File.ReadAllText(Path.Combine(serverDir, "agents.cfg")));
+            // Once the name lookup has answered (localhost), a later connection records what it gave.
+            Assert.True(WaitUntil(() => sender.singleSendForConsole("menu.cfg", false)
+                && File.ReadAllText(Path.Combine(serverDir, "agents.cfg")).Contains("<IsOnline>true</IsOnline>")));
         }
         finally
         {

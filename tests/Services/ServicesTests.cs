@@ -249,7 +249,8 @@ public class ReplicationServiceTests : IDisposable
     [Fact]
     public void ServerCfgNamingThisMachineStartsTheReceiverOnThePortOfPortCfg()
     {
-        ReplicationSrv service = Configured(TCPSync.GetLocalIPAddress());
+        // As a text editor saves it, with a line break.
+        ReplicationSrv service = Configured(TCPSync.GetLocalIPAddress() + "\r\n");
         Assert.True(ReplicationSrv.server);
         Assert.Equal(port, ReplicationSrv.serverPortInt);
 
@@ -298,6 +299,20 @@ public class ReplicationServiceTests : IDisposable
         Assert.Null(service.threadSender);
         Assert.False(Listening(port));
         Call(service, "OnStop", new object[0]);
+    }
+
+    // The console's status window reads the same files: with server-client.cfg naming this machine
+    // too, the server is shown as both datastore and RDSH.
+    [Fact]
+    public void StatusForm_ServerClientCfgNamingThisMachineShowsBothRoles()
+    {
+        Configured(TCPSync.GetLocalIPAddress());
+        File.WriteAllText(Path.Combine(ReplicationSrv.configDir, "profiler.path"), Environment.CurrentDirectory);
+        File.WriteAllText(Path.Combine(ReplicationSrv.configDir, "server-client.cfg"), TCPSync.GetLocalIPAddress() + "\r\n");
+        using (SystemStatusForm status = new SystemStatusForm())
+        {
+            Assert.True(((System.Windows.Forms.CheckBox)typeof(SystemStatusForm).GetField("radioButtonRDSH", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(status)).Checked);
+        }
     }
 
     // A first construction shows where the service reads its files; the second one reads them.
