@@ -12,7 +12,7 @@ using System.DirectoryServices;
 using System.Security.Principal;
 
 /// <summary>
-/// Dialog that edits one AppModel in place; on Ok the edited object is handed back through
+/// Dialog that edits a copy of one AppModel; on Ok the edited copy is handed back through
 /// ReturnName and DialogResult is OK, on Cancel DialogResult is Cancel and ReturnName stays null.
 /// </summary>
 public class FormApp : Form
@@ -103,7 +103,8 @@ public class FormApp : Form
 
             menuArrayList = ml;
             adArrayList = adl;
-            app = a;
+            // A copy: browsing changes the model before Ok, and Cancel must leave the caller's as it was.
+            app = new AppModel(a.isApp, a.menuPath, a.appID, a.Name, a.Enable, a.DesktopShortcut, a.DesktopShortcutOnce, a.Description, a.CommandLine, a.WorkingDir, a.Parameters, a.Img, a.Permission, a.NotPermission) { Ico = a.Ico, Icons = a.Icons };
             this.Text = "Application - " + app.Name;
             // appID is dereferenced here, so it must not be null.
             LogWriter.LogWrite("AppEditForm. edit '" + app.Name + "' id: '" + app.appID.ToString() + "'");

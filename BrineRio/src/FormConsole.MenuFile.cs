@@ -400,8 +400,8 @@ public partial class FormConsole : Form
     }
 
     /// <summary>
-    /// Loads the file, clears rootNode and refills it with the selected configuration's entries. It
-    /// always returns true because errors are only logged.
+    /// Loads the file, clears rootNode and appList and refills them with the selected
+    /// configuration's entries. It always returns true because errors are only logged.
     /// </summary>
     private bool readMenuFile(TreeNode rootNode, TreeView tv, string filePath)
     {
@@ -413,6 +413,7 @@ public partial class FormConsole : Form
             // nodes in place.
             XDocument xml        = XDocument.Parse(File.ReadAllText(filePath));
             rootNode.Nodes.Clear();
+            appList.Clear();
             tv.ImageList           = imageList;
 
             // The container id is found the same way as in saveMenu, including the SelectedValue

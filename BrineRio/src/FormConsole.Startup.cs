@@ -829,15 +829,15 @@ public partial class FormConsole : Form {
     }
 
     /// <summary>
-    /// When the current cell is in the application column and holds a non-empty value, a typed
-    /// value that is not in the column's list is added to the list and written to the cell. A combo
+    /// When the current cell is in the application column, a non-empty typed value that is not in
+    /// the column's list is added to the list and written to the cell. A combo
     /// cell's value must be one of its items, so this keeps free-text entries from being refused.
     /// </summary>
     private void validateComboBoxValue(DataGridViewCellValidatingEventArgs e) {
         try {
             if (dataGridViewFiletype.CurrentCell.ColumnIndex == ColumnFiletypeApplication.Index) {
                 DataGridViewCell currentCell = dataGridViewFiletype.CurrentCell;
-                string dataGridCombo = currentCell.Value?.ToString().Trim();
+                string dataGridCombo = e.FormattedValue?.ToString().Trim();
                 if (!string.IsNullOrEmpty(dataGridCombo)) {
                     object formattedValue = e.FormattedValue;
                     // Contains compares the formatted value as an object, so a value differing

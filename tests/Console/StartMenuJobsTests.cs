@@ -101,7 +101,11 @@ public class StartMenuJobsTests
     {
         string configDir = null;
         FormConsole form = null;
+        System.Drawing.Image mailIcon = null, cancelledIcon = null;
         var answers = new Queue<Action<Form>>(new Action<Form>[] {
+            d => {                                                                            // double-click on Mail, a new icon, Cancel
+                ((IconPickerDialog)typeof(FormApp).GetField("iconPickerDialog", ConsoleHarness.Member).GetValue(d)).FileName = Path.Combine(configDir, "mail.ico");
+                Click(d, "buttonAppIconBrowse"); Click(d, "buttonAppCancel"); },
             d => { Set(d, "textBoxAppParam", "-button"); Click(d, "buttonAppOk"); },         // Edit button on Sheet
             d => { Set(d, "textBoxName", "Work"); Click(d, "buttonOk"); },                  // Edit button on Office
             d => { Set(d, "textBoxAppName", "Post"); Click(d, "buttonAppOk"); },           // double-click on Mail
@@ -112,6 +116,10 @@ public class StartMenuJobsTests
         {
             form = MenuForm(out configDir);
             form.Show();
+            File.WriteAllBytes(Path.Combine(configDir, "mail.ico"), Garnelix.Properties.Resources.ico_default_48);
+            mailIcon = ((AppModel)Node(form, "Mail").Tag).Img;
+            Mouse(form, "OnNodeMouseDoubleClick", Node(form, "Mail"), MouseButtons.Left);
+            cancelledIcon = ((AppModel)Node(form, "Mail").Tag).Img;
             Tree(form).SelectedNode = Node(form, "Sheet");
             Wired(form, "buttonMenuEdit");
             Tree(form).SelectedNode = Node(form, "Office");
@@ -127,6 +135,7 @@ public class StartMenuJobsTests
         XElement sheet = apps.Single(a => (string)a.Element("Name") == "Sheet");
         Assert.Equal(new[] { "Desk", "-button", "C:\\Menu" }, new[] { "MenuPath", "Parameters", "WorkingDir" }.Select(f => (string)sheet.Element(f)));
         Assert.Equal(new[] { "Post", "Sheet" }, apps.Select(a => (string)a.Element("Name")).OrderBy(n => n));
+        Assert.Same(mailIcon, cancelledIcon);
     }
 
     [Fact]
@@ -164,6 +173,8 @@ public class StartMenuJobsTests
 
         XElement copy = Saved(configDir, 3).Single(a => (string)a.Element("Name") == "Sheet - Copy");
         Assert.Equal(new[] { "Office", "7", "C:\\Apps\\sheet.exe" }, new[] { "MenuPath", "ID", "CommandLine" }.Select(f => (string)copy.Element(f)));
+        // The save's reload holds each entry once.
+        Assert.Equal(3, FormConsole.appList.Count);
     }
 
     [Fact]
