@@ -227,6 +227,7 @@ public class LogonProfiler
                 if (icoStream != null)
                 {
                     SetConsoleIcon(icoStream);
+					icoStream.Position = 0;   // the window icon has read the stream
 					defaultIcon = Image.FromStream(icoStream);
                 }
                 else
@@ -1485,6 +1486,7 @@ public class LogonProfiler
 								Objects.MyDefBrowser db = new Objects.MyDefBrowser(util.ToBoolean(nd1["NotUserGroup"].InnerText.Trim()), nd1["Group"].InnerText.Trim(), nd1["Application"].InnerText.Trim(), util.ToBoolean(nd1["RunOnce"].InnerText.Trim()));
 								if ((util.IsInGroupByGroupList(db.Group, db.Not, currentUsername)))
 								{
+									userCfg.defBrowser.Add(db);
 									LogWriter.LogWrite("UserCfg - " + db.print());
 								}
 							}

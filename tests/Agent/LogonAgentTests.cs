@@ -140,6 +140,8 @@ public class LogonAgentTests : IDisposable
             + "<Print>" + string.Format(entry, "true", "Sales") + "<PrintName>\\\\srv\\notsales</PrintName></Print>"
             + "<Script>" + string.Format(entry, "false", "Sales") + "<Enable>true</Enable><RunOnce>false</RunOnce><File>user.cmd</File><RunAsAdmin>false</RunAsAdmin></Script>"
             + "<Script>" + string.Format(entry, "false", "Sales") + "<Enable>true</Enable><RunOnce>false</RunOnce><File>admin.cmd</File><RunAsAdmin>true</RunAsAdmin></Script>"
+            + "<DefBrowser>" + string.Format(entry, "false", "Sales") + "<Application>Opera</Application><RunOnce>false</RunOnce></DefBrowser>"
+            + "<DefBrowser>" + string.Format(entry, "false", "HR") + "<Application>Edge</Application><RunOnce>false</RunOnce></DefBrowser>"
             + "<Theme><Value>Dark</Value></Theme></Settings></root>");
 
         Assert.True(LogonProfiler.createUserCfg(2, "Sales"));
@@ -150,6 +152,7 @@ public class LogonAgentTests : IDisposable
         // Only the user's own scripts go to the user side; the elevated one stays with the agent.
         Assert.Equal(new[] { "user.cmd" }, settings.Elements("Script").Select(s => (string)s.Element("File")));
         Assert.Equal("Dark", (string)settings.Element("Theme").Element("Value"));
+        Assert.Equal(new[] { "Opera" }, settings.Elements("DefBrowser").Select(b => (string)b.Element("Application")));
     }
 
     [Fact]
