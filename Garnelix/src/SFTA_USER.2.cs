@@ -173,7 +173,8 @@ public class SFTA_User
     }
 
     /// <summary>
-    /// Returns true only when the marker file first_logon.sett did not exist and was just created.
+    /// Returns true only when the marker file first_logon.sett did not exist and was just created
+    /// while enabledCheckFirstLogon is set.
     /// The workspace directory is created when it is missing. Any exception returns false, so
     /// association setup then goes ahead.
     /// </summary>
@@ -191,13 +192,12 @@ public class SFTA_User
                 LogWriter.LogWrite("CheckFirstLogon: creating file " + firstLogonPath);
                 // The stream returned by File.Create is disposed at once; an empty file is enough.
                 File.Create(firstLogonPath).Dispose();
-                // With the check disabled, the marker is still written and true is still returned.
-                // The caller therefore skips associations on that first logon even without logging
-                // the user off.
+                // With the check disabled, the marker is still written and false is returned, so
+                // the caller applies the associations on that first logon.
                 if (enabledCheckFirstLogon) { 
                     currentUserDISCONNECTING(LogWriter, messageFirstLogon, allTime, progressBarLab);
                 }
-                return true;
+                return enabledCheckFirstLogon;
             }
             else
             {
@@ -207,7 +207,7 @@ public class SFTA_User
                 if (enabledCheckFirstLogon) {
                     currentUserDISCONNECTING(LogWriter, messageFirstLogon, allTime, progressBarLab); 
                 }
-                return true;
+                return enabledCheckFirstLogon;
             }
          
         }  catch (Exception e) {

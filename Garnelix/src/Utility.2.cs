@@ -713,7 +713,7 @@ public Utility(string productNameString, string productVersion, string configDir
                 //	Disable Live Taskbar Thumbnails	Disable (att: ram consuming, latency)
                 rh.SetHKURegistryValue(@"Software\Microsoft\Windows\DWM", "AlwaysHibernateThumbnails", "0", RegistryValueKind.DWord, sid);
                 // LowRisk
-                rh.SetHKURegistryValue(@"Software\Microsoft\Windows\CurrentVersion\Policies\Associations", "LowRiskFileTypes", ".avi;.htm;.html;.lnk;.mpg;.mpeg;.mov;.mp3;.m3u;.rar;.txt;.wav;.zip;.exe;.ps1;.bat;.vbs", RegistryValueKind.String, sid);
+                rh.SetHKURegistryValue(@"Software\Microsoft\Windows\CurrentVersion\Policies\Associations", "LowRiskFileTypes", ".avi;.htm;.html;.lnk;.mpg;.mpeg;.mov;.mp3;.m3u;.rar;.txt;.wav;.zip", RegistryValueKind.String, sid);
                 // Show messages before deleting
                 rh.SetHKURegistryValue(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer", "ConfirmFileDelete", "1", RegistryValueKind.DWord, sid);
 

@@ -80,6 +80,12 @@ namespace BrineRio
                 arguments = link.Arguments;
                 mydocuments = link.WorkingDirectory;
 
+                shortcut.Name = short_name;
+                shortcut.Description = description;
+                shortcut.CommandLine = target;
+                shortcut.WorkingDir = mydocuments;
+                shortcut.Parameters = arguments;
+
                 return shortcut;
             }
             catch (Exception exp)
