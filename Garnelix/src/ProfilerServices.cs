@@ -191,7 +191,7 @@ public class ProfilerServices
                         // Blank content still reaches validation. It fails the IPv4 shape check
                         // and the DNS host-name check and comes back empty, which cannot equal the
                         // local address because that address has just parsed.
-                        clientByServerValue = ValidateIPAddress(LogWriterSERVICE, clientByServerValue.Trim());
+                        clientByServerValue = ValidateIPAddress(LogWriterSERVICE, clientByServerValue);
                         if (ipV4Client == clientByServerValue)
                         {
                             LogWriterSERVICE.LogWrite(LogType.Warning, "This machine IS the Sync server");
@@ -243,7 +243,7 @@ public class ProfilerServices
                 {
                     LogWriterSERVICE.LogWrite(LogType.Warning, "Not found ip on " + serverFileName + ": " + serverIpValue);
                 }
-                serverIpValue = ValidateIPAddress(LogWriterSERVICE, serverIpValue.Trim());
+                serverIpValue = ValidateIPAddress(LogWriterSERVICE, serverIpValue);
                 // This is a string comparison, not an address comparison: it matches only when
                 // both sides are in the same dotted form. For host names, ValidateIPAddress
                 // returns the resolved address's ToString.
@@ -305,13 +305,14 @@ public class ProfilerServices
     }
 
     /// <summary>
-    /// Returns the input unchanged when it already has dotted IPv4 shape. Otherwise, if the text is
+    /// Returns the input, trimmed, when it has dotted IPv4 shape. Otherwise, if the text is
     /// a valid DNS host name, it resolves it and returns the first IPv4 address other than
     /// 127.0.0.1. In every other case, including a failed lookup, it logs and returns an empty
     /// string, which callers treat as no server.
     /// </summary>
     public static string ValidateIPAddress(LogWriter LogWriterSERVICE, string serverIpValue)
     {
+        serverIpValue = serverIpValue?.Trim();   // a file's line break would pass the shape check
         bool ipIsIp = ValidateIPv4(serverIpValue);
         if (!ipIsIp)
         {
